@@ -1,0 +1,10 @@
+using UnityEngine;
+using DG.Tweening;
+
+/// <summary>
+/// Holds a reference to the object that protects it.
+/// </summary>
+public class DangerousObject : MonoBehaviour
+{
+    public ProtectorObject protector;
+}

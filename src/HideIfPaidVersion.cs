@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class HideIfPaidVersion : MonoBehaviour
+{
+	/// <summary>
+	/// Currently does nothing when enabled.
+	/// </summary>
+	void OnEnable()
+	{
+	}
+}
