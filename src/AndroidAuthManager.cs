@@ -1,3 +1,4 @@
+using System;
 using Zenrivia;
 using UniRx;
 using UnityEngine;

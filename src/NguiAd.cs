@@ -13,7 +13,7 @@ public class NguiAd : MonoBehaviour, NormeNo.IBannerView, NormeNo.IParentalContr
     private readonly ISubject<bool> _skipped = new Subject<bool>();
     private CompositeDisposable _subscriptions = new CompositeDisposable();
 
-    public UniRx.IObservable<bool> Skipped
+    public IObservable<bool> Skipped
     {
         get { return _skipped; }
     }

@@ -1,3 +1,4 @@
+using System;
 using DRARITEC.AppodealAds;
 using UnityEngine;
 using UniRx;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 
-using SubscriptionsColletion = System.Collections.Generic.ICollection<UniRx.IDisposable>;
+using SubscriptionsColletion = System.Collections.Generic.ICollection<System.IDisposable>;
 using UniRx;
 
 namespace MiniGames

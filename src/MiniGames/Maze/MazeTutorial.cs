@@ -1,3 +1,4 @@
+using System;
 namespace MiniGames.Maze
 {
     using System;

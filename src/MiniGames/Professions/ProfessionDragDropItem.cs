@@ -1,3 +1,4 @@
+using System;
 using DG.Tweening;
 using UniRx;
 using UnityEngine;

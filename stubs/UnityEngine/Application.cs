@@ -1,0 +1,127 @@
+// Stand-in for UnityEngine.Application, Screen and SystemInfo: the device is an Android phone
+// whose settings (data folder, network, screen) come from StandIn.Host.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        WSAPlayerX86 = 18,
+        WSAPlayerX64 = 19,
+        WSAPlayerARM = 20
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable,
+        ReachableViaCarrierDataNetwork,
+        ReachableViaLocalAreaNetwork
+    }
+
+    public enum SystemLanguage
+    {
+        English = 10,
+        Russian = 30,
+        Unknown = 42
+    }
+
+    public static class Application
+    {
+        public static RuntimePlatform platform { get { return StandIn.Host.Platform; } }
+
+        public static bool isEditor { get { return false; } }
+
+        public static bool isPlaying { get { return true; } }
+
+        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
+
+        public static string identifier { get { return StandIn.Host.BundleIdentifier; } }
+
+        [Obsolete("bundleIdentifier is deprecated. Use identifier instead (UnityUpgradable) -> identifier", false)]
+        public static string bundleIdentifier { get { return identifier; } }
+
+        public static string productName { get { return StandIn.Host.ProductName; } }
+
+        public static string version { get { return StandIn.Host.Version; } }
+
+        public static string unityVersion { get { return "5.6.0f3"; } }
+
+        public static SystemLanguage systemLanguage { get { return SystemLanguage.Russian; } }
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static bool runInBackground { get; set; }
+
+        public static NetworkReachability internetReachability
+        {
+            get { return StandIn.Host.InternetReachable ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+        }
+
+        public static string persistentDataPath { get { return Folder("persistent"); } }
+
+        public static string temporaryCachePath { get { return Folder("cache"); } }
+
+        public static string dataPath { get { return Folder("data"); } }
+
+        public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
+
+        private static string Folder(string name)
+        {
+            var path = Path.Combine(StandIn.Host.DataFolder, name);
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>Recorded for the host; nothing is opened.</summary>
+        public static void OpenURL(string url) { StandIn.Host.OpenedUrls.Add(url); }
+
+        /// <summary>Sends OnApplicationQuit and tells the host that the game asked to quit.</summary>
+        public static void Quit()
+        {
+            if (StandIn.Host.QuitRequested) return;
+            StandIn.Host.QuitRequested = true;
+            Engine.Broadcast("OnApplicationQuit");
+        }
+    }
+
+    public enum ScreenOrientation
+    {
+        Unknown,
+        Portrait,
+        PortraitUpsideDown,
+        LandscapeLeft,
+        LandscapeRight,
+        AutoRotation
+    }
+
+    public static class Screen
+    {
+        public static int width { get { return StandIn.Host.ScreenWidth; } }
+
+        public static int height { get { return StandIn.Host.ScreenHeight; } }
+
+        public static float dpi { get { return 320f; } }
+
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+
+        public static int sleepTimeout { get; set; }
+    }
+
+    public static class SystemInfo
+    {
+        public static string deviceUniqueIdentifier { get { return StandIn.Host.DeviceId; } }
+
+        public static string operatingSystem { get { return "Android OS 7.0 / API-24"; } }
+
+        public static string deviceModel { get { return "StandIn Phone"; } }
+    }
+}

@@ -1,0 +1,121 @@
+// Stand-in for UnityEngine.Camera: converts between screen, viewport and world space for an
+// orthographic or a perspective camera (position, rotation, size or field of view, pixel rect
+// from Screen or the target texture). Render draws nothing.
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum CameraClearFlags
+    {
+        Skybox = 1,
+        SolidColor = 2,
+        Depth = 3,
+        Nothing = 4
+    }
+
+    public class Camera : Behaviour
+    {
+        public static Camera main
+        {
+            get
+            {
+                return Engine.GameObjects.Where(g => g.activeInHierarchy && g.tag == "MainCamera")
+                    .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
+            }
+        }
+
+        public static Camera[] allCameras
+        {
+            get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); }
+        }
+
+        public bool orthographic { get; set; }
+
+        public float orthographicSize { get; set; } = 5f;
+
+        public float fieldOfView { get; set; } = 60f;
+
+        public float nearClipPlane { get; set; } = 0.3f;
+
+        public float farClipPlane { get; set; } = 1000f;
+
+        public float depth { get; set; }
+
+        public int cullingMask { get; set; } = -1;
+
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+
+        public Color backgroundColor { get; set; }
+
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+
+        public RenderTexture targetTexture { get; set; }
+
+        public int pixelWidth { get { return (int)(rect.width * (targetTexture != null ? targetTexture.width : Screen.width)); } }
+
+        public int pixelHeight { get { return (int)(rect.height * (targetTexture != null ? targetTexture.height : Screen.height)); } }
+
+        private float _aspect = -1f;
+
+        public float aspect
+        {
+            get { return _aspect > 0f ? _aspect : pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; }
+            set { _aspect = value; }
+        }
+
+        public void ResetAspect() { _aspect = -1f; }
+
+        /// <summary>Nothing is drawn.</summary>
+        public void Render() { }
+
+        private float HalfHeightAt(float distance)
+        {
+            return orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float halfHeight = HalfHeightAt(local.z);
+            float halfWidth = halfHeight * aspect;
+            if (halfHeight == 0f) return new Vector3(0.5f, 0.5f, local.z);
+            return new Vector3(0.5f + local.x / (2f * halfWidth), 0.5f + local.y / (2f * halfHeight), local.z);
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            float halfHeight = HalfHeightAt(position.z);
+            float halfWidth = halfHeight * aspect;
+            var local = new Vector3((position.x - 0.5f) * 2f * halfWidth, (position.y - 0.5f) * 2f * halfHeight, position.z);
+            return transform.position + transform.rotation * local;
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            var v = WorldToViewportPoint(position);
+            return new Vector3(rect.x * pixelWidth + v.x * pixelWidth, rect.y * pixelHeight + v.y * pixelHeight, v.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
+
+        public Vector3 ScreenToViewportPoint(Vector3 position)
+        {
+            return new Vector3(pixelWidth == 0 ? 0f : position.x / pixelWidth, pixelHeight == 0 ? 0f : position.y / pixelHeight, position.z);
+        }
+
+        public Vector3 ViewportToScreenPoint(Vector3 position)
+        {
+            return new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
+        }
+
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            var viewport = ScreenToViewportPoint(position);
+            var near = ViewportToWorldPoint(new Vector3(viewport.x, viewport.y, nearClipPlane));
+            if (orthographic) return new Ray(near, transform.forward);
+            return new Ray(near, near - transform.position);
+        }
+
+        public Ray ViewportPointToRay(Vector3 position) { return ScreenPointToRay(ViewportToScreenPoint(position)); }
+    }
+}

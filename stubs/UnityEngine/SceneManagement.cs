@@ -1,0 +1,133 @@
+// Stand-in for UnityEngine.SceneManagement. Scenes are not files here: loading a scene destroys
+// what is not kept (DontDestroyOnLoad), runs the builder that the host registered under that name
+// (StandIn.Host.RegisterScene), sends Awake and OnEnable to what it built and raises sceneLoaded.
+// As in the engine, a load asked for during a frame happens at the start of the next one.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single,
+        Additive
+    }
+
+    public struct Scene
+    {
+        private readonly int _handle;
+
+        internal Scene(int handle) { _handle = handle; }
+
+        public int handle { get { return _handle; } }
+
+        public string name { get { return SceneManager.NameOf(_handle); } }
+
+        public bool isLoaded { get { return _handle == SceneManager.ActiveHandle || _handle == SceneManager.DontDestroyOnLoadHandle; } }
+
+        public int buildIndex { get { return SceneManager.IndexOf(name); } }
+
+        public bool IsValid() { return _handle != 0; }
+
+        public GameObject[] GetRootGameObjects()
+        {
+            var h = _handle;
+            return Engine.GameObjects.Where(g => g.transform.parentInternal == null && g.sceneHandle == h).ToArray();
+        }
+
+        public static bool operator ==(Scene a, Scene b) { return a._handle == b._handle; }
+
+        public static bool operator !=(Scene a, Scene b) { return a._handle != b._handle; }
+
+        public override bool Equals(object other) { return other is Scene s && s._handle == _handle; }
+
+        public override int GetHashCode() { return _handle; }
+    }
+
+    public static class SceneManager
+    {
+        internal const int DontDestroyOnLoadHandle = -1;
+
+        private static readonly Dictionary<int, string> _names = new Dictionary<int, string>();
+        private static readonly List<(string name, AsyncOperation operation)> _pending = new List<(string, AsyncOperation)>();
+        private static int _nextHandle;
+
+        internal static int ActiveHandle { get; private set; }
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+        public static int sceneCount { get { return 1; } }
+
+        static SceneManager()
+        {
+            Engine.Resetting += Reset;
+            Reset();
+        }
+
+        private static void Reset()
+        {
+            _names.Clear();
+            _pending.Clear();
+            sceneLoaded = null;
+            _names[DontDestroyOnLoadHandle] = "DontDestroyOnLoad";
+            ActiveHandle = ++_nextHandle;
+            _names[ActiveHandle] = "";
+        }
+
+        internal static string NameOf(int handle) { return _names.TryGetValue(handle, out var n) ? n : null; }
+
+        internal static int IndexOf(string name) { return StandIn.Host.SceneNames.IndexOf(name); }
+
+        public static Scene GetActiveScene() { return new Scene(ActiveHandle); }
+
+        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
+
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            if (!Known(sceneName)) return;
+            _pending.Add((sceneName, new AsyncOperation()));
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            if (!Known(sceneName)) return null;
+            var operation = new AsyncOperation();
+            _pending.Add((sceneName, operation));
+            return operation;
+        }
+
+        private static bool Known(string sceneName)
+        {
+            if (StandIn.Host.SceneNames.Contains(sceneName)) return true;
+            Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
+            return false;
+        }
+
+        /// <summary>Carries out the loads asked for since the last frame.</summary>
+        internal static void ProcessPending()
+        {
+            while (_pending.Count > 0)
+            {
+                var (name, operation) = _pending[0];
+                _pending.RemoveAt(0);
+                Load(name);
+                operation.Complete();
+            }
+        }
+
+        private static void Load(string sceneName)
+        {
+            var old = ActiveHandle;
+            foreach (var go in Engine.GameObjects.Where(g => g.transform.parentInternal == null && g.sceneHandle == old).ToList())
+                Engine.DestroyImmediate(go);
+            Engine.FlushDestroyQueue();
+            _names.Remove(old);
+            ActiveHandle = ++_nextHandle;
+            _names[ActiveHandle] = sceneName;
+            Engine.Deferred(StandIn.Host.SceneBuilder(sceneName));
+            sceneLoaded?.Invoke(new Scene(ActiveHandle), LoadSceneMode.Single);
+        }
+    }
+}
