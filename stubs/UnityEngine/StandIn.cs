@@ -31,6 +31,9 @@ namespace StandIn
         public static string ProductName { get; set; } = "KidsGame";
         public static string Version { get; set; } = "1.0";
 
+        /// <summary>Where WWW sends the scripts' requests: the STANDIN_SERVER_URL environment variable.</summary>
+        public static string ServerUrl { get { return Environment.GetEnvironmentVariable("STANDIN_SERVER_URL"); } }
+
         public static List<string> OpenedUrls { get; } = new List<string>();
         public static bool QuitRequested { get; internal set; }
 
