@@ -2,6 +2,7 @@
 // on the simulated clock (scaled time unless the listener is paused), so "wait until it is done"
 // code completes. Nothing is heard.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -27,6 +28,92 @@ namespace UnityEngine
                 frequency = frequency,
                 _length = frequency > 0 ? (float)lengthSamples / frequency : 0f
             };
+        }
+    }
+
+    public static class AudioListener
+    {
+        /// <summary>Pauses every audio source, as the engine does; they go on when it is cleared.</summary>
+        public static bool pause { get; set; }
+
+        public static float volume { get; set; } = 1f;
+    }
+
+    public class AudioSource : Behaviour, IFrameComponent
+    {
+        [NonSerialized] private bool _playing;
+        [NonSerialized] private bool _paused;
+        [NonSerialized] private float _time;
+        [NonSerialized] private readonly List<float> _oneShots = new List<float>();
+
+        public AudioClip clip { get; set; }
+
+        public float volume { get; set; } = 1f;
+
+        public float pitch { get; set; } = 1f;
+
+        public bool loop { get; set; }
+
+        public bool mute { get; set; }
+
+        public bool playOnAwake { get; set; } = true;
+
+        public bool ignoreListenerPause { get; set; }
+
+        /// <summary>Playing the clip, or a one-shot, and not paused.</summary>
+        public bool isPlaying { get { return !_paused && (_playing || _oneShots.Count > 0); } }
+
+        public float time
+        {
+            get { return _time; }
+            set { _time = clip == null ? 0f : Mathf.Clamp(value, 0f, clip.length); }
+        }
+
+        public void Play()
+        {
+            _time = 0f;
+            _paused = false;
+            _playing = clip != null;
+        }
+
+        public void Stop()
+        {
+            _playing = false;
+            _paused = false;
+            _time = 0f;
+            _oneShots.Clear();
+        }
+
+        public void Pause() { if (_playing || _oneShots.Count > 0) _paused = true; }
+
+        public void UnPause() { _paused = false; }
+
+        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
+
+        public void PlayOneShot(AudioClip clip, float volumeScale)
+        {
+            if (clip != null) _oneShots.Add(clip.length);
+        }
+
+        /// <summary>Audio runs on unscaled time: the engine's Time.timeScale does not slow it.</summary>
+        void IFrameComponent.Tick()
+        {
+            if (_paused || (AudioListener.pause && !ignoreListenerPause) || !isActiveAndEnabled) return;
+            float dt = Engine.UnscaledDeltaTime * pitch;
+            for (int i = _oneShots.Count - 1; i >= 0; i--)
+            {
+                _oneShots[i] -= dt;
+                if (_oneShots[i] <= 0f) _oneShots.RemoveAt(i);
+            }
+            if (!_playing || clip == null) return;
+            _time += dt;
+            if (_time < clip.length) return;
+            if (loop && clip.length > 0f) _time %= clip.length;
+            else
+            {
+                _time = 0f;
+                _playing = false;
+            }
         }
     }
 }

@@ -10,8 +10,15 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
+    /// <summary>An engine component that advances itself each frame (audio, animation, webcam).</summary>
+    internal interface IFrameComponent
+    {
+        void Tick();
+    }
+
     internal static class Engine
     {
+        private static readonly List<IFrameComponent> _ticking = new List<IFrameComponent>();
         private static readonly List<GameObject> _gameObjects = new List<GameObject>();
         private static readonly List<MonoBehaviour> _behaviours = new List<MonoBehaviour>();
         private static readonly List<Object> _destroyQueue = new List<Object>();
@@ -51,7 +58,9 @@ namespace UnityEngine
 
         internal static void Register(Component c)
         {
-            if (c is MonoBehaviour mb && !c.gameObject.isAsset) _behaviours.Add(mb);
+            if (c.gameObject.isAsset) return;
+            if (c is MonoBehaviour mb) _behaviours.Add(mb);
+            if (c is IFrameComponent f) _ticking.Add(f);
         }
 
         /// <summary>Holds back Awake and OnEnable while a scene or a clone is put together, then sends them.</summary>
@@ -214,6 +223,7 @@ namespace UnityEngine
                 UnscaledTime += dt;
                 Time += DeltaTime;
 
+                UnityEngine.Physics.Init();
                 SceneManager.ProcessPending();
                 Input.BeginFrame();
 
@@ -236,6 +246,8 @@ namespace UnityEngine
                 Run(BeforeUpdate);
                 foreach (var mb in Behaviours) if (mb.started && mb.enabledState && !mb.destroyed) Messages.Send(mb, "Update");
                 Coroutine.Resume(Coroutine.Wait.Update);
+                foreach (var f in _ticking.ToList())
+                    if (!((Object)f).destroyed) Run(f.Tick);
                 RunInvokes();
                 Run(AfterUpdate);
                 foreach (var mb in Behaviours) if (mb.started && mb.enabledState && !mb.destroyed) Messages.Send(mb, "LateUpdate");
@@ -259,6 +271,7 @@ namespace UnityEngine
             }
             _gameObjects.RemoveAll(g => g.destroyed);
             _behaviours.RemoveAll(b => b.destroyed);
+            _ticking.RemoveAll(f => ((Object)f).destroyed);
         }
 
         private static void Run(Action hook)
@@ -307,6 +320,7 @@ namespace UnityEngine
                 }
             _gameObjects.Clear();
             _behaviours.Clear();
+            _ticking.Clear();
             _destroyQueue.Clear();
             _deferred.Clear();
             _invokes.Clear();

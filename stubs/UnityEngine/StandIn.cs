@@ -24,6 +24,9 @@ namespace StandIn
         // Device settings.
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
         public static bool InternetReachable { get; set; } = true;
+
+        /// <summary>The project's layer names by index (the engine's own first); tests add theirs.</summary>
+        public static string[] LayerNames { get; private set; } = DefaultLayers();
         public static int ScreenWidth { get; set; } = 1280;
         public static int ScreenHeight { get; set; } = 800;
         public static string DeviceId { get; set; } = "standin-device-0001";
@@ -35,6 +38,14 @@ namespace StandIn
         public static string ServerUrl { get { return Environment.GetEnvironmentVariable("STANDIN_SERVER_URL"); } }
 
         public static List<string> OpenedUrls { get; } = new List<string>();
+
+        /// <summary>The device's cameras (WebCamTexture.devices): a back and a front one unless set.</summary>
+        public static List<WebCamDevice> Cameras { get; } = DefaultCameras();
+
+        private static List<WebCamDevice> DefaultCameras()
+        {
+            return new List<WebCamDevice> { new WebCamDevice("Camera 0", false), new WebCamDevice("Camera 1", true) };
+        }
         public static bool QuitRequested { get; internal set; }
 
         public static InputState InputState { get; private set; } = new InputState();
@@ -65,6 +76,8 @@ namespace StandIn
             _resources.Clear();
             _log.Clear();
             OpenedUrls.Clear();
+            Cameras.Clear();
+            Cameras.AddRange(DefaultCameras());
             QuitRequested = false;
             InputState = new InputState();
             UnityEngine.Input.Reset();
@@ -72,8 +85,20 @@ namespace StandIn
             InternetReachable = true;
             ScreenWidth = 1280;
             ScreenHeight = 800;
+            LayerNames = DefaultLayers();
             UnityEngine.Random.InitState(12345);
             DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
+        }
+
+        private static string[] DefaultLayers()
+        {
+            var layers = new string[32];
+            layers[0] = "Default";
+            layers[1] = "TransparentFX";
+            layers[2] = "Ignore Raycast";
+            layers[4] = "Water";
+            layers[5] = "UI";
+            return layers;
         }
 
         public static void RegisterScene(string name, Action build) { _scenes[name] = build; }
