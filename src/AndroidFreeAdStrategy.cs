@@ -57,7 +57,7 @@ public class AndroidFreeAdStrategy : IAdStrategy
 
     private IObservable<Unit> ShowNormeNo()
     {
-        if (NormeNo.NormeNoMain.Instance && !string.IsNullOrEmpty(NormeNo.NormeNoMain.Instance.ShowBannerIfPossible()))
+        if (NormeNo.NormeNoMain.Instance && !string.IsNullOrEmpty(NormeNo.NormeNoMain.Instance.ShowBannerIfPossible(_ad)))
         {
             // Waits for the first skip of the in-app ad; an empty show result means nothing was
             // displayed and the sequence ends immediately.

@@ -19,7 +19,7 @@ public class AndroidPaidAdStrategy : IAdStrategy
         var needShow = advertisementConditions && advertisementConditions.NeedShow(prevSceneName, nextSceneName);
         if (needShow)
         {
-            if (NormeNo.NormeNoMain.Instance && !string.IsNullOrEmpty(NormeNo.NormeNoMain.Instance.ShowBannerIfPossible()))
+            if (NormeNo.NormeNoMain.Instance && !string.IsNullOrEmpty(NormeNo.NormeNoMain.Instance.ShowBannerIfPossible(_ad)))
             {
                 // Completes on the first skip event from the ad.
                 return _ad.Skipped.First().AsUnitObservable();

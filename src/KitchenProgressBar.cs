@@ -1,4 +1,3 @@
-using Modules.General;
 using UnityEngine;
 
 public class KitchenProgressBar : MonoBehaviour

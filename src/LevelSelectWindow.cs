@@ -28,12 +28,12 @@ public class LevelSelectWindow : MonoBehaviour
 	void Awake()
 	{
 		CoreData data = CoreData.Instance;
-		// Ends holding the highest level index whose status is not NONE; stays 0 when nothing is
+		// Ends holding the highest level index whose status is not LOCKED; stays 0 when nothing is
 		// open.
 		for (int i = 0; i < levelIcons.Length; i++)
 		{
 			var status = CoreData.Instance.GetLevelStatus(miniGame, i);
-			if (status != CoreData.eLevelStatus.NONE)
+			if (status != CoreData.eLevelStatus.LOCKED)
 				lastOpenLevel = i;
 			levelIcons[i].Init(miniGame, i, status);
 		}
@@ -139,7 +139,7 @@ public class LevelSelectWindow : MonoBehaviour
 		for (int i = numWheel * 10; i < numWheel * 10 + 10; i++)
 		{
 			var status = CoreData.Instance.GetLevelStatus(miniGame, i);
-			if (status != CoreData.eLevelStatus.NONE)
+			if (status != CoreData.eLevelStatus.LOCKED)
 			{
 				lastOpenLevelInWheel = i;
 			}

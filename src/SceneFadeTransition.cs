@@ -334,7 +334,7 @@ public class SceneFadeTransition : MonoBehaviour
         foreach (var value in Enum.GetValues(typeof(CoreData.eMiniGame)))
         {
             var itemMiniGame = (CoreData.eMiniGame)value;
-            if (itemMiniGame == CoreData.eMiniGame.None) continue;
+            if (itemMiniGame == CoreData.eMiniGame.NONE) continue;
 
             if (CoreData.SceneNameForMiniGame(itemMiniGame) == mapingScene)
             {

@@ -1,5 +1,4 @@
 using Zenrivia;
-using Zenrivia.Social;
 using SmartLocalization;
 using System.Collections.Generic;
 using UnityEngine;
@@ -116,6 +115,6 @@ public class ShopWindow : MonoBehaviour
     {
         // Restore failures show the connection error when offline, otherwise the restore-failed
         // message.
-        StoreManager.Instance.ShowInfo( (Application.internetReachability == NetworkReachability.NotReachable) ? InfoWindow.eType.ERROR : InfoWindow.eType.FAILED_RESTORE_PURCHASE );
+        StoreManager.Instance.ShowInfo( (Application.internetReachability == NetworkReachability.NotReachable) ? InfoWindow.eType.ERROR : InfoWindow.eType.RESTORE_PURCHASE_FAILD );
     }
 }

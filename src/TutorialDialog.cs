@@ -260,7 +260,7 @@ public class TutorialDialog : MonoBehaviour
 		AudioManager.PauseTelvavelVoice();
 
 
-        _skipDialog.Show(fadeIn: false, saveBackPosition: true);
+        _skipDialog.Show(skipSound: false, skip: true);
     }
 
     /// <summary>

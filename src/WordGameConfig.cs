@@ -9,13 +9,15 @@ public class WordGameLevel
     public string QuestClipFile;
 
     /// <summary>
-    /// Which prompt the level gives: Simple, voice only, or with a picture.
+    /// Which prompt the level gives: Simple, voice only, or with a picture; with Fall the letters
+    /// fall into the panel one by one.
     /// </summary>
     public enum GameType
     {
         Simple,
         OnlyVoice,
-        Picture
+        Picture,
+        Fall
     }
 }
 

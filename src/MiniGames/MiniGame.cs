@@ -233,7 +233,7 @@ namespace MiniGames
         protected virtual void OnNextLevel() {}
 
         /// <summary>
-        /// Using a hint marks the level as helped, so the win records COMPLETE rather than
+        /// Using a hint marks the level as helped, so the win records COMPLETE_WITH_HELP rather than
         /// COMPLETE_WITHOUT_HELP.
         /// </summary>
         public void Apply()
@@ -348,7 +348,7 @@ namespace MiniGames
             ShowTopPanel(false);
             // The current level is stored and the next one opened; the next index is written even
             // after the last level.
-            CoreData.Instance.SetLevelStatus(ActiveMiniGame, CurrentLevel, _hintUsed ? CoreData.eLevelStatus.COMPLETE : CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP);
+            CoreData.Instance.SetLevelStatus(ActiveMiniGame, CurrentLevel, _hintUsed ? CoreData.eLevelStatus.COMPLETE_WITH_HELP : CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP);
             CoreData.Instance.SetLevelStatus(ActiveMiniGame, CurrentLevel + 1, CoreData.eLevelStatus.OPEN);
             _winDialog.Init(_hintUsed);
         }

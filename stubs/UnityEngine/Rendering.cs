@@ -40,6 +40,12 @@ namespace UnityEngine
         public Texture mainTexture { get; set; }
 
         public int renderQueue { get; set; } = 2000;
+
+        private readonly System.Collections.Generic.Dictionary<string, Texture> _textures = new System.Collections.Generic.Dictionary<string, Texture>();
+
+        public void SetTexture(string name, Texture value) { _textures[name] = value; }
+
+        public Texture GetTexture(string name) { return _textures.TryGetValue(name, out var t) ? t : null; }
     }
 
     public class Renderer : Component

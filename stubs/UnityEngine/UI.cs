@@ -101,6 +101,8 @@ namespace UnityEngine.UI
 
         public bool raycastTarget { get; set; } = true;
 
+        public virtual Material material { get; set; }
+
         public RectTransform rectTransform { get { return transform as RectTransform; } }
 
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }

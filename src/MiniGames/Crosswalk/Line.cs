@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Crosswalk;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -1,5 +1,4 @@
 using System;
-using Bambi;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Events;

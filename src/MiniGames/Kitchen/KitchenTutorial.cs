@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using Bambi;
-using Bambi.Tutorial;
 using UniRx;
 using UnityEngine;
 

@@ -4,11 +4,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CoreData;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
-using InAppBilling;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
@@ -198,7 +196,7 @@ namespace MiniGames.Maze
 		{
 			// Reaching the finish is ignored while the tutorial is active. Otherwise the character
 			// snaps onto the finish in x and z before the win sequence.
-			if (other.tag == "Finish" && !MiniGames.Tutorial.IsActive)
+			if (other.tag == "Finish" && !Tutorial.IsActive)
 			{
 				transform.Translate(other.transform.position.x - transform.position.x, 0,
 									other.transform.position.z - transform.position.z);
@@ -669,11 +667,11 @@ namespace MiniGames.Maze
 
 				DetectActivePathTrigger();
 
-				// Stepping onto a swamp or wolf cell (anything but DIRT) pushes the character back
+				// Stepping onto a swamp or wolf cell (anything but DEFAULT) pushes the character back
 				// instead of moving it. In the tutorial this check is skipped.
-				if ((_activePathTriggerType != MazePath.eNodeType.DIRT)  && !MiniGames.Tutorial.IsActive)
+				if ((_activePathTriggerType != MazePath.eNodeType.DEFAULT)  && !Tutorial.IsActive)
 				{
-					AudioManager.PlaySound(_activePathTriggerType == MazePath.eNodeType.SWAMP ? AudioManager.eSound.MAZE_MOVE_BOG : AudioManager.eSound.MAZE_MOVE_WOLVES);
+					AudioManager.PlaySound(_activePathTriggerType == MazePath.eNodeType.SWAMP ? AudioManager.eSound.MAZE_DANGER_CELL : AudioManager.eSound.MAZE_WOLF_CELL);
 					MoveBackCharacterToSafeCell();
 					return;
 				}

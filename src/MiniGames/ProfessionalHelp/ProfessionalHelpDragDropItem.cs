@@ -3,7 +3,6 @@ using UniRx;
 using UnityEngine;
 using System.Linq;
 using DG.Tweening;
-using Extensions;
 
 namespace MiniGames.ProfessionalHelp
 {

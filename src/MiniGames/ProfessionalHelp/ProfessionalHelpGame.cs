@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using DG.Tweening;
-using Extensions;
 using UnityEngine;
 
 namespace MiniGames.ProfessionalHelp

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using MiniGames.Professions.DragAndDrop;
-using Ninja.Applications.Levels;
 using UniRx;
 using UnityEngine;
 

@@ -1,7 +1,5 @@
 using System;
 using DG.Tweening;
-using MiniGames.TicTacToe;
-using RSG.Internal;
 using UniRx;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Handlers.Sounds;
 using System;
 using System.Linq;
 using UniRx;
@@ -111,7 +110,7 @@ namespace MiniGames.Words
 
 			// Other word types fill the panel at once in shuffled order; falling words get their
 			// letters from ShowLetterFall.
-			if (_word.Type != WordType.Fall)
+			if (_word.Type != WordGameLevel.GameType.Fall)
 			{
 				ShowLetterInPanelInstant(_word);
 			}
@@ -244,7 +243,7 @@ namespace MiniGames.Words
 		
 		public IObservable<Unit> ShowLetterFall(Word word)
 		{
-			if (word.Type != WordType.Fall)
+			if (word.Type != WordGameLevel.GameType.Fall)
 			{
 				return Observable.Empty<Unit>();
 			}

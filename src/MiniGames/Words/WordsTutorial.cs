@@ -1,5 +1,4 @@
 using System;
-using Handlers.Sounds;
 using UniRx;
 using UnityEngine;
 

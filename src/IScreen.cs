@@ -1,0 +1,6 @@
+/// <summary>
+/// A screen that can be shown and hidden.
+/// </summary>
+public interface IScreen
+{
+}

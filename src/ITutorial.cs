@@ -1,0 +1,6 @@
+/// <summary>
+/// A minigame's tutorial.
+/// </summary>
+public interface ITutorial
+{
+}
