@@ -108,6 +108,8 @@ namespace UnityEngine
 
         public void Apply(bool updateMipmaps) { }
 
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+
         public bool Resize(int width, int height)
         {
             Allocate(width, height);
@@ -173,6 +175,12 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
 
         public Rect rect { get; private set; }
+
+        /// <summary>Where the sprite is in its texture; the whole texture when it is not packed.</summary>
+        public Rect textureRect { get { return rect; } }
+
+        /// <summary>The sliced border (left, bottom, right, top) in pixels.</summary>
+        public Vector4 border { get; set; }
 
         public Vector2 pivot { get; private set; }
 

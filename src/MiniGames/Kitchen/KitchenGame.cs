@@ -5,6 +5,7 @@ using JetBrains.Annotations;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Random = UnityEngine.Random;
 
 namespace MiniGames.Kitchen
 {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UniRx;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace MiniGames.RightThing
 {
