@@ -75,6 +75,7 @@ namespace StandIn
             _scenes.Clear();
             _resources.Clear();
             _log.Clear();
+            FrameEnded = null;
             OpenedUrls.Clear();
             Cameras.Clear();
             Cameras.AddRange(DefaultCameras());
@@ -131,6 +132,9 @@ namespace StandIn
         /// <summary>Builds objects the way a scene holds them: Awake and OnEnable come once all is set.</summary>
         public static void Build(Action build) { Engine.Deferred(build); }
 
+        /// <summary>Raised after each frame, for a host that watches what the game does.</summary>
+        public static event Action FrameEnded;
+
         /// <summary>Runs frames of the player loop.</summary>
         public static void Step(int frames = 1)
         {
@@ -138,6 +142,7 @@ namespace StandIn
             {
                 WaitForIO();
                 Engine.Step(Engine.FrameLength);
+                FrameEnded?.Invoke();
             }
         }
 

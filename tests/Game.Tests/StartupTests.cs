@@ -1,15 +1,33 @@
 using StandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class StartupTests : GameTest
 {
     [Fact]
+    public void TheBootChainReachesTheMainMenuWithThePlayersAccount()
+    {
+        Server.Start();
+        Device.AccountName = "player@example.com";
+        Device.GrantedPermissions.Add(PermissionProvider.GetAccountsPermission);
+        Scenes.Register();
+
+        SceneManager.LoadScene(Scenes.Boot);
+        Assert.True(Host.RunUntil(() => Object.FindObjectOfType<MainMenu>() != null, 30f));
+        Host.Run(1f);
+
+        Assert.Equal(Scenes.MainMenu, SceneManager.GetActiveScene().name);
+        Assert.Equal("player@example.com", CoreData.Instance.GetPlayerData().playerId);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void UnsupportedScreenShapeBlocksPlayUntilTheScreenFits()
     {
         var blockWindow = new GameObject("Block Window");
         blockWindow.SetActive(false);
-        Spawn<IncorrectAspectRatio>("IncorrectAspectRatio", c => Set(c, "_blockWindow", blockWindow));
+        Spawn<IncorrectAspectRatio>("IncorrectAspectRatio", c => c.Set("_blockWindow", blockWindow));
         Host.Step();
         Assert.False(blockWindow.activeSelf);
 
