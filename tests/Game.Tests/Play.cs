@@ -1,0 +1,124 @@
+using System;
+using System.Linq;
+using MiniGames;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Shared builders for the tests: the program started as the example starts it, and a minigame
+/// scene as its scene file would hold it (the shared minigame UI with its dialogs wired to their
+/// tweens, the game's tutorial and the game), played from the main menu. Art is blank.
+/// </summary>
+public static class Play
+{
+    /// <summary>Starts the program and runs frames until the main menu is up.</summary>
+    public static MainMenu Boot(bool tutorialsDone = true)
+    {
+        Server.Start();
+        Device.AccountName = "player@example.com";
+        Device.GrantedPermissions.Add(PermissionProvider.GetAccountsPermission);
+        Scenes.Register();
+        SceneManager.LoadScene(Scenes.Boot);
+        if (!Host.RunUntil(() => UnityEngine.Object.FindObjectOfType<MainMenu>() != null && !SceneFadeTransition.Fading, 30f))
+            throw new TimeoutException("The main menu did not come up.");
+        if (tutorialsDone)
+            foreach (CoreData.eMiniGame game in Enum.GetValues(typeof(CoreData.eMiniGame)))
+                CoreData.Instance.TutorialComplete(game);
+        return UnityEngine.Object.FindObjectOfType<MainMenu>();
+    }
+
+    /// <summary>
+    /// Registers the minigame's scene (the shared UI, then what build makes: the game and its
+    /// tutorial) and loads it at the level given, as the level wheel does; runs frames until the
+    /// fade has ended.
+    /// </summary>
+    public static TGame MiniGame<TGame>(CoreData.eMiniGame game, int level, Action build) where TGame : MiniGame
+    {
+        string scene = CoreData.SceneNameForMiniGame(game);
+        Host.RegisterScene(scene, () =>
+        {
+            MiniGameUi();
+            build();
+        });
+        CoreData.Instance.SetNumActiveLevel(level);
+        CoreData.Instance.activeMiniGame = game;
+        SceneFadeTransition.LoadLevel(scene);
+        if (!Host.RunUntil(() => SceneManager.GetActiveScene().name == scene && !SceneFadeTransition.Fading, 30f))
+            throw new TimeoutException("The minigame did not come up.");
+        Host.Step();
+        return UnityEngine.Object.FindObjectOfType<TGame>();
+    }
+
+    public static MiniGameUI UI { get { return UnityEngine.Object.FindObjectOfType<MiniGameUI>(); } }
+
+    /// <summary>The minigame UI: win, hint, top panel, praise, speech and tutorial dialogs.</summary>
+    public static MiniGameUI MiniGameUi()
+    {
+        var root = Scenes.UiRoot("MiniGame UI");
+        var ui = root.AddComponent<MiniGameUI>();
+
+        var win = Scenes.Child(root, "Win Dialog");
+        ui.WinDialog = win.AddComponent<WinDialog>();
+        ui.WinDialog.tweenCompleteWithoutHelp = Tween(win, "Complete Without Help");
+        ui.WinDialog.tweenCompleteWithHelp = Tween(win, "Complete With Help");
+        var telvavel = Scenes.Child(win, "Telvavel").AddComponent<ITweenPosition>();
+        telvavel.to = new Vector3(0f, 10f, 0f);
+        telvavel.duration = 1f;
+        telvavel.loopType = iTween.LoopType.loop;
+        ui.WinDialog.telvavelTweenPosition = telvavel;
+        foreach (var name in new[] { "Button Play Next", "Button Restart", "Button Back" })
+            Scenes.Child(Scenes.Child(win, name), "Button").AddComponent<UIButton>();
+        win.SetActive(false);
+
+        ui.HintDialog = Hint(root, "Hint Dialog");
+
+        var panel = Scenes.Child(root, "Top Panel");
+        ui.MiniGameTopPanel = panel.AddComponent<MiniGameTopPanel>().Set("_root", Scenes.Child(panel, "Buttons"));
+
+        var praise = Scenes.Child(root, "Correct Move Dialog");
+        ui.CorrectMoveDialog = praise.AddComponent<CorrectMoveDialog>();
+        ui.CorrectMoveDialog.tweenPositions = new[] { Tween(praise, "Praise", ui.CorrectMoveDialog, "OnCompleteTweenAnimation") };
+
+        var speak = Scenes.Child(root, "Telvavel Speak Dialog");
+        ui.TelvavelSpeakDialog = speak.AddComponent<TelvavelSpeakDialog>();
+        ui.TelvavelSpeakDialog.tweenPos = Tween(speak, "Telvavel", ui.TelvavelSpeakDialog, "CompleteAnimation");
+        ui.TelvavelSpeakDialog.tweenPos.gameObject.AddComponent<UISprite>();
+        ui.TelvavelSpeakDialog.label = Scenes.Child(Scenes.Child(speak, "Bubble"), "Text").AddComponent<UILabel>();
+        ui.TelvavelSpeakDialog.skipDialog = Hint(root, "Speak Skip Dialog");
+        speak.SetActive(false);
+
+        var tutorial = Scenes.Child(root, "Tutorial Dialog");
+        tutorial.AddComponent<TutorialDialog>().Set("_skipDialog", Hint(root, "Tutorial Skip Dialog"));
+        tutorial.SetActive(false);
+        return ui;
+    }
+
+    /// <summary>A yes/no dialog whose slide-out tween, when it ends, lets the dialog close.</summary>
+    private static HintDialog Hint(GameObject root, string name)
+    {
+        var go = Scenes.Child(root, name);
+        var hint = go.AddComponent<HintDialog>();
+        hint.Set("tweensPosition", new[] { Tween(go, "Window", hint, "CompleteAnimation") })
+            .Set("tweensAlpha", new TweenAlpha[0]);
+        go.SetActive(false);
+        return hint;
+    }
+
+    /// <summary>A short slide whose end calls the named method, as the scene's tween events do.</summary>
+    private static TweenPosition Tween(GameObject parent, string name, MonoBehaviour onFinished = null, string method = null)
+    {
+        var tween = Scenes.Child(parent, name).AddComponent<TweenPosition>();
+        tween.to = new Vector3(0f, 100f, 0f);
+        tween.duration = 0.3f;
+        tween.enabled = false;
+        if (onFinished != null) tween.onFinished.Add(new EventDelegate(onFinished, method));
+        return tween;
+    }
+
+    /// <summary>Runs frames until the win dialog shows; false if it did not within the time.</summary>
+    public static bool UntilWon(float seconds = 60f)
+    {
+        return Host.RunUntil(() => UI.WinDialog.gameObject.activeSelf, seconds);
+    }
+}
