@@ -98,10 +98,9 @@ namespace MiniGames.Words
 				_radius = (Places.First().Transform.position - Places.Skip(1).First().Transform.position).magnitude / 2;
 			}
 
-			// Min throws if no active place targets this character.
+			// Any shown slot counts, whatever its letter, so a drop on a wrong slot is caught.
 			var minDistance = Places
 				.Where(x => x.gameObject.activeSelf)
-				.Where(place => place.TargetLetter == letter.Character)
 				.Select(place => (place.Transform.position - letter.Position).magnitude)
 				.Min();
 
