@@ -93,8 +93,8 @@ public class NotificationManager : InitableBehaviour
             int resultSeconds = System.Convert.ToInt32((resultTime - System.DateTime.Now).TotalSeconds);
             string resultTitle = LanguageManager.Instance.GetTextValue(currentNotification.title);
             string resultMessage = LanguageManager.Instance.GetTextValue(currentNotification.message); 
-            // Every notification is sent with id 0.
-            SendNotification(0, resultSeconds, resultTitle, resultMessage, new Color32(255, 68, 68, 255), true, false);
+            // Each notification is sent with its index as id, the ids CancelAllLocalNotifications cancels.
+            SendNotification(_localNotifications.IndexOf(currentNotification), resultSeconds, resultTitle, resultMessage, new Color32(255, 68, 68, 255), true, false);
         }
     }
 
