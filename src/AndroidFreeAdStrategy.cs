@@ -45,9 +45,9 @@ public class AndroidFreeAdStrategy : IAdStrategy
         {
             if (CoreData.Instance.BoughtAllMinigames || _countCall % 2 == 0)
             {
-                // The counter increases only when the ad sequence is subscribed, not when it is
-                // built.
-                return ShowNormeNo().DoOnSubscribe(() => _countCall++);
+                // The counter increases, and the banner shows, only when the ad sequence is
+                // subscribed, not when it is built.
+                return Observable.Defer(ShowNormeNo).DoOnSubscribe(() => _countCall++);
             }
             return ShowAppodealVideo().DoOnSubscribe(() => _countCall++);
         }
