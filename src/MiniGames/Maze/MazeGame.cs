@@ -271,7 +271,7 @@ namespace MiniGames.Maze
 			{
 				var ray = Camera.main.ScreenPointToRay(UICamera.lastEventPosition);
 				RaycastHit hit;
-				if (Physics.Raycast(ray, out hit, LayerMask.NameToLayer("Ground")))
+				if (Physics.Raycast(ray, out hit, Mathf.Infinity, 1 << LayerMask.NameToLayer("Ground")))
 				{
 					// The grab radius grows with z relative to the map depth. For example, with
 					// the defaults 5 and 3, at z = sizeY the radius is 8.
