@@ -70,7 +70,7 @@ public class LevelWeather : MonoBehaviour
     /// </summary>
     public void ShowLevelClothes(Boolean isBoy)
     {
-        var character = previewCharacter.transform.GetComponentInChildren<ChildController>();
+        var character = previewCharacter.transform.GetComponentInChildren<ChildController>(true);
         // true includes inactive children, so items hidden earlier are found and can be switched
         // back on.
         var allCharacterClothes = character.GetComponentsInChildren<ClothesItemWeatherMiniGame>(true);
