@@ -8,9 +8,8 @@ using Xunit;
 public class MemoryTests : GameTest
 {
     /// <summary>The Memory scene: card templates under one parent and a layout of renderers per level.</summary>
-    private static MemoryGame Start(int level, int templates = 4, int slots = 4)
+    internal static MemoryGame Load(int level, int templates = 4, int slots = 4)
     {
-        Play.Boot();
         return Play.MiniGame<MemoryGame>(CoreData.eMiniGame.MEMORY, level, () =>
         {
             var game = new GameObject("MemoryGame").AddComponent<MemoryGame>();
@@ -34,19 +33,73 @@ public class MemoryTests : GameTest
         });
     }
 
-    [Fact]
-    public void MatchingEveryPairWinsTheLevel()
+    /// <summary>Clicks, card by card, every pair not yet matched.</summary>
+    internal static void MatchAll(MemoryGame game)
     {
-        var game = Start(0);
-        foreach (var pair in game.Cards.GroupBy(c => c.name).ToList())
+        var opened = Get<List<GameObject>>(game, "_openedCards");
+        foreach (var pair in game.Cards.Except(opened).GroupBy(c => c.name).ToList())
             foreach (var card in pair)
             {
                 Pointer.Click(card);
                 Host.Run(0.5f);
             }
+    }
+
+    [Fact]
+    public void MatchingEveryPairWinsTheLevel()
+    {
+        Play.Boot();
+        MatchAll(Load(0));
         Assert.True(Play.UntilWon(5f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.MEMORY, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.MEMORY, 1));
+        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, Play.Saved().memoryLevelStatuses[0]);
+        Assert.Equal(CoreData.eLevelStatus.OPEN, Play.Saved().memoryLevelStatuses[1]);
         Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void AWrongPairFlipsBackAndTheThirdBringsTheHintThatOpensAPair()
+    {
+        Play.Boot();
+        var game = Load(0);
+        var opened = Get<List<GameObject>>(game, "_openedCards");
+        var first = game.Cards.First();
+        var other = game.Cards.First(c => c.name != first.name);
+        for (int mistake = 0; mistake < 3; mistake++)
+        {
+            Assert.False(Play.UI.HintDialog.gameObject.activeSelf);
+            Pointer.Click(first);
+            Host.Run(0.5f);
+            Pointer.Click(other);
+            Host.Run(0.5f);
+            Assert.True(other.GetComponent<Animation>().IsPlaying("card_wrong"));
+            Assert.Empty(opened);
+            Host.Run(1f);
+        }
+        Assert.True(Play.UI.HintDialog.gameObject.activeSelf);
+        Play.Click("Button Yes");
+        Host.Run(2f);
+        Assert.Equal(2, opened.Count);
+        Assert.Equal(opened[0].name, opened[1].name);
+    }
+
+    /// <summary>
+    /// Random.Range's upper bound is exclusive: with Count - 1 the last template was never dealt
+    /// while a level needs fewer pairs than there are templates, and the shuffle never moved the
+    /// last card (the second copy of the last template picked), which always took the last slot.
+    /// </summary>
+    [Fact]
+    public void EveryTemplateCanBeDealtAndEveryCardMoved()
+    {
+        Play.Boot();
+        var dealt = new HashSet<string>();
+        bool lastMoved = false;
+        for (int deal = 0; deal < 8; deal++)
+        {
+            var game = Load(0);
+            dealt.UnionWith(game.Cards.Select(c => c.name));
+            lastMoved |= !game.Cards.Last().name.StartsWith(game.cards[1].name);
+        }
+        Assert.Equal(4, dealt.Count);
+        Assert.True(lastMoved);
     }
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using MiniGames;
 using StandIn;
 using UnityEngine;
@@ -36,6 +39,14 @@ public static class Play
     public static TGame MiniGame<TGame>(CoreData.eMiniGame game, int level, Action build) where TGame : MiniGame
     {
         string scene = CoreData.SceneNameForMiniGame(game);
+        Host.RegisterResource("Window Win Sticker", Host.Prefab("Window Win Sticker", go =>
+        {
+            var window = go.AddComponent<WinStickerWindow>();
+            window.mTransformRotation = Scenes.Child(go, "Rotation").transform;
+            window.mTransformBack = Scenes.Child(go, "Back").transform;
+            window.spriteSticker = Scenes.Child(go, "Sticker").AddComponent<UISprite>();
+            Button(go, "Button Close", window, "CloseClick");
+        }));
         Host.RegisterScene(scene, () =>
         {
             MiniGameUi();
@@ -67,14 +78,18 @@ public static class Play
         telvavel.duration = 1f;
         telvavel.loopType = iTween.LoopType.loop;
         ui.WinDialog.telvavelTweenPosition = telvavel;
-        foreach (var name in new[] { "Button Play Next", "Button Restart", "Button Back" })
-            Scenes.Child(Scenes.Child(win, name), "Button").AddComponent<UIButton>();
+        Button(Scenes.Child(win, "Button Play Next"), "Button", ui.WinDialog, "FireNextClicked");
+        Button(Scenes.Child(win, "Button Restart"), "Button", ui.WinDialog, "FireRestartClicked");
+        Button(Scenes.Child(win, "Button Back"), "Button", ui.WinDialog, "FireBackClicked");
         win.SetActive(false);
 
         ui.HintDialog = Hint(root, "Hint Dialog");
 
         var panel = Scenes.Child(root, "Top Panel");
-        ui.MiniGameTopPanel = panel.AddComponent<MiniGameTopPanel>().Set("_root", Scenes.Child(panel, "Buttons"));
+        var buttons = Scenes.Child(panel, "Buttons");
+        ui.MiniGameTopPanel = panel.AddComponent<MiniGameTopPanel>().Set("_root", buttons);
+        Button(buttons, "Button Tutorial", ui.MiniGameTopPanel, "OnTutorialButtonClick");
+        Button(buttons, "Button Menu", ui.MiniGameTopPanel, "OnBackButtonClicked");
 
         var praise = Scenes.Child(root, "Correct Move Dialog");
         ui.CorrectMoveDialog = praise.AddComponent<CorrectMoveDialog>();
@@ -89,7 +104,7 @@ public static class Play
         speak.SetActive(false);
 
         var tutorial = Scenes.Child(root, "Tutorial Dialog");
-        tutorial.AddComponent<TutorialDialog>().Set("_skipDialog", Hint(root, "Tutorial Skip Dialog"));
+        Button(tutorial, "Tap To Skip", tutorial.AddComponent<TutorialDialog>().Set("_skipDialog", Hint(root, "Tutorial Skip Dialog")), "SkipClick");
         tutorial.SetActive(false);
         return ui;
     }
@@ -101,8 +116,33 @@ public static class Play
         var hint = go.AddComponent<HintDialog>();
         hint.Set("tweensPosition", new[] { Tween(go, "Window", hint, "CompleteAnimation") })
             .Set("tweensAlpha", new TweenAlpha[0]);
+        Button(go, "Button Yes", hint, "OnApplyedClicked");
+        Button(go, "Button No", hint, "OnDeniedClicked");
         go.SetActive(false);
         return hint;
+    }
+
+    /// <summary>An NGUI button (with its collider) whose click calls the named method, as the scene wires it.</summary>
+    private static GameObject Button(GameObject parent, string name, MonoBehaviour target, string method)
+    {
+        var go = Scenes.Child(parent, name);
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<UIButton>().onClick.Add(new EventDelegate(target, method));
+        return go;
+    }
+
+    /// <summary>Clicks the shown button of that name (or under a parent of that name) in the minigame UI.</summary>
+    public static void Click(string button)
+    {
+        Ngui.Click(UI.GetComponentsInChildren<UIButton>().First(b => b.name == button || b.transform.parent.name == button).gameObject);
+        Host.Step();
+    }
+
+    /// <summary>The player's progress as the last save wrote it to playerData.dat.</summary>
+    public static CoreData.PlayerData Saved()
+    {
+        using (var file = File.OpenRead(Application.persistentDataPath + "/playerData.dat"))
+            return ((List<CoreData.PlayerData>)new BinaryFormatter().Deserialize(file)).Last();
     }
 
     /// <summary>A short slide whose end calls the named method, as the scene's tween events do.</summary>

@@ -114,9 +114,7 @@ namespace MiniGames.Memory
             var randomCards = new List<GameObject>();
             for (int index = 0; index < numCards; index++)
             {
-                // The exclusive upper bound means the last template is only chosen when index
-                // reaches it.
-                var randomIndex = UnityEngine.Random.Range(index, cards.Count - 1);
+                var randomIndex = UnityEngine.Random.Range(index, cards.Count);
                 randomCards.Add((GameObject) Instantiate(cards[randomIndex]));
                 randomCards.Add((GameObject) Instantiate(cards[randomIndex]));
                 var tempCard = cards[randomIndex];
@@ -130,7 +128,7 @@ namespace MiniGames.Memory
         {
             for (int index = 0; index < _cardsOnDesk.Count; index++)
             {
-                var randomIndex = UnityEngine.Random.Range(index, _cardsOnDesk.Count - 1);
+                var randomIndex = UnityEngine.Random.Range(index, _cardsOnDesk.Count);
                 var tempCard = _cardsOnDesk[randomIndex];
                 _cardsOnDesk[randomIndex] = _cardsOnDesk[index];
                 _cardsOnDesk[index] = tempCard;
