@@ -161,8 +161,9 @@ namespace UnityEngine
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent == parentInternal) return;
+            // The engine refuses a parent inside the transform's own hierarchy and leaves it as it is.
             for (var t = newParent; t != null; t = t.parentInternal)
-                if (t == this) throw new InvalidOperationException("Cannot parent a transform under itself");
+                if (t == this) return;
             Vector3 worldPosition = position, worldScale = lossyScale;
             Quaternion worldRotation = rotation;
             bool wasActive = go.activeInHierarchy;

@@ -19,11 +19,11 @@ namespace MiniGames.Puzzle {
 
         public IObservable<FragmentObject[]> Move(FragmentObject[] fragments2D) {
             return Observable.Create<FragmentObject[]>(observable => {
-                int numRow = fragments2D.GetLength(0);
-                int numColumn = fragments2D.GetLength(1);
+                int numRow = fragments2D.Max(x => x.Row) + 1;
+                int numColumn = fragments2D.Max(x => x.Column) + 1;
                 
                 // The excluded piece stays in place, so only the returned pieces are animated.
-                FragmentObject[] zeroIndexFragments = ExcludeRandom(fragments2D, numRow, numColumn);
+                FragmentObject[] zeroIndexFragments = ExcludeRandom(fragments2D.ToArray(), numRow, numColumn);
                 
                 observable.OnNext(zeroIndexFragments);
                 observable.OnCompleted();

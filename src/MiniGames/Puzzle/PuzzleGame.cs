@@ -161,6 +161,7 @@ namespace MiniGames.Puzzle
 			});
 
 			_maxError = distance * _maxFragmentDropError;
+			_needToSolve = fragments.Length;
 		}
 
 		private void OnDragEnded()
