@@ -71,6 +71,7 @@ namespace MiniGames.RightThing
 				}
 			}).AddTo(_subscriptions);
 			_gameUi.Chosen.Subscribe(OnChosen).AddTo(_subscriptions);
+			_gameCardLogic.Win.Subscribe(_ => ShowWin()).AddTo(_subscriptions);
 		}
 
 		protected override void OnApplyHint()
