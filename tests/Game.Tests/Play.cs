@@ -33,8 +33,8 @@ public static class Play
 
     /// <summary>
     /// Registers the minigame's scene (the shared UI, then what build makes: the game and its
-    /// tutorial) and loads it at the level given, as the level wheel does; runs frames until the
-    /// fade has ended.
+    /// tutorial) and the Window Win Sticker prefab, and loads the scene at the level given, as the
+    /// level wheel does; runs frames until the fade has ended.
     /// </summary>
     public static TGame MiniGame<TGame>(CoreData.eMiniGame game, int level, Action build) where TGame : MiniGame
     {
