@@ -29,8 +29,8 @@ public class LevelSelectIcon : MonoBehaviour {
 		iconLock.gameObject.SetActive(levelStatus == CoreData.eLevelStatus.LOCKED);
 		iconUnlocked.gameObject.SetActive(levelStatus == CoreData.eLevelStatus.OPEN);
 		// Each status shows the icon stored for it; exactly one icon is active per status.
-		iconCompleteWithHelp.gameObject.SetActive(levelStatus == CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP);
-		iconFullComplete.gameObject.SetActive(levelStatus == CoreData.eLevelStatus.COMPLETE_WITH_HELP);
+		iconCompleteWithHelp.gameObject.SetActive(levelStatus == CoreData.eLevelStatus.COMPLETE_WITH_HELP);
+		iconFullComplete.gameObject.SetActive(levelStatus == CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP);
 
 		if(iconLock.gameObject.activeSelf)
 		{
