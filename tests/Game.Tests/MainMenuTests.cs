@@ -1,4 +1,6 @@
+#pragma warning disable SYSLIB0011 // the saves are BinaryFormatter files
 using System.Linq;
+using UniRx;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -118,6 +120,127 @@ public class MainMenuTests : GameTest
         Host.Touch(0, centre + (Vector2)(Quaternion.Euler(0f, 0f, 90f) * (start - centre)), TouchPhase.Ended);
         Host.Run(1f);
         Assert.InRange(Mathf.DeltaAngle(angle, wheel.localEulerAngles.z), 80f, 180f);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void ParentalGateShowsItsNumberInWordsAndLetsOnlyThatNumberThrough()
+    {
+        Boot();
+        Host.RegisterScene("Shop", () => { });
+        Ngui.Click(Find("Shop"));
+        Host.Step();
+        int number = GateNumber();
+        Type(number == 888 ? 777 : 888);
+        Assert.Null(Object.FindObjectOfType<ParentControlWindow>());
+        Assert.Equal("Неверное число. Попробуйте ещё раз.", Info());
+
+        Ngui.Click(Find("Shop"));
+        Host.Step();
+        number = GateNumber();
+        Type(number / 10);
+        Assert.NotNull(Object.FindObjectOfType<ParentControlWindow>());
+        Type(number % 10);
+        Assert.Null(Object.FindObjectOfType<ParentControlWindow>());
+        Assert.True(Host.RunUntil(() => SceneManager.GetActiveScene().name == "Shop", 30f));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void OptionsShowTheVersionAndPlayerAndKeepTheVolumesSet()
+    {
+        Boot();
+        DRARITEC.BuildUtils.BuildInfo.Load(); // what its static constructor did; the shared reset of statics undid it
+        Ngui.Click(Find("Options"));
+        Host.Step();
+        Assert.Equal("1.0  #1", Find("Version").GetComponent<UILabel>().text);
+        Assert.Equal("player@example.com", Find("Device Id").GetComponent<UILabel>().text);
+        Assert.Equal(AudioManager.musicVolume, Find("Music").GetComponent<UISlider>().value);
+        Find("Sfx").GetComponent<UISlider>().value = 0.25f;
+        Find("Music").GetComponent<UISlider>().value = 0.5f;
+        Assert.Equal(0.25f, AudioManager.sfxVolume);
+        Assert.Equal(0.5f, AudioManager.musicVolume);
+
+        Ngui.Click(Find("Close"));
+        Assert.Null(Object.FindObjectOfType<OptionsWindow>());
+        using (var file = System.IO.File.OpenRead(Application.persistentDataPath + "/playerData.dat"))
+        {
+            var saved = ((System.Collections.Generic.List<CoreData.PlayerData>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(file)).Single();
+            Assert.Equal(0.25f, saved.sfxVolume);
+            Assert.Equal(0.5f, saved.musicVolume);
+        }
+        Assert.Empty(Host.Errors);
+    }
+
+    /// <summary>Runs frames for the time given; whether the mascot's scale moved meanwhile.</summary>
+    private static bool Bounces(float seconds)
+    {
+        var mascot = Find("Zenrivia").transform;
+        bool moved = false;
+        for (float end = Time.unscaledTime + seconds; Time.unscaledTime < end; Host.Step())
+            moved |= mascot.localScale != Vector3.one;
+        return moved;
+    }
+
+    [Fact]
+    public void MascotBouncesAfterTheFirstLaunchAndWhenThePlayerIsIdle()
+    {
+        Boot();
+        Assert.False(Bounces(3.5f));
+        Assert.True(Bounces(2f));
+        Host.Click();
+        Assert.False(Bounces(40f));
+        Assert.True(Bounces(10f));
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void MascotBouncesBackFromTheShopAndAfterEverySecondMinigame()
+    {
+        Boot();
+        Host.RegisterScene("Shop", () => { });
+        Host.RegisterScene("Memory", () => { });
+        foreach (var (scene, bounce) in new[] { ("Memory", false), ("Memory", true), ("Shop", true) })
+        {
+            Load<Transform>(scene);
+            Load<MainMenu>(Scenes.MainMenu);
+            Assert.Equal(bounce, Bounces(5.5f));
+        }
+    }
+
+    [Fact]
+    public void SceneFadeCoversInTheGamesColourCountsExitsAndIgnoresLoadsWhileFading()
+    {
+        Boot();
+        Host.RegisterScene("Shop", () => { });
+        Host.RegisterScene("Memory", () => { });
+        var fade = (SceneFadeTransition)typeof(SceneFadeTransition).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        var panel = Get<UITexture>(fade, "_panel");
+        Get<System.Collections.Generic.List<SceneFadeTransition.ColorMinigameData>>(fade, "colors")
+            .Add(new SceneFadeTransition.ColorMinigameData { color = Color.red, minigame = Game.MEMORY });
+
+        SceneFadeTransition.LoadLevel("Memory");
+        SceneFadeTransition.LoadLevel("Shop");
+        Assert.True(SceneFadeTransition.Fading);
+        Assert.True(Host.RunUntil(() => panel.color == Color.red, 1f));
+        Assert.True(Host.RunUntil(() => !SceneFadeTransition.Fading, 30f));
+        Assert.Equal("Memory", SceneManager.GetActiveScene().name);
+
+        SceneFadeTransition.LoadLevel(Scenes.MainMenu);
+        Assert.True(Host.RunUntil(() => panel.color == Color.red, 1f));
+        Assert.True(Host.RunUntil(() => !SceneFadeTransition.Fading, 30f));
+        Load<Transform>("Shop");
+        Load<MainMenu>(Scenes.MainMenu);
+        var counter = SceneLoaderCounter.Instance;
+        Assert.Equal((1, 1, true), (counter.MiniGameExits, counter.ShopVisited, counter.PreviousSceneIsShop));
+
+        SceneFadeTransition.FadeIn().Subscribe();
+        Host.Run(0.5f);
+        Assert.Equal((true, 1f), (SceneFadeTransition.Fading, panel.color.a));
+        SceneFadeTransition.FadeOut().Subscribe();
+        Host.Run(0.5f);
+        Assert.Equal((false, 0f), (SceneFadeTransition.Fading, panel.color.a));
+        Assert.False(fade.gameObject.activeSelf);
         Assert.Empty(Host.Errors);
     }
 }

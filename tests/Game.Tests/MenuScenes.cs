@@ -17,6 +17,9 @@ public static class MenuScenes
     /// <summary>Starts the program, sets the progress, then loads the full main menu.</summary>
     public static MainMenu Boot(Action progress = null)
     {
+        // No cross-promo banner in the feed: the ad asked for on the way into the shop is then the
+        // video or nothing (a cached banner hangs that transition, see the report on NguiAd).
+        Server.SetBanners("4");
         Play.Boot();
         RegisterWindows();
         Host.RegisterScene(Scenes.MainMenu, () => Menu());
@@ -29,7 +32,7 @@ public static class MenuScenes
     {
         SceneFadeTransition.LoadLevel(scene);
         if (!Host.RunUntil(() => SceneManager.GetActiveScene().name == scene && !SceneFadeTransition.Fading, 30f))
-            throw new TimeoutException(scene + " did not come up.");
+            throw new TimeoutException(scene + " did not come up: " + string.Join("\n", Host.Log.Skip(Host.Log.Count - 15)));
         Host.Run(0.5f);
         return Object.FindObjectOfType<T>();
     }
@@ -158,15 +161,14 @@ public static class MenuScenes
         return number;
     }
 
-    /// <summary>Types the number on the gate's keyboard with the digit keys, a frame per key.</summary>
+    /// <summary>Types the number on the gate's keyboard with the digit keys, two frames per key.</summary>
     public static void Type(int number)
     {
         foreach (char c in number.ToString())
         {
             Host.Tap(KeyCode.Alpha0 + (c - '0'));
-            Host.Step();
+            Host.Step(2);
         }
-        Host.Step();
     }
 
     /// <summary>The text of the info window on show, or null.</summary>
