@@ -31,6 +31,12 @@ public static class MenuScenes
     public static T Load<T>(string scene) where T : Component
     {
         SceneFadeTransition.LoadLevel(scene);
+        return Until<T>(scene);
+    }
+
+    /// <summary>Runs frames until the scene is up and the fade is over.</summary>
+    public static T Until<T>(string scene) where T : Component
+    {
         if (!Host.RunUntil(() => SceneManager.GetActiveScene().name == scene && !SceneFadeTransition.Fading, 30f))
             throw new TimeoutException(scene + " did not come up: " + string.Join("\n", Host.Log.Skip(Host.Log.Count - 15)));
         Host.Run(0.5f);
@@ -104,6 +110,163 @@ public static class MenuScenes
         return menu;
     }
 
+    /// <summary>A button whose click calls the method of a script of type T on it.</summary>
+    public static T Button<T>(GameObject parent, string name, string method) where T : MonoBehaviour
+    {
+        var go = Button(parent, name);
+        var script = go.AddComponent<T>();
+        go.GetComponent<UIButton>().onClick.Add(new EventDelegate(script, method));
+        return script;
+    }
+
+    /// <summary>The "Shop" scene: a price button per product, restore, back, support and review.</summary>
+    public static void Shop()
+    {
+        var root = Scenes.UiRoot();
+        var shop = root.AddComponent<ShopWindow>();
+        shop.scrollButtons = Enum.GetValues(typeof(StoreManager.ePurchase)).Cast<StoreManager.ePurchase>().Select(p =>
+        {
+            var button = Button(root, p.ToString()).AddComponent<ShopButtonPurchase>();
+            button.purchase = p;
+            button.label = Label(button.gameObject, "Price");
+            return button;
+        }).ToList();
+        Button(root, "Restore", shop, "RestorePurchasesClick");
+        Button(root, "Back", shop, "BackClick");
+        Button<SupportButton>(root, "Support", "SupportClick");
+        Button<LeaveFeedBackButton>(root, "Review", "LeaveReviewClick");
+    }
+
+    /// <summary>Boots, then opens the background carousel from the menu's creative button.</summary>
+    public static CarouselBackgrondsScroll Carousel(Action progress = null)
+    {
+        Boot(progress);
+        Host.RegisterScene("CreativeBackSelect", BackSelect);
+        Host.RegisterScene("CreativeLocation", Location);
+        Ngui.Click(Find("Creative"));
+        return Until<CarouselBackgrondsScroll>("CreativeBackSelect");
+    }
+
+    /// <summary>Plays the background centred in the carousel.</summary>
+    public static CreativeLocation PlayLocation()
+    {
+        Ngui.Click(Find("Play"));
+        return Until<CreativeLocation>("CreativeLocation");
+    }
+
+    /// <summary>The NGUI root whose camera is the scene's main camera.</summary>
+    private static GameObject MainCameraRoot()
+    {
+        var root = Scenes.UiRoot();
+        root.transform.Find("Camera").gameObject.tag = "MainCamera";
+        return root;
+    }
+
+    /// <summary>The "CreativeBackSelect" scene: a carousel of seven backgrounds (the last three only
+    /// with the backgrounds pack) and the photo element, play and back, the camera with its shutter
+    /// and the photo dialog.</summary>
+    public static void BackSelect()
+    {
+        var root = MainCameraRoot();
+        var carousel = root.AddComponent<CarouselBackgrondsScroll>();
+        var view = Scenes.Child(root, "Scroll View");
+        view.AddComponent<UIPanel>();
+        var grid = Scenes.Child(view, "Grid").AddComponent<UIGrid>();
+        grid.cellWidth = 400f;
+        grid.hideInactive = true;
+        grid.gameObject.AddComponent<UICenterOnChild>();
+        var elements = Enumerable.Range(0, 8).Select(i =>
+        {
+            var go = Scenes.Child(grid.gameObject, i < 7 ? "Background " + i : "Photo 1");
+            go.AddComponent<UIPanel>().baseClipRegion = new Vector4(0f, 0f, 400f, 300f);
+            go.AddComponent<BoxCollider2D>().size = new Vector2(400f, 300f);
+            go.AddComponent<UIDragScrollView>();
+            return go.AddComponent<BackScrollElement>().Set("_uiTexture", go.AddComponent<UITexture>());
+        }).ToList();
+        elements[7].gameObject.SetActive(false);
+
+        var preview = Scenes.Child(root, "Camera Preview");
+        var camera = Scenes.Child(root, "Photo Manager").AddComponent<PhotoManagerWebCamera>()
+            .Set("_webCamera", preview)
+            .Set("_webCameraTexture", preview.AddComponent<UITexture>())
+            .Set("_changeCameraTexture", Scenes.Child(preview, "Switch").AddComponent<UITexture>());
+        Button(preview, "Shutter", camera, "TurnOffCamera");
+        preview.SetActive(false);
+        var dialog = Scenes.Child(root, "Photo Dialog").AddComponent<PhotoDialog>();
+        dialog.uiTexture = Scenes.Child(dialog.gameObject, "Photo").AddComponent<UITexture>();
+        dialog.uiTexture.width = 640;
+        dialog.uiTexture.height = 400;
+        Button(dialog.gameObject, "OK", dialog, "OnOK");
+        dialog.gameObject.SetActive(false);
+
+        carousel.Set("_scrollView", view.AddComponent<UIScrollView>())
+            .Set("_scrollElements", elements.Take(7).ToList())
+            .Set("_grid", grid)
+            .Set("_btnPhoto", Button(root, "Take Photo", carousel, "TakePhoto"))
+            .Set("_photoManager", camera.gameObject.AddComponent<PhotoManager>())
+            .Set("_photoScrollElement", elements[7])
+            .Set("_photoDialog", dialog)
+            .Set("_hideIfNotBought", elements.Skip(4).Take(3).ToList());
+        Button(root, "Play", carousel, "PlayClick");
+        Button(root, "Back", carousel, "Back");
+    }
+
+    /// <summary>The "CreativeLocation" scene: the background, the sticker strip along the bottom
+    /// (ten free stickers, then one for Memory and one for Wagons, each locked until ten levels are
+    /// won, and one for Puzzle, until two are), the buy-all button, the screenshot button and dialog, the drag root and the loader blocker.</summary>
+    public static void Location()
+    {
+        var root = MainCameraRoot();
+        new GameObject("Loader Blocker").AddComponent<LoaderBlocker>();
+        Scenes.Child(root, "Surface").AddComponent<UIDragDropRoot>();
+        var location = root.AddComponent<CreativeLocation>();
+        location.background = Scenes.Child(root, "Background").AddComponent<UITexture>();
+        location.scrollGO = Scenes.Child(root, "Strip");
+        location.scrollGO.transform.localPosition = new Vector3(-1500f, -1500f, 0f);
+        var view = Scenes.Child(location.scrollGO, "Scroll View");
+        view.AddComponent<UIPanel>();
+        var scroll = view.AddComponent<UIScrollView>();
+        var content = Scenes.Child(view, "Content");
+        location.scrollableContentSprite = content.AddComponent<UISprite>();
+        content.AddComponent<BoxCollider2D>();
+        var border = Scenes.Child(location.scrollGO, "Top Border").AddComponent<UISprite>();
+        border.transform.localPosition = new Vector3(0f, 100f, 0f);
+
+        var sticker = Button(content, "Sticker");
+        sticker.AddComponent<UIDragScrollView>().scrollView = scroll;
+        var item = sticker.AddComponent<StickerDragDropItem>();
+        item.sprite = sticker.AddComponent<UISprite>();
+        item.creativeLocation = location;
+        item.scrollTopBorder = border;
+        item.restriction = UIDragDropItem.Restriction.Vertical;
+        location.scrollSticker = item;
+        location.btnBuyAllStickers = Button(content, "Buy All Stickers", location, "BuyAllStickers").AddComponent<UISprite>();
+        location.stickersData = new List<CreativeLocation.StickerData>
+        {
+            new CreativeLocation.StickerData { miniGame = CoreData.eMiniGame.MEMORY, maxLevel = 10 },
+            new CreativeLocation.StickerData { miniGame = CoreData.eMiniGame.WAGONS, maxLevel = 10 },
+            new CreativeLocation.StickerData { miniGame = CoreData.eMiniGame.PUZZLE, maxLevel = 2 }
+        };
+
+        var shot = Scenes.Child(root, "Screenshot Dialog");
+        location.screenshotDialog = shot.AddComponent<ScreenshotDialog>();
+        location.screenshotDialog.uiTexture = Scenes.Child(shot, "Screenshot").AddComponent<UITexture>();
+        Button(shot, "Save", location.screenshotDialog, "OnOK");
+        shot.SetActive(false);
+        Button(root, "Screenshot", location, "TakeScreenShot");
+        Button(root, "Back", location, "BackToMenu");
+    }
+
+    /// <summary>Passes the parental gate on show, as a parent would, and runs a moment.</summary>
+    public static void PassGate(float seconds = 2f)
+    {
+        Host.Step();
+        Type(GateNumber());
+        Host.Run(seconds);
+    }
+
+    public static string Text(string key) { return SmartLocalization.LanguageManager.Instance.GetTextValue(key); }
+
     /// <summary>The window prefabs the game loads by name.</summary>
     public static void RegisterWindows()
     {
@@ -157,7 +320,7 @@ public static class MenuScenes
         string[] places = { "First", "Second", "Third" };
         for (int i = 0; i < 3; i++)
             number = number * 10 + Enumerable.Range(i == 1 ? 2 : 1, i == 1 ? 7 : 8).Single(d =>
-                SmartLocalization.LanguageManager.Instance.GetTextValue("UI.ParentalGate." + places[i] + "Digit." + d) == gate.digitLabels[i].text);
+                Text("UI.ParentalGate." + places[i] + "Digit." + d) == gate.digitLabels[i].text);
         return number;
     }
 
@@ -171,10 +334,11 @@ public static class MenuScenes
         }
     }
 
-    /// <summary>The text of the info window on show, or null.</summary>
+    /// <summary>The text of the info window on top, or null.</summary>
     public static string Info()
     {
-        var info = Object.FindObjectsOfType<InfoWindow>().FirstOrDefault(i => i.gameObject.activeInHierarchy);
+        var window = WindowManager.Instance.activeWindow;
+        var info = window != null ? window.GetComponent<InfoWindow>() : null;
         return info != null ? info.labelMessage.text : null;
     }
 }
