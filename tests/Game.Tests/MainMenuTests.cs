@@ -32,9 +32,7 @@ public class MainMenuTests : GameTest
         Assert.Equal(Color.white, Pack(Game.MEMORY).GetComponent<UISprite>().color);
         Assert.Equal(Color.gray, Pack(Game.WAGONS).GetComponent<UISprite>().color);
 
-        Ngui.Click(Pack(Game.MEMORY).gameObject);
-        Host.Run(1f);
-        var select = Object.FindObjectOfType<LevelSelectWindow>();
+        var select = OpenMemory();
         Assert.Same(select.gameObject, WindowManager.Instance.activeWindow);
         Assert.False(packList.activeSelf);
 

@@ -18,7 +18,9 @@ public static class MenuScenes
     public static MainMenu Boot(Action progress = null)
     {
         // No cross-promo banner in the feed: the ad asked for on the way into the shop is then the
-        // video or nothing (a cached banner hangs that transition, see the report on NguiAd).
+        // video or nothing. (With a banner cached, that transition hangs: the boot scene of
+        // example/Scenes.cs keeps the NguiAd under the fade object, inactive between fades, so
+        // NormeNo finds no banner view.)
         Server.SetBanners("4");
         Play.Boot();
         RegisterWindows();
