@@ -148,7 +148,6 @@ public class MainMenuTests : GameTest
     public void OptionsShowTheVersionAndPlayerAndKeepTheVolumesSet()
     {
         Boot();
-        DRARITEC.BuildUtils.BuildInfo.Load(); // what its static constructor did; the shared reset of statics undid it
         Ngui.Click(Find("Options"));
         Host.Step();
         Assert.Equal("1.0  #1", Find("Version").GetComponent<UILabel>().text);
