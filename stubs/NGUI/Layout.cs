@@ -6,32 +6,15 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class UIGrid : MonoBehaviour
+/// <summary>What grids and tables share: the children they lay out, and a layout asked for the next frame.</summary>
+public abstract class UIWidgetContainer : MonoBehaviour
 {
-    public enum Arrangement
-    {
-        Horizontal,
-        Vertical
-    }
-
-    public Arrangement arrangement = Arrangement.Horizontal;
-
-    /// <summary>Cells per line before the next line starts; 0 puts every child on one line.</summary>
-    public int maxPerLine;
-
-    public float cellWidth = 200f;
-
-    public float cellHeight = 200f;
-
-    /// <summary>Children move to their cells with a SpringPosition instead of jumping.</summary>
-    public bool animateSmoothly;
-
     /// <summary>Inactive children keep no cell.</summary>
     public bool hideInactive;
 
     [System.NonSerialized] protected bool mReposition;
 
-    /// <summary>Lays the children out in the next frame's Update.</summary>
+    /// <summary>Lays the children out in the next frame.</summary>
     public bool repositionNow
     {
         set
@@ -52,6 +35,28 @@ public class UIGrid : MonoBehaviour
         }
         return list;
     }
+}
+
+public class UIGrid : UIWidgetContainer
+{
+    public enum Arrangement
+    {
+        Horizontal,
+        Vertical
+    }
+
+    public Arrangement arrangement = Arrangement.Horizontal;
+
+    /// <summary>Cells per line before the next line starts; 0 puts every child on one line.</summary>
+    public int maxPerLine;
+
+    public float cellWidth = 200f;
+
+    public float cellHeight = 200f;
+
+    /// <summary>Children move to their cells with a SpringPosition instead of jumping.</summary>
+    public bool animateSmoothly;
+
 
     private void Start()
     {
@@ -100,16 +105,19 @@ public class UIGrid : MonoBehaviour
     }
 }
 
-public class UITable : MonoBehaviour
+public class UITable : UIWidgetContainer
 {
     public delegate void OnReposition();
+
+    public UITable()
+    {
+        hideInactive = true;
+    }
 
     /// <summary>Cells per row before the next row starts; 0 puts every child in one row.</summary>
     public int columns;
 
     public Vector2 padding = Vector2.zero;
-
-    public bool hideInactive = true;
 
     public bool keepWithinPanel;
 
@@ -117,29 +125,6 @@ public class UITable : MonoBehaviour
 
     [System.NonSerialized] protected UIPanel mPanel;
     [System.NonSerialized] protected bool mInitDone;
-    [System.NonSerialized] protected bool mReposition;
-
-    /// <summary>Lays the children out at the end of the next frame (LateUpdate).</summary>
-    public bool repositionNow
-    {
-        set
-        {
-            if (!value) return;
-            mReposition = true;
-            enabled = true;
-        }
-    }
-
-    public List<Transform> GetChildList()
-    {
-        var list = new List<Transform>();
-        for (int i = 0; i < transform.childCount; i++)
-        {
-            var t = transform.GetChild(i);
-            if (!hideInactive || t.gameObject.activeInHierarchy) list.Add(t);
-        }
-        return list;
-    }
 
     protected virtual void Init()
     {

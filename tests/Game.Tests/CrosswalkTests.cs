@@ -146,9 +146,7 @@ public class CrosswalkTests : GameTest
         Tap(crosswalk.CarSemaphore, 0f);
 
         Assert.True(Play.UntilWon(5f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.Crosswalk, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.Crosswalk, 1));
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.Crosswalk);
     }
 
     [Fact]

@@ -149,9 +149,7 @@ public class KitchenTests : GameTest
         Assert.True(Play.UntilWon(5f));
         Assert.Equal(2, Filled(game, "_eatableProgressBar"));
         Assert.Equal(1, Filled(game, "_noEatableProgressBar"));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.KITCHEN, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.KITCHEN, 1));
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.KITCHEN);
     }
 
     [Fact]

@@ -109,9 +109,7 @@ public class MazeTests : GameTest
         Hold(0, 6);
         Release();
         Assert.True(Play.UntilWon(10f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.MAZE, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.MAZE, 1));
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.MAZE);
     }
 
     [Fact]

@@ -82,9 +82,7 @@ public class ObjectSearchTests : GameTest
             Host.Run(1f);
         }
         Assert.True(Play.UntilWon(5f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.OBJECT_SEARCH, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.OBJECT_SEARCH, 1));
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.OBJECT_SEARCH);
     }
 
     [Fact]

@@ -161,4 +161,12 @@ public static class Play
     {
         return Host.RunUntil(() => UI.WinDialog.gameObject.activeSelf, seconds);
     }
+
+    /// <summary>What a won level leaves: the level complete (without help unless said), the next one open, nothing failed.</summary>
+    public static void AssertWon(CoreData.eMiniGame game, int level = 0, CoreData.eLevelStatus status = CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP)
+    {
+        Xunit.Assert.Equal(status, CoreData.Instance.GetLevelStatus(game, level));
+        Xunit.Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(game, level + 1));
+        Xunit.Assert.Empty(Host.Errors);
+    }
 }

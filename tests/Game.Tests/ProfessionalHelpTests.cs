@@ -112,9 +112,7 @@ public class ProfessionalHelpTests : GameTest
         }
         Assert.True(Play.UntilWon(10f));
         Assert.True(game.Level.filledItems.All(f => f.gameObject.activeInHierarchy));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.PROFESSIONAL_HELP, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.PROFESSIONAL_HELP, 1));
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.PROFESSIONAL_HELP);
     }
 
     [Fact]

@@ -99,9 +99,7 @@ public class ProfessionsTests : GameTest
             Assert.Equal(tool, owner.itemIcons[0].spriteName);
         }
         Assert.True(Play.UntilWon(5f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.PROFESSIONS, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.PROFESSIONS, 1));
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.PROFESSIONS);
     }
 
     [Fact]

@@ -113,9 +113,7 @@ public class WagonsTests : GameTest
             Host.Run(1f);
         }
         Assert.True(Play.UntilWon(10f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.WAGONS, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.WAGONS, 1));
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.WAGONS);
     }
 
     [Fact]

@@ -149,9 +149,7 @@ public class WeatherTests : GameTest
         PutOn(Hat, Jacket, Boots);
         Ngui.Click(_street);
         Assert.True(Play.UntilWon(10f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.WEATHER, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.WEATHER, 1));
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.WEATHER);
     }
 
     [Fact]

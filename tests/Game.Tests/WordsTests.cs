@@ -116,9 +116,7 @@ public class WordsTests : GameTest
             Assert.True(letter.transform.IsChildOf(Slot(letter.Character).transform));
         }
         Assert.True(Play.UntilWon(10f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.Words, 0));
-        Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.Words, 1));
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.Words);
     }
 
     [Fact]
