@@ -165,6 +165,9 @@ namespace StandIn
             return true;
         }
 
+        /// <summary>The triggers an Animator was given, in order (its controller is art, not shipped).</summary>
+        public static IReadOnlyList<string> Triggers(Animator animator) { return animator.Triggers; }
+
         /// <summary>Sends OnApplicationPause to the running scripts, as the device does.</summary>
         public static void Pause(bool paused) { Engine.Broadcast("OnApplicationPause", paused); }
 

@@ -79,7 +79,7 @@ public class RightThingTests : GameTest
         Assert.True(Play.UI.HintDialog.gameObject.activeSelf);
         Play.Click("Button Yes");
         Host.Run(1f);
-        var last = Cards.Select(c => Get<List<string>>(c.GetComponent<Animator>(), "_triggers").Last()).ToArray();
+        var last = Cards.Select(c => Host.Triggers(c.GetComponent<Animator>()).Last()).ToArray();
         Assert.Equal(new[] { "Default", "Correct", "Default" }, last);
     }
 }
