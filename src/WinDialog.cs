@@ -61,9 +61,9 @@ public class WinDialog : MonoBehaviour, IWinDialog
 		activeTween.ResetToBeginning();
 		activeTween.PlayForward();
 
-        // The sticker check runs before the statistic, which records whether a sticker was won.
-        bool won = CheckAndShowWinStickerWindow();
-        GVStatistics.Instance.CompleteGameEvent(CoreData.Instance.activeMiniGame.ToString(), CoreData.Instance.nActiveLevel, won);
+        // The sticker check runs before the statistic, which records whether a hint was used.
+        CheckAndShowWinStickerWindow();
+        GVStatistics.Instance.CompleteGameEvent(CoreData.Instance.activeMiniGame.ToString(), CoreData.Instance.nActiveLevel, completeWithHelp);
     }
     
     /// <summary>

@@ -79,6 +79,12 @@ public class MiniGameFrameTests : GameTest
         Assert.True(Play.UntilWon(5f));
         Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITH_HELP, Play.Saved().memoryLevelStatuses[9]);
         Assert.False(CoreData.Instance.IsStickerWon(3));
+
+        // The statistics, sent every 35 s, report the win as helped.
+        Newtonsoft.Json.Linq.JToken complete = null;
+        Assert.True(Host.RunUntil(() => (complete = Server.StatisticsBatches.SelectMany(b => b["entries"])
+            .FirstOrDefault(e => (string)e["type"] == "COMPLETE_GAME")) != null, 40f));
+        Assert.Equal(1, (int)complete["data"]["useHint"]);
     }
 
     [Fact]
