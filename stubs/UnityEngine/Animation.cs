@@ -65,15 +65,7 @@ namespace UnityEngine
 
         public AnimationClip clip;
 
-        public bool playAutomatically = true;
-
         public WrapMode wrapMode { get; set; }
-
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            clip.name = newName;
-            _states[newName] = new AnimationState(clip);
-        }
 
         /// <summary>The state of a clip; a clip the object would hold but nobody gave is blank and lasts one second.</summary>
         public AnimationState this[string name]
@@ -159,8 +151,6 @@ namespace UnityEngine
         internal IReadOnlyList<string> Triggers { get { return _triggers; } }
 
         public void SetTrigger(string name) { _triggers.Add(name); }
-
-        public void ResetTrigger(string name) { _triggers.Remove(name); }
 
         public void Play(string stateName) { _triggers.Add(stateName); }
     }

@@ -27,13 +27,6 @@ namespace UnityEngine
         ReachableViaLocalAreaNetwork
     }
 
-    public enum SystemLanguage
-    {
-        English = 10,
-        Russian = 30,
-        Unknown = 42
-    }
-
     public static class Application
     {
         public static RuntimePlatform platform { get { return StandIn.Host.Platform; } }
@@ -41,8 +34,6 @@ namespace UnityEngine
         public static bool isEditor { get { return false; } }
 
         public static bool isPlaying { get { return true; } }
-
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 
         public static string identifier { get { return StandIn.Host.BundleIdentifier; } }
 
@@ -53,13 +44,7 @@ namespace UnityEngine
 
         public static string version { get { return StandIn.Host.Version; } }
 
-        public static string unityVersion { get { return "5.6.0f3"; } }
-
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.Russian; } }
-
         public static int targetFrameRate { get; set; } = -1;
-
-        public static bool runInBackground { get; set; }
 
         public static NetworkReachability internetReachability
         {
@@ -69,10 +54,6 @@ namespace UnityEngine
         public static string persistentDataPath { get { return Folder("persistent"); } }
 
         public static string temporaryCachePath { get { return Folder("cache"); } }
-
-        public static string dataPath { get { return Folder("data"); } }
-
-        public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 
         private static string Folder(string name)
         {
@@ -109,11 +90,8 @@ namespace UnityEngine
 
         public static int height { get { return StandIn.Host.ScreenHeight; } }
 
-        public static float dpi { get { return 320f; } }
-
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 
-        public static int sleepTimeout { get; set; }
     }
 
     public static class SystemInfo
@@ -122,6 +100,5 @@ namespace UnityEngine
 
         public static string operatingSystem { get { return "Android OS 7.0 / API-24"; } }
 
-        public static string deviceModel { get { return "StandIn Phone"; } }
     }
 }

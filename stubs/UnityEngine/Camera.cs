@@ -5,14 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
-    }
-
     public class Camera : Behaviour
     {
         public static Camera main
@@ -24,11 +16,6 @@ namespace UnityEngine
             }
         }
 
-        public static Camera[] allCameras
-        {
-            get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); }
-        }
-
         public bool orthographic { get; set; }
 
         public float orthographicSize { get; set; } = 5f;
@@ -37,15 +24,9 @@ namespace UnityEngine
 
         public float nearClipPlane { get; set; } = 0.3f;
 
-        public float farClipPlane { get; set; } = 1000f;
-
         public float depth { get; set; }
 
         public int cullingMask { get; set; } = -1;
-
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
-
-        public Color backgroundColor { get; set; }
 
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
@@ -62,8 +43,6 @@ namespace UnityEngine
             get { return _aspect > 0f ? _aspect : pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; }
             set { _aspect = value; }
         }
-
-        public void ResetAspect() { _aspect = -1f; }
 
         /// <summary>Nothing is drawn.</summary>
         public void Render() { }
@@ -116,6 +95,5 @@ namespace UnityEngine
             return new Ray(near, near - transform.position);
         }
 
-        public Ray ViewportPointToRay(Vector3 position) { return ScreenPointToRay(ViewportToScreenPoint(position)); }
     }
 }

@@ -66,10 +66,6 @@ namespace UnityEngine
 
         public float progress { get { return done ? 1f : 0f; } }
 
-        public bool allowSceneActivation { get; set; } = true;
-
-        public int priority { get; set; }
-
         public event Action<AsyncOperation> completed;
 
         internal void Complete()

@@ -35,7 +35,6 @@ namespace UnityEngine
         internal static float DeltaTime;
         internal static float UnscaledTime;
         internal static float UnscaledDeltaTime;
-        internal static float FixedTime;
         internal static int FrameCount;
 
         /// <summary>Stand-ins that run on the frame loop (UniRx, tweens, physics) hook in here.</summary>
@@ -229,7 +228,6 @@ namespace UnityEngine
 
                 if (DeltaTime > 0f)
                 {
-                    FixedTime = Time;
                     foreach (var mb in Behaviours) if (mb.isActiveAndEnabled && mb.awoken) Messages.Send(mb, "FixedUpdate");
                     Run(Physics);
                     Coroutine.Resume(Coroutine.Wait.FixedUpdate);
@@ -327,7 +325,7 @@ namespace UnityEngine
             _deferDepth = 0;
             BuildingAssets = false;
             Coroutine.Clear();
-            Time = DeltaTime = UnscaledTime = UnscaledDeltaTime = FixedTime = 0f;
+            Time = DeltaTime = UnscaledTime = UnscaledDeltaTime = 0f;
             FrameCount = 0;
             TimeScale = 1f;
             Resetting?.Invoke();

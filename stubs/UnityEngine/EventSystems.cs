@@ -93,19 +93,12 @@ namespace UnityEngine.EventSystems
 
         public GameObject pointerPress { get; set; }
 
-        public GameObject pointerEnter { get; set; }
-
         public InputButton button { get; set; }
-
-        public int clickCount { get; set; } = 1;
-
-        public int pointerId { get; set; }
 
         public bool dragging { get; set; }
 
         public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; } }
 
-        public Camera enterEventCamera { get { return pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null; } }
     }
 
     public struct RaycastResult

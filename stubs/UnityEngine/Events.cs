@@ -18,8 +18,6 @@ namespace UnityEngine.Events
 
         public void RemoveListener(UnityAction call) { _listeners.Remove(call); }
 
-        public void RemoveAllListeners() { _listeners.Clear(); }
-
         public void Invoke()
         {
             foreach (var listener in _listeners.ToArray()) listener();

@@ -65,7 +65,6 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> _held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> _down = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> _up = new HashSet<KeyCode>();
         private static readonly bool[] _buttons = new bool[3];
         private static readonly bool[] _buttonsDown = new bool[3];
         private static readonly bool[] _buttonsUp = new bool[3];
@@ -79,21 +78,13 @@ namespace UnityEngine
 
         public static int touchCount { get { return _touches.Length; } }
 
-        public static Touch GetTouch(int index) { return _touches[index]; }
-
         public static bool GetMouseButton(int button) { return _buttons[button]; }
 
         public static bool GetMouseButtonDown(int button) { return _buttonsDown[button]; }
 
         public static bool GetMouseButtonUp(int button) { return _buttonsUp[button]; }
 
-        public static bool GetKey(KeyCode key) { return _held.Contains(key); }
-
         public static bool GetKeyDown(KeyCode key) { return _down.Contains(key); }
-
-        public static bool GetKeyUp(KeyCode key) { return _up.Contains(key); }
-
-        public static bool anyKeyDown { get { return _down.Count > 0 || _buttonsDown.Any(b => b); } }
 
         /// <summary>Takes the host's input state for the frame that begins.</summary>
         internal static void BeginFrame()
@@ -113,8 +104,6 @@ namespace UnityEngine
             state.Taps.Clear();
             _down.Clear();
             _down.UnionWith(now_.Where(k => !_held.Contains(k)));
-            _up.Clear();
-            _up.UnionWith(_held.Where(k => !now_.Contains(k)));
             _held.Clear();
             _held.UnionWith(now_);
             _touches = state.Touches.ToArray();
@@ -132,7 +121,6 @@ namespace UnityEngine
         {
             _held.Clear();
             _down.Clear();
-            _up.Clear();
             for (int i = 0; i < _buttons.Length; i++) _buttons[i] = _buttonsDown[i] = _buttonsUp[i] = false;
             _touches = new Touch[0];
             mousePosition = Vector3.zero;

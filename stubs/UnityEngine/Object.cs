@@ -339,8 +339,6 @@ namespace UnityEngine
         [NonSerialized] internal bool enabledState;
         [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (go == null || !go.activeInHierarchy)
@@ -377,6 +375,5 @@ namespace UnityEngine
 
         public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
 
-        public static void print(object message) { Debug.Log(message); }
     }
 }

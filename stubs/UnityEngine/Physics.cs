@@ -142,13 +142,6 @@ namespace UnityEngine
         }
     }
 
-    public class Rigidbody : Component
-    {
-        public bool isKinematic { get; set; }
-
-        public bool useGravity { get; set; } = true;
-    }
-
     public class Rigidbody2D : Component
     {
         public bool isKinematic { get; set; }
@@ -172,13 +165,6 @@ namespace UnityEngine
         public int value;
 
         public static int NameToLayer(string layerName) { return Array.IndexOf(StandIn.Host.LayerNames, layerName); }
-
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? StandIn.Host.LayerNames[layer] ?? "" : ""; }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            return layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (mask, l) => mask | (1 << l));
-        }
 
         public static implicit operator int(LayerMask mask) { return mask.value; }
 

@@ -36,8 +36,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { Values[key] = (long)value; Save(); }
 
-        public static void SetFloat(string key, float value) { Values[key] = (double)value; Save(); }
-
         public static void SetString(string key, string value) { Values[key] = value; Save(); }
 
         public static int GetInt(string key) { return GetInt(key, 0); }
@@ -45,13 +43,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue)
         {
             return Values.TryGetValue(key, out var v) && v is long l ? (int)l : defaultValue;
-        }
-
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-
-        public static float GetFloat(string key, float defaultValue)
-        {
-            return Values.TryGetValue(key, out var v) && v is double d ? (float)d : defaultValue;
         }
 
         public static string GetString(string key) { return GetString(key, ""); }

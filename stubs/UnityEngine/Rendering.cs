@@ -45,7 +45,6 @@ namespace UnityEngine
 
         public void SetTexture(string name, Texture value) { _textures[name] = value; }
 
-        public Texture GetTexture(string name) { return _textures.TryGetValue(name, out var t) ? t : null; }
     }
 
     public class Renderer : Component
@@ -95,8 +94,6 @@ namespace UnityEngine
 
         public int sortingOrder { get; set; }
 
-        public string sortingLayerName { get; set; } = "Default";
-
         /// <summary>A unit box around the object, scaled with it.</summary>
         public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
@@ -111,9 +108,6 @@ namespace UnityEngine
 
         public Color color { get; set; } = Color.white;
 
-        public bool flipX { get; set; }
-
-        public bool flipY { get; set; }
     }
 
     public class ParticleSystem : Component
@@ -153,7 +147,6 @@ namespace UnityEngine
 
         public void Clear() { }
 
-        public void Emit(int count) { }
     }
 
     [Obsolete("GUIText has been removed. Use UI.Text instead.")]
@@ -169,8 +162,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
 
         public static void DrawWireSphere(Vector3 center, float radius) { }
-
-        public static void DrawSphere(Vector3 center, float radius) { }
 
         public static void DrawLine(Vector3 from, Vector3 to) { }
     }

@@ -27,15 +27,7 @@ namespace UnityEngine.SceneManagement
 
         public bool isLoaded { get { return _handle == SceneManager.ActiveHandle || _handle == SceneManager.DontDestroyOnLoadHandle; } }
 
-        public int buildIndex { get { return SceneManager.IndexOf(name); } }
-
         public bool IsValid() { return _handle != 0; }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            var h = _handle;
-            return Engine.GameObjects.Where(g => g.transform.parentInternal == null && g.sceneHandle == h).ToArray();
-        }
 
         public static bool operator ==(Scene a, Scene b) { return a._handle == b._handle; }
 
@@ -58,8 +50,6 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
-        public static int sceneCount { get { return 1; } }
-
         static SceneManager()
         {
             Engine.Resetting += Reset;
@@ -77,8 +67,6 @@ namespace UnityEngine.SceneManagement
         }
 
         internal static string NameOf(int handle) { return _names.TryGetValue(handle, out var n) ? n : null; }
-
-        internal static int IndexOf(string name) { return StandIn.Host.SceneNames.IndexOf(name); }
 
         public static Scene GetActiveScene() { return new Scene(ActiveHandle); }
 

@@ -16,28 +16,12 @@ namespace UnityEngine
         ARGB32 = 5
     }
 
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat,
-        Clamp
-    }
-
     public class Texture : Object
     {
         public virtual int width { get; set; }
 
         public virtual int height { get; set; }
 
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-
-        public TextureWrapMode wrapMode { get; set; }
     }
 
     public class Texture2D : Texture
@@ -94,8 +78,6 @@ namespace UnityEngine
 
         public Color[] GetPixels() { return _pixels.Select(p => (Color)p).ToArray(); }
 
-        public Color32[] GetPixels32() { return _pixels.ToArray(); }
-
         public void SetPixels(Color[] colors)
         {
             if (colors.Length != _pixels.Length) throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of the texture.");
@@ -109,12 +91,6 @@ namespace UnityEngine
         public void Apply(bool updateMipmaps) { }
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        public bool Resize(int width, int height)
-        {
-            Allocate(width, height);
-            return true;
-        }
 
         /// <summary>Copies from the active render target, which here is always blank.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
@@ -167,7 +143,6 @@ namespace UnityEngine
 
         public void Release() { }
 
-        public bool IsCreated() { return true; }
     }
 
     public class Sprite : Object

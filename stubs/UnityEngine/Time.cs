@@ -13,10 +13,6 @@ namespace UnityEngine
 
         public static float realtimeSinceStartup { get { return Engine.UnscaledTime; } }
 
-        public static float fixedTime { get { return Engine.FixedTime; } }
-
-        public static float fixedDeltaTime { get { return Engine.FrameLength; } set { } }
-
         public static int frameCount { get { return Engine.FrameCount; } }
 
         public static float timeScale

@@ -30,8 +30,6 @@ namespace UnityEngine
 
         public int sortingOrder { get; set; }
 
-        public bool overrideSorting { get; set; }
-
         public float scaleFactor { get; set; } = 1f;
 
         /// <summary>The camera that shows the canvas; null for an overlay canvas, which is in screen pixels.</summary>
@@ -46,7 +44,6 @@ namespace UnityEngine
 
         public bool blocksRaycasts { get; set; } = true;
 
-        public bool ignoreParentGroups { get; set; }
     }
 
     public static class RectTransformUtility
@@ -149,10 +146,6 @@ namespace UnityEngine.UI
 
         public Type type { get; set; }
 
-        public bool preserveAspect { get; set; }
-
-        public float fillAmount { get; set; } = 1f;
-
         public override Texture mainTexture { get { return sprite != null ? sprite.texture : null; } }
 
         public override void SetNativeSize()
@@ -165,8 +158,6 @@ namespace UnityEngine.UI
     {
         public Texture texture { get; set; }
 
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-
         public override Texture mainTexture { get { return texture; } }
     }
 
@@ -174,7 +165,6 @@ namespace UnityEngine.UI
     {
         public string text { get; set; } = "";
 
-        public int fontSize { get; set; } = 14;
     }
 
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler

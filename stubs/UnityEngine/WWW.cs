@@ -19,7 +19,6 @@ namespace UnityEngine
         private volatile bool _done;
         private string _error;
         private byte[] _bytes = new byte[0];
-        private Dictionary<string, string> _responseHeaders = new Dictionary<string, string>();
 
         public WWW(string url) : this(url, null, null) { }
 
@@ -48,8 +47,6 @@ namespace UnityEngine
 
         public string text { get { return _done ? Encoding.UTF8.GetString(_bytes) : ""; } }
 
-        public Dictionary<string, string> responseHeaders { get { return _responseHeaders; } }
-
         public Texture2D texture
         {
             get
@@ -61,8 +58,6 @@ namespace UnityEngine
         }
 
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
-
-        public static string UnEscapeURL(string s) { return Uri.UnescapeDataString((s ?? "").Replace("+", " ")); }
 
         public void Dispose() { }
 
@@ -92,9 +87,6 @@ namespace UnityEngine
                 }
                 using var response = await Client.SendAsync(request);
                 _bytes = await response.Content.ReadAsByteArrayAsync();
-                _responseHeaders = response.Headers.Concat(response.Content.Headers)
-                    .GroupBy(h => h.Key.ToUpperInvariant()).ToDictionary(g => g.Key, g => string.Join(", ", g.First().Value));
-                _responseHeaders["STATUS"] = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
                 if (!response.IsSuccessStatusCode) _error = (int)response.StatusCode + " " + response.ReasonPhrase;
             }
             catch (Exception e)
