@@ -72,12 +72,6 @@ namespace UniRx
             }
         }
 
-        public void SetValueAndForceNotify(T value)
-        {
-            _value = value;
-            _changes.OnNext(value);
-        }
-
         public IDisposable Subscribe(IObserver<T> observer)
         {
             observer.OnNext(_value);
@@ -98,13 +92,6 @@ namespace UniRx
         public BoolReactiveProperty() { }
 
         public BoolReactiveProperty(bool initialValue) : base(initialValue) { }
-    }
-
-    public class IntReactiveProperty : ReactiveProperty<int>
-    {
-        public IntReactiveProperty() { }
-
-        public IntReactiveProperty(int initialValue) : base(initialValue) { }
     }
 
     public sealed class CompositeDisposable : IDisposable

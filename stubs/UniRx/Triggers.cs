@@ -9,16 +9,10 @@ namespace UniRx.Triggers
 {
     public abstract class ObservableTriggerBase : MonoBehaviour
     {
-        private Subject<Unit> _onDestroy;
-
         private void OnDestroy()
         {
             RaiseOnCompletedOnDestroy();
-            _onDestroy?.OnNext(Unit.Default);
-            _onDestroy?.OnCompleted();
         }
-
-        public IObservable<Unit> OnDestroyAsObservable() { return _onDestroy ?? (_onDestroy = new Subject<Unit>()); }
 
         protected abstract void RaiseOnCompletedOnDestroy();
     }

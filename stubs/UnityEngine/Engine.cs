@@ -205,11 +205,6 @@ namespace UnityEngine
             _invokes.RemoveAll(i => i.Target == target && (method == null || i.Method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            return _invokes.Any(i => i.Target == target && i.Method == method);
-        }
-
         /// <summary>One frame of the player loop.</summary>
         internal static void Step(float dt)
         {

@@ -1,5 +1,5 @@
 // Stand-in for the engine's physics as the scripts use it: colliders with world bounds (box,
-// sphere, capsule; 2-D box, circle, polygon), raycasts against those bounds, 2-D point overlaps,
+// capsule; 2-D box, polygon), raycasts against those bounds, 2-D point overlaps,
 // and OnTriggerEnter when a trigger starts to overlap another collider. No forces or motion.
 using System;
 using System.Collections.Generic;
@@ -48,17 +48,6 @@ namespace UnityEngine
         internal override Vector3 LocalCenter { get { return center; } }
 
         internal override Vector3 LocalSize { get { return size; } }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-
-        public float radius { get; set; } = 0.5f;
-
-        internal override Vector3 LocalCenter { get { return center; } }
-
-        internal override Vector3 LocalSize { get { return Vector3.one * radius * 2f; } }
     }
 
     public class CapsuleCollider : Collider
@@ -119,13 +108,6 @@ namespace UnityEngine
         public Vector2 size { get; set; } = Vector2.one;
 
         internal override Vector2 LocalSize { get { return size; } }
-    }
-
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius { get; set; } = 0.5f;
-
-        internal override Vector2 LocalSize { get { return Vector2.one * radius * 2f; } }
     }
 
     public class PolygonCollider2D : Collider2D
