@@ -20,20 +20,16 @@ namespace UnityEngine
         internal virtual Vector3 LocalSize { get { return Vector3.one; } }
 
         /// <summary>The world-space box around the collider.</summary>
-        public Bounds bounds
+        public Bounds bounds { get { return WorldBox(transform, LocalCenter, LocalSize); } }
+
+        /// <summary>The world-space box around a box given in the transform's local space.</summary>
+        internal static Bounds WorldBox(Transform t, Vector3 center, Vector3 size)
         {
-            get
-            {
-                var t = transform;
-                var b = new Bounds(t.TransformPoint(LocalCenter), Vector3.zero);
-                var half = LocalSize * 0.5f;
-                for (int i = 0; i < 8; i++)
-                {
-                    var corner = LocalCenter + new Vector3((i & 1) == 0 ? -half.x : half.x, (i & 2) == 0 ? -half.y : half.y, (i & 4) == 0 ? -half.z : half.z);
-                    b.Encapsulate(t.TransformPoint(corner));
-                }
-                return b;
-            }
+            var b = new Bounds(t.TransformPoint(center), Vector3.zero);
+            var half = size * 0.5f;
+            for (int i = 0; i < 8; i++)
+                b.Encapsulate(t.TransformPoint(center + new Vector3((i & 1) == 0 ? -half.x : half.x, (i & 2) == 0 ? -half.y : half.y, (i & 4) == 0 ? -half.z : half.z)));
+            return b;
         }
 
         internal bool Live { get { return _enabled && !destroyed && gameObject.activeInHierarchy; } }
@@ -83,18 +79,7 @@ namespace UnityEngine
         internal virtual Vector2 LocalSize { get { return Vector2.one; } }
 
         /// <summary>The world-space box around the collider (flat in Z).</summary>
-        public Bounds bounds
-        {
-            get
-            {
-                var t = transform;
-                var b = new Bounds(t.TransformPoint(offset), Vector3.zero);
-                var half = LocalSize * 0.5f;
-                for (int i = 0; i < 4; i++)
-                    b.Encapsulate(t.TransformPoint(offset + new Vector2((i & 1) == 0 ? -half.x : half.x, (i & 2) == 0 ? -half.y : half.y)));
-                return b;
-            }
-        }
+        public Bounds bounds { get { return Collider.WorldBox(transform, offset, LocalSize); } }
 
         public bool OverlapPoint(Vector2 point)
         {
