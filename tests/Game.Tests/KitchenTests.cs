@@ -153,6 +153,24 @@ public class KitchenTests : GameTest
     }
 
     [Fact]
+    public void AnOrderedLevelIsWonByFeedingEachAskedFoodInTurn()
+    {
+        var game = Start(1);
+        Assert.True(Host.RunUntil(() => game.IsAlive, 10f));
+        var fridge = Get<Refrigerator>(game, "_refrigerator");
+        for (int fed = 1; fed <= 4; fed++)
+        {
+            var asked = fridge.RandomQuestItem.Value;
+            DropOn(asked, "Kid");
+            Assert.Equal(0, Get<int>(game, "_mistakesMade"));
+            Assert.Equal(fed, Filled(game, "_eatableProgressBar"));
+            Assert.NotEqual(asked, fridge.RandomQuestItem.Value);
+        }
+        Assert.True(Play.UntilWon(5f));
+        Play.AssertWon(CoreData.eMiniGame.KITCHEN, 1);
+    }
+
+    [Fact]
     public void OnAnOrderedLevelAnotherFoodIsAMistakeAndTheHintFeedsTheAskedOne()
     {
         var game = Start(1);
@@ -171,5 +189,14 @@ public class KitchenTests : GameTest
         Assert.Equal(1, Filled(game, "_eatableProgressBar"));
         Assert.DoesNotContain(asked, Fridge());
         Assert.Contains(other, Fridge());
+
+        // After a feed the idle hint feeds the food asked next.
+        asked = Get<Refrigerator>(game, "_refrigerator").RandomQuestItem.Value;
+        Assert.True(Host.RunUntil(() => Play.UI.HintDialog.gameObject.activeSelf, 30f));
+        Host.Tap(KeyCode.Return);
+        Host.Run(1f);
+        Assert.Equal(2, Filled(game, "_eatableProgressBar"));
+        Assert.DoesNotContain(asked, Fridge());
+        Assert.Empty(Host.Errors);
     }
 }

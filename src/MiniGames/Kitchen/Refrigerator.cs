@@ -35,15 +35,15 @@ namespace MiniGames.Kitchen
 
 		/// <summary>
 		/// Changes the highlighted quest item only when there is none or the current one became
-		/// hidden.
+		/// hidden or left the fridge; only items still in the fridge are picked.
 		/// </summary>
 		private void UpdateRandom()
 		{
-			var children = _table.GetChildList().Select(x => x.GetComponent<KitchenDragDropItem>()).Where(x => x.gameObject.activeInHierarchy && x.Item.IsQuest);
+			var children = _table.GetChildList().Select(x => x.GetComponent<KitchenDragDropItem>()).Where(x => x.gameObject.activeInHierarchy && x.Item.IsQuest && _items.Contains(x));
             var questable = children.Random();
 			if(questable != null)
 			{
-				if(RandomQuestItem.Value == null || !RandomQuestItem.Value.gameObject.activeInHierarchy)
+				if(RandomQuestItem.Value == null || !RandomQuestItem.Value.gameObject.activeInHierarchy || !_items.Contains(RandomQuestItem.Value))
 				{
                     RandomQuestItem.Value = questable;
                 }
