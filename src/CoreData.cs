@@ -669,6 +669,7 @@ public class CoreData : MonoBehaviour {
         {
             playerData.numWonStickers.Add(numSticker);
         }
+        Save();
     }
 
     public bool IsStickerWon(int numSticker)

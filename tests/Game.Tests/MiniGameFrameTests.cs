@@ -135,6 +135,7 @@ public class MiniGameFrameTests : GameTest
         Assert.True(Play.UntilWon(5f));
         var window = Object.FindObjectOfType<WinStickerWindow>();
         Assert.True(CoreData.Instance.IsStickerWon(3));
+        Assert.Contains(3, Play.Saved().numWonStickers);
         Assert.Equal("4_0", window.spriteSticker.spriteName);
         var close = window.transform.Find("Button Close").gameObject;
         Ngui.Click(close);
