@@ -1,8 +1,7 @@
 // Stand-in for the engine's animation: legacy Animation plays named clips for their length on
-// the simulated clock (a clip that the scene would hold but nobody gave is a blank one-second
-// clip), Animator keeps the triggers it is given. Nothing moves: there is no art to move.
+// the simulated clock (every clip is blank art lasting one second), Animator keeps the triggers
+// it is given. Nothing moves: there is no art to move.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,36 +10,19 @@ namespace UnityEngine
     public enum WrapMode
     {
         Default = 0,
-        Once = 1,
-        Loop = 2,
-        PingPong = 4,
-        ClampForever = 8
+        Loop = 2
     }
 
     public class AnimationClip : Object
     {
-        public float length { get; set; } = 1f;
-
-        public WrapMode wrapMode { get; set; }
-
-        public bool legacy { get; set; } = true;
     }
 
     public class AnimationState
     {
         internal bool playing;
 
-        internal AnimationState(AnimationClip clip)
-        {
-            this.clip = clip;
-            wrapMode = clip.wrapMode;
-        }
-
-        public AnimationClip clip { get; private set; }
-
-        public string name { get { return clip.name; } }
-
-        public float length { get { return clip.length; } }
+        /// <summary>Every clip is blank art and lasts one second.</summary>
+        public float length { get { return 1f; } }
 
         public float speed { get; set; } = 1f;
 
@@ -48,40 +30,28 @@ namespace UnityEngine
 
         public float normalizedTime
         {
-            get { return length > 0f ? time / length : 1f; }
+            get { return time / length; }
             set { time = value * length; }
         }
 
-        public WrapMode wrapMode { get; set; }
-
-        public bool enabled { get { return playing; } set { playing = value; } }
-
-        public float weight { get; set; } = 1f;
+        public WrapMode wrapMode { get { return WrapMode.Default; } }
     }
 
-    public class Animation : Behaviour, IEnumerable, IFrameComponent
+    public class Animation : Behaviour, IFrameComponent
     {
         [NonSerialized] private readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
 
         public AnimationClip clip;
 
-        public WrapMode wrapMode { get; set; }
-
-        /// <summary>The state of a clip; a clip the object would hold but nobody gave is blank and lasts one second.</summary>
+        /// <summary>The state of a clip, made when it is first asked for.</summary>
         public AnimationState this[string name]
         {
             get
             {
-                if (!_states.TryGetValue(name, out var state))
-                {
-                    var c = clip != null && clip.name == name ? clip : new AnimationClip { name = name };
-                    state = _states[name] = new AnimationState(c);
-                }
+                if (!_states.TryGetValue(name, out var state)) state = _states[name] = new AnimationState();
                 return state;
             }
         }
-
-        public bool isPlaying { get { return _states.Values.Any(s => s.playing); } }
 
         public bool IsPlaying(string name) { return _states.TryGetValue(name, out var s) && s.playing; }
 
@@ -97,19 +67,7 @@ namespace UnityEngine
             return true;
         }
 
-        public void Stop()
-        {
-            foreach (var s in _states.Values) s.playing = false;
-        }
-
-        public void Stop(string name)
-        {
-            if (_states.TryGetValue(name, out var s)) s.playing = false;
-        }
-
         public void Sample() { }
-
-        public IEnumerator GetEnumerator() { return _states.Values.ToList().GetEnumerator(); }
 
         void IFrameComponent.Tick()
         {
@@ -117,8 +75,7 @@ namespace UnityEngine
             foreach (var state in _states.Values.Where(s => s.playing))
             {
                 state.time += Engine.DeltaTime * state.speed;
-                var mode = state.wrapMode != WrapMode.Default ? state.wrapMode : wrapMode;
-                if (state.time < state.length || mode == WrapMode.Loop || mode == WrapMode.PingPong || mode == WrapMode.ClampForever) continue;
+                if (state.time < state.length) continue;
                 state.time = state.length;
                 state.playing = false;
             }
@@ -127,31 +84,26 @@ namespace UnityEngine
 
     public enum AnimatorControllerParameterType
     {
-        Float = 1,
-        Int = 3,
-        Bool = 4,
         Trigger = 9
     }
 
     public class AnimatorControllerParameter
     {
-        public string name { get; set; }
+        public string name { get; }
 
-        public AnimatorControllerParameterType type { get; set; }
+        public AnimatorControllerParameterType type { get; }
     }
 
     public class Animator : Behaviour
     {
         [NonSerialized] private readonly List<string> _triggers = new List<string>();
 
-        /// <summary>The controller's parameters; a scene would give them with the controller.</summary>
-        public AnimatorControllerParameter[] parameters { get; set; } = new AnimatorControllerParameter[0];
+        /// <summary>The controller's parameters: none, as the controller is art that is not shipped.</summary>
+        public AnimatorControllerParameter[] parameters { get { return new AnimatorControllerParameter[0]; } }
 
         /// <summary>The triggers set so far, in order (read by the host).</summary>
         internal IReadOnlyList<string> Triggers { get { return _triggers; } }
 
         public void SetTrigger(string name) { _triggers.Add(name); }
-
-        public void Play(string stateName) { _triggers.Add(stateName); }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the engine's audio: a clip knows its length; a source plays a clip for that long
-// on the simulated clock (scaled time unless the listener is paused), so "wait until it is done"
-// code completes. Nothing is heard.
+// on the simulated clock (unscaled time, stopped while the listener is paused), so "wait until it
+// is done" code completes. Nothing is heard.
 using System;
 using System.Collections.Generic;
 
@@ -12,22 +12,9 @@ namespace UnityEngine
 
         public float length { get { return _length; } }
 
-        public int samples { get; private set; }
-
-        public int channels { get; private set; }
-
-        public int frequency { get; private set; }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip
-            {
-                name = name,
-                samples = lengthSamples,
-                channels = channels,
-                frequency = frequency,
-                _length = frequency > 0 ? (float)lengthSamples / frequency : 0f
-            };
+            return new AudioClip { name = name, _length = frequency > 0 ? (float)lengthSamples / frequency : 0f };
         }
     }
 
@@ -35,8 +22,6 @@ namespace UnityEngine
     {
         /// <summary>Pauses every audio source, as the engine does; they go on when it is cleared.</summary>
         public static bool pause { get; set; }
-
-        public static float volume { get; set; } = 1f;
     }
 
     public class AudioSource : Behaviour, IFrameComponent
@@ -50,24 +35,16 @@ namespace UnityEngine
 
         public float volume { get; set; } = 1f;
 
-        public float pitch { get; set; } = 1f;
-
         public bool loop { get; set; }
 
         public bool mute { get; set; }
 
         public bool playOnAwake { get; set; } = true;
 
-        public bool ignoreListenerPause { get; set; }
-
         /// <summary>Playing the clip, or a one-shot, and not paused.</summary>
         public bool isPlaying { get { return !_paused && (_playing || _oneShots.Count > 0); } }
 
-        public float time
-        {
-            get { return _time; }
-            set { _time = clip == null ? 0f : Mathf.Clamp(value, 0f, clip.length); }
-        }
+        public float time { get { return _time; } }
 
         public void Play()
         {
@@ -98,8 +75,8 @@ namespace UnityEngine
         /// <summary>Audio runs on unscaled time: the engine's Time.timeScale does not slow it.</summary>
         void IFrameComponent.Tick()
         {
-            if (_paused || (AudioListener.pause && !ignoreListenerPause) || !isActiveAndEnabled) return;
-            float dt = Engine.UnscaledDeltaTime * pitch;
+            if (_paused || AudioListener.pause || !isActiveAndEnabled) return;
+            float dt = Engine.UnscaledDeltaTime;
             for (int i = _oneShots.Count - 1; i >= 0; i--)
             {
                 _oneShots[i] -= dt;

@@ -20,13 +20,14 @@ namespace UnityEngine
 
         public float orthographicSize { get; set; } = 5f;
 
-        public float fieldOfView { get; set; } = 60f;
+        private const float FieldOfView = 60f;
 
-        public float nearClipPlane { get; set; } = 0.3f;
+        public float nearClipPlane { get { return 0.3f; } }
 
-        public float depth { get; set; }
+        public float depth { get { return 0f; } }
 
-        public int cullingMask { get; set; } = -1;
+        /// <summary>Every layer.</summary>
+        public int cullingMask { get { return -1; } }
 
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
@@ -36,20 +37,14 @@ namespace UnityEngine
 
         public int pixelHeight { get { return (int)(rect.height * (targetTexture != null ? targetTexture.height : Screen.height)); } }
 
-        private float _aspect = -1f;
-
-        public float aspect
-        {
-            get { return _aspect > 0f ? _aspect : pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; }
-            set { _aspect = value; }
-        }
+        public float aspect { get { return pixelHeight == 0 ? 1f : (float)pixelWidth / pixelHeight; } }
 
         /// <summary>Nothing is drawn.</summary>
         public void Render() { }
 
         private float HalfHeightAt(float distance)
         {
-            return orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return orthographic ? orthographicSize : distance * Mathf.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
         }
 
         public Vector3 WorldToViewportPoint(Vector3 position)
@@ -89,6 +84,5 @@ namespace UnityEngine
             if (orthographic) return new Ray(near, transform.forward);
             return new Ray(near, near - transform.position);
         }
-
     }
 }

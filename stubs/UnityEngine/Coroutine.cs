@@ -49,30 +49,11 @@ namespace UnityEngine
         public override bool keepWaiting { get { return Engine.UnscaledTime < _until; } }
     }
 
-    public class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-
-        public override bool keepWaiting { get { return !_predicate(); } }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
-        internal bool done;
+        public bool isDone { get; private set; }
 
-        public bool isDone { get { return done; } }
-
-        public float progress { get { return done ? 1f : 0f; } }
-
-        public event Action<AsyncOperation> completed;
-
-        internal void Complete()
-        {
-            done = true;
-            completed?.Invoke(this);
-        }
+        internal void Complete() { isDone = true; }
     }
 
     public class ResourceRequest : AsyncOperation

@@ -6,8 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
-    public delegate void UnityAction<T0>(T0 arg0);
-
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     public class UnityEvent
@@ -24,17 +22,9 @@ namespace UnityEngine.Events
         }
     }
 
+    /// <summary>No script listens to these events: invoking one does nothing.</summary>
     public class UnityEvent<T0>
     {
-        private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
-
-        public void AddListener(UnityAction<T0> call) { _listeners.Add(call); }
-
-        public void RemoveListener(UnityAction<T0> call) { _listeners.Remove(call); }
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (var listener in _listeners.ToArray()) listener(arg0);
-        }
+        public void Invoke(T0 arg0) { }
     }
 }

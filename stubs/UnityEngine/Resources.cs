@@ -13,13 +13,9 @@ namespace UnityEngine
     {
         private readonly byte[] _bytes;
 
-        public TextAsset(string text) { _bytes = System.Text.Encoding.UTF8.GetBytes(text ?? ""); }
-
         internal TextAsset(byte[] bytes) { _bytes = bytes; }
 
         public string text { get { return System.Text.Encoding.UTF8.GetString(_bytes); } }
-
-        public byte[] bytes { get { return _bytes; } }
     }
 
     public static class Resources

@@ -13,8 +13,6 @@ namespace UnityEngine
 
         public static float realtimeSinceStartup { get { return Engine.UnscaledTime; } }
 
-        public static int frameCount { get { return Engine.FrameCount; } }
-
         public static float timeScale
         {
             get { return Engine.TimeScale; }
