@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Application, Screen and SystemInfo: the device is an Android phone
 // whose settings (data folder, network, screen) come from StandIn.Host.
-using System;
 using System.IO;
 
 namespace UnityEngine
@@ -14,7 +13,6 @@ namespace UnityEngine
         IPhonePlayer = 8,
         Android = 11,
         LinuxPlayer = 13,
-        LinuxEditor = 16,
         WSAPlayerX86 = 18,
         WSAPlayerX64 = 19,
         WSAPlayerARM = 20
@@ -22,27 +20,21 @@ namespace UnityEngine
 
     public enum NetworkReachability
     {
-        NotReachable,
-        ReachableViaCarrierDataNetwork,
-        ReachableViaLocalAreaNetwork
+        NotReachable = 0,
+        ReachableViaLocalAreaNetwork = 2
     }
 
     public static class Application
     {
-        public static RuntimePlatform platform { get { return StandIn.Host.Platform; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
         public static bool isEditor { get { return false; } }
 
         public static bool isPlaying { get { return true; } }
 
-        public static string identifier { get { return StandIn.Host.BundleIdentifier; } }
-
-        [Obsolete("bundleIdentifier is deprecated. Use identifier instead (UnityUpgradable) -> identifier", false)]
-        public static string bundleIdentifier { get { return identifier; } }
+        public static string bundleIdentifier { get { return StandIn.Host.BundleIdentifier; } }
 
         public static string productName { get { return StandIn.Host.ProductName; } }
-
-        public static string version { get { return StandIn.Host.Version; } }
 
         public static int targetFrameRate { get; set; } = -1;
 
@@ -74,31 +66,17 @@ namespace UnityEngine
         }
     }
 
-    public enum ScreenOrientation
-    {
-        Unknown,
-        Portrait,
-        PortraitUpsideDown,
-        LandscapeLeft,
-        LandscapeRight,
-        AutoRotation
-    }
-
     public static class Screen
     {
         public static int width { get { return StandIn.Host.ScreenWidth; } }
 
         public static int height { get { return StandIn.Host.ScreenHeight; } }
-
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-
     }
 
     public static class SystemInfo
     {
-        public static string deviceUniqueIdentifier { get { return StandIn.Host.DeviceId; } }
+        public static string deviceUniqueIdentifier { get { return "standin-device-0001"; } }
 
         public static string operatingSystem { get { return "Android OS 7.0 / API-24"; } }
-
     }
 }

@@ -57,15 +57,10 @@ namespace UnityEngine
         public Type m_Type2;
 
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
     }
 
     public class UnityException : Exception
     {
-        public UnityException() { }
-
-        public UnityException(string message) : base(message) { }
     }
 }
 

@@ -6,7 +6,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception
@@ -18,8 +17,6 @@ namespace UnityEngine
 
         public static void Log(object message) { Write(LogType.Log, message); }
 
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
-
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
 
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
@@ -30,22 +27,14 @@ namespace UnityEngine
 
         public static void LogError(object message) { Write(LogType.Error, message); }
 
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-
         public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
 
         public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
 
-        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-
         private static void Write(LogType type, object message)
         {
             var text = type == LogType.Log ? Convert.ToString(message) : type + ": " + message;
-            StandIn.Host.Record(type, text);
+            StandIn.Host.Record(text);
         }
     }
 }

@@ -27,9 +27,8 @@ namespace UnityEngine
         private static int _deferDepth;
 
         internal static bool BuildingAssets;
-        internal static bool InFrame;
 
-        internal static float FrameLength = 1f / 30f;
+        internal const float FrameLength = 1f / 30f;
         internal static float TimeScale = 1f;
         internal static float Time;
         internal static float DeltaTime;
@@ -40,7 +39,6 @@ namespace UnityEngine
         /// <summary>Stand-ins that run on the frame loop (UniRx, tweens, physics) hook in here.</summary>
         internal static event Action BeforeUpdate;
         internal static event Action AfterUpdate;
-        internal static event Action AfterLateUpdate;
         internal static event Action Physics;
 
         /// <summary>Called by StandIn.Host.Reset so that stand-ins drop their static state.</summary>
@@ -149,7 +147,7 @@ namespace UnityEngine
         {
             if (obj == null) return;
             if (obj is GameObject go) DestroyGameObject(go);
-            else if (obj is Transform t) Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject '" + t.name + "' instead.");
+            else if (obj is Transform t) Debug.LogError("Destroy: the Transform of " + t.name + " stays; only its GameObject can be destroyed.");
             else if (obj is Component c) DestroyComponent(c);
             else obj.destroyed = true;
         }
@@ -208,50 +206,41 @@ namespace UnityEngine
         /// <summary>One frame of the player loop.</summary>
         internal static void Step(float dt)
         {
-            InFrame = true;
-            try
+            FrameCount++;
+            UnscaledDeltaTime = dt;
+            DeltaTime = dt * TimeScale;
+            UnscaledTime += dt;
+            Time += DeltaTime;
+
+            UnityEngine.Physics.Init();
+            SceneManager.ProcessPending();
+            Input.BeginFrame();
+
+            if (DeltaTime > 0f)
             {
-                FrameCount++;
-                UnscaledDeltaTime = dt;
-                DeltaTime = dt * TimeScale;
-                UnscaledTime += dt;
-                Time += DeltaTime;
-
-                UnityEngine.Physics.Init();
-                SceneManager.ProcessPending();
-                Input.BeginFrame();
-
-                if (DeltaTime > 0f)
-                {
-                    foreach (var mb in Behaviours) if (mb.isActiveAndEnabled && mb.awoken) Messages.Send(mb, "FixedUpdate");
-                    Run(Physics);
-                    Coroutine.Resume(Coroutine.Wait.FixedUpdate);
-                }
-
-                foreach (var mb in Behaviours)
-                {
-                    if (mb.started || mb.destroyed || !mb.enabledState) continue;
-                    mb.started = true;
-                    var routine = Messages.Send(mb, "Start") as System.Collections.IEnumerator;
-                    if (routine != null) mb.StartCoroutine(routine);
-                }
-
-                Run(BeforeUpdate);
-                foreach (var mb in Behaviours) if (mb.started && mb.enabledState && !mb.destroyed) Messages.Send(mb, "Update");
-                Coroutine.Resume(Coroutine.Wait.Update);
-                foreach (var f in _ticking.ToList())
-                    if (!((Object)f).destroyed) Run(f.Tick);
-                RunInvokes();
-                Run(AfterUpdate);
-                foreach (var mb in Behaviours) if (mb.started && mb.enabledState && !mb.destroyed) Messages.Send(mb, "LateUpdate");
-                Run(AfterLateUpdate);
-                Coroutine.Resume(Coroutine.Wait.EndOfFrame);
-                FlushDestroyQueue();
+                foreach (var mb in Behaviours) if (mb.isActiveAndEnabled && mb.awoken) Messages.Send(mb, "FixedUpdate");
+                Run(Physics);
+                Coroutine.Resume(Coroutine.Wait.FixedUpdate);
             }
-            finally
+
+            foreach (var mb in Behaviours)
             {
-                InFrame = false;
+                if (mb.started || mb.destroyed || !mb.enabledState) continue;
+                mb.started = true;
+                var routine = Messages.Send(mb, "Start") as System.Collections.IEnumerator;
+                if (routine != null) mb.StartCoroutine(routine);
             }
+
+            Run(BeforeUpdate);
+            foreach (var mb in Behaviours) if (mb.started && mb.enabledState && !mb.destroyed) Messages.Send(mb, "Update");
+            Coroutine.Resume(Coroutine.Wait.Update);
+            foreach (var f in _ticking.ToList())
+                if (!((Object)f).destroyed) Run(f.Tick);
+            RunInvokes();
+            Run(AfterUpdate);
+            foreach (var mb in Behaviours) if (mb.started && mb.enabledState && !mb.destroyed) Messages.Send(mb, "LateUpdate");
+            Coroutine.Resume(Coroutine.Wait.EndOfFrame);
+            FlushDestroyQueue();
         }
 
         internal static void FlushDestroyQueue()
@@ -291,7 +280,7 @@ namespace UnityEngine
                 }
                 if (invoke.Target == null) { _invokes.Remove(invoke); continue; }
                 if (Messages.Has(invoke.Target, invoke.Method)) Messages.Send(invoke.Target, invoke.Method);
-                else Debug.LogError("Trying to Invoke method: " + invoke.Target.GetType().Name + "." + invoke.Method + " couldn't be called.");
+                else Debug.LogError("Invoke: " + invoke.Target.GetType().Name + " has no method " + invoke.Method + ".");
             }
         }
 

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Input: the mouse, touches and keys that StandIn.Host sets; a button or
-// key is "down" in the first frame it is held and "up" in the first frame after it is let go.
+// Stand-in for UnityEngine.Input: the mouse, touches and keys that StandIn.Host sets; a button is
+// "down" in the first frame it is held and "up" in the first frame after it is let go; a tapped
+// key is "down" in the next frame.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -7,12 +8,9 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0,
         Backspace = 8,
-        Tab = 9,
         Return = 13,
         Escape = 27,
-        Space = 32,
         Alpha0 = 48,
         Alpha1 = 49,
         Alpha2 = 50,
@@ -23,9 +21,7 @@ namespace UnityEngine
         Alpha7 = 55,
         Alpha8 = 56,
         Alpha9 = 57,
-        A = 97,
         W = 119,
-        Keypad0 = 256,
         Keypad1 = 257,
         Keypad2 = 258,
         Keypad3 = 259,
@@ -34,9 +30,7 @@ namespace UnityEngine
         Keypad6 = 262,
         Keypad7 = 263,
         Keypad8 = 264,
-        Keypad9 = 265,
-        KeypadEnter = 271,
-        Mouse0 = 323
+        Keypad9 = 265
     }
 
     public enum TouchPhase
@@ -54,11 +48,7 @@ namespace UnityEngine
 
         public Vector2 position { get; set; }
 
-        public Vector2 deltaPosition { get; set; }
-
         public TouchPhase phase { get; set; }
-
-        public int tapCount { get; set; }
     }
 
     public static class Input
@@ -99,20 +89,17 @@ namespace UnityEngine
                 _buttons[i] = now;
                 state.Clicks[i] = false;
             }
-            var now_ = new HashSet<KeyCode>(state.Keys);
-            now_.UnionWith(state.Taps);
-            state.Taps.Clear();
             _down.Clear();
-            _down.UnionWith(now_.Where(k => !_held.Contains(k)));
+            _down.UnionWith(state.Taps.Where(k => !_held.Contains(k)));
             _held.Clear();
-            _held.UnionWith(now_);
+            _held.UnionWith(state.Taps);
+            state.Taps.Clear();
             _touches = state.Touches.ToArray();
             state.Touches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
             for (int i = 0; i < state.Touches.Count; i++)
             {
                 var t = state.Touches[i];
                 t.phase = TouchPhase.Stationary;
-                t.deltaPosition = Vector2.zero;
                 state.Touches[i] = t;
             }
         }

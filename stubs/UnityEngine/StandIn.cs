@@ -22,30 +22,20 @@ namespace StandIn
         public static bool EchoLog { get; set; } = true;
 
         // Device settings.
-        public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
         public static bool InternetReachable { get; set; } = true;
 
-        /// <summary>The project's layer names by index (the engine's own first); tests add theirs.</summary>
-        public static string[] LayerNames { get; private set; } = DefaultLayers();
+        /// <summary>The project's layer names by index (32 layers, unnamed); tests name theirs.</summary>
+        public static string[] LayerNames { get; private set; } = new string[32];
         public static int ScreenWidth { get; set; } = 1280;
         public static int ScreenHeight { get; set; } = 800;
-        public static string DeviceId { get; set; } = "standin-device-0001";
-        public static string BundleIdentifier { get; set; } = "com.example.kidsgame";
-        public static string ProductName { get; set; } = "KidsGame";
-        public static string Version { get; set; } = "1.0";
+        public static string BundleIdentifier { get; } = "com.example.kidsgame";
+        public static string ProductName { get; } = "KidsGame";
 
         /// <summary>Where WWW sends the scripts' requests: the STANDIN_SERVER_URL environment variable.</summary>
         public static string ServerUrl { get { return Environment.GetEnvironmentVariable("STANDIN_SERVER_URL"); } }
 
         public static List<string> OpenedUrls { get; } = new List<string>();
 
-        /// <summary>The device's cameras (WebCamTexture.devices): a back and a front one unless set.</summary>
-        public static List<WebCamDevice> Cameras { get; } = DefaultCameras();
-
-        private static List<WebCamDevice> DefaultCameras()
-        {
-            return new List<WebCamDevice> { new WebCamDevice("Camera 0", false), new WebCamDevice("Camera 1", true) };
-        }
         public static bool QuitRequested { get; internal set; }
 
         public static InputState InputState { get; private set; } = new InputState();
@@ -66,8 +56,6 @@ namespace StandIn
             }
         }
 
-        public static float FrameLength { get { return Engine.FrameLength; } set { Engine.FrameLength = value; } }
-
         /// <summary>Forgets every object, scene, resource and setting; a new data folder unless one is given.</summary>
         public static void Reset(string dataFolder = null)
         {
@@ -77,29 +65,15 @@ namespace StandIn
             _log.Clear();
             FrameEnded = null;
             OpenedUrls.Clear();
-            Cameras.Clear();
-            Cameras.AddRange(DefaultCameras());
             QuitRequested = false;
             InputState = new InputState();
             UnityEngine.Input.Reset();
-            Platform = RuntimePlatform.Android;
             InternetReachable = true;
             ScreenWidth = 1280;
             ScreenHeight = 800;
-            LayerNames = DefaultLayers();
+            LayerNames = new string[32];
             UnityEngine.Random.InitState(12345);
             DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
-        }
-
-        private static string[] DefaultLayers()
-        {
-            var layers = new string[32];
-            layers[0] = "Default";
-            layers[1] = "TransparentFX";
-            layers[2] = "Ignore Raycast";
-            layers[4] = "Water";
-            layers[5] = "UI";
-            return layers;
         }
 
         public static void RegisterScene(string name, Action build) { _scenes[name] = build; }
@@ -192,7 +166,7 @@ namespace StandIn
 
         public static IEnumerable<string> Errors { get { return _log.Where(l => l.StartsWith("Error: ") || l.StartsWith("Exception: ")); } }
 
-        internal static void Record(LogType type, string text)
+        internal static void Record(string text)
         {
             _log.Add(text);
             if (EchoLog) Console.WriteLine(text);
@@ -206,20 +180,13 @@ namespace StandIn
         /// <summary>Presses and lets go of a mouse button within one frame.</summary>
         public static void Click(int button = 0) { InputState.Clicks[button] = true; }
 
-        public static void KeyHeld(KeyCode key, bool held)
-        {
-            if (held) InputState.Keys.Add(key);
-            else InputState.Keys.Remove(key);
-        }
-
         /// <summary>A key pressed for one frame.</summary>
         public static void Tap(KeyCode key) { InputState.Taps.Add(key); }
 
         public static void Touch(int fingerId, Vector2 position, TouchPhase phase)
         {
             var existing = InputState.Touches.FindIndex(t => t.fingerId == fingerId);
-            var previous = existing >= 0 ? InputState.Touches[existing].position : position;
-            var touch = new UnityEngine.Touch { fingerId = fingerId, position = position, deltaPosition = position - previous, phase = phase, tapCount = 1 };
+            var touch = new UnityEngine.Touch { fingerId = fingerId, position = position, phase = phase };
             if (existing >= 0) InputState.Touches[existing] = touch;
             else InputState.Touches.Add(touch);
         }
@@ -230,7 +197,6 @@ namespace StandIn
         public Vector2 MousePosition;
         public readonly bool[] Buttons = new bool[3];
         public readonly bool[] Clicks = new bool[3];
-        public readonly HashSet<KeyCode> Keys = new HashSet<KeyCode>();
         public readonly HashSet<KeyCode> Taps = new HashSet<KeyCode>();
         public readonly List<UnityEngine.Touch> Touches = new List<UnityEngine.Touch>();
     }

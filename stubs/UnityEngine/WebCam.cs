@@ -1,4 +1,4 @@
-// Stand-in for the device camera (WebCamTexture): the cameras come from StandIn.Host.Cameras; a
+// Stand-in for the device camera (WebCamTexture): the device has a back and a front camera; a
 // playing camera gives blank frames of the size asked for.
 using System;
 using System.Linq;
@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public struct WebCamDevice
     {
-        public WebCamDevice(string name, bool isFrontFacing)
+        internal WebCamDevice(string name, bool isFrontFacing)
         {
             this.name = name;
             this.isFrontFacing = isFrontFacing;
@@ -20,22 +20,21 @@ namespace UnityEngine
 
     public class WebCamTexture : Texture
     {
+        private readonly string _deviceName;
         private bool _playing;
         private int _lastFrame = -1;
 
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
         {
-            this.deviceName = deviceName;
+            _deviceName = deviceName;
             width = requestedWidth;
             height = requestedHeight;
-            requestedFPS_ = requestedFPS;
         }
 
-        private readonly int requestedFPS_;
-
-        public static WebCamDevice[] devices { get { return StandIn.Host.Cameras.ToArray(); } }
-
-        public string deviceName { get; set; }
+        public static WebCamDevice[] devices
+        {
+            get { return new[] { new WebCamDevice("Camera 0", false), new WebCamDevice("Camera 1", true) }; }
+        }
 
         public bool isPlaying { get { return _playing; } }
 
@@ -56,7 +55,7 @@ namespace UnityEngine
 
         public void Play()
         {
-            if (!devices.Any(d => d.name == deviceName)) throw new InvalidOperationException("Could not start the camera " + deviceName);
+            if (!devices.Any(d => d.name == _deviceName)) throw new InvalidOperationException("No camera named " + _deviceName);
             _playing = true;
         }
 
