@@ -10,10 +10,8 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
         RGB24 = 3,
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32 = 4
     }
 
     public class Texture : Object
@@ -34,18 +32,8 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat format, bool mipmap)
         {
-            format_ = format;
-            Allocate(width, height);
-        }
-
-        private readonly TextureFormat format_;
-
-        public TextureFormat format { get { return format_; } }
-
-        private void Allocate(int w, int h)
-        {
-            _width = Math.Max(w, 1);
-            _height = Math.Max(h, 1);
+            _width = Math.Max(width, 1);
+            _height = Math.Max(height, 1);
             _pixels = new Color32[_width * _height];
         }
 
@@ -76,19 +64,15 @@ namespace UnityEngine
             if (x >= 0 && x < _width && y >= 0 && y < _height) _pixels[y * _width + x] = color;
         }
 
-        public Color[] GetPixels() { return _pixels.Select(p => (Color)p).ToArray(); }
-
         public void SetPixels(Color[] colors)
         {
-            if (colors.Length != _pixels.Length) throw new ArgumentException("Texture2D.SetPixels: size of data to be filled was larger than the size of the texture.");
+            if (colors.Length != _pixels.Length) throw new ArgumentException("SetPixels needs one colour for each pixel of the texture.");
             for (int i = 0; i < colors.Length; i++) _pixels[i] = colors[i];
         }
 
         public void SetPixels32(Color32[] colors) { Array.Copy(colors, _pixels, Math.Min(colors.Length, _pixels.Length)); }
 
         public void Apply() { }
-
-        public void Apply(bool updateMipmaps) { }
 
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
@@ -99,8 +83,6 @@ namespace UnityEngine
                 for (int x = 0; x < (int)source.width; x++)
                     SetPixel(destX + x, destY + y, Color.clear);
         }
-
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { ReadPixels(source, destX, destY); }
 
         public byte[] EncodeToPNG() { return Png.Encode(_width, _height, _pixels); }
 
@@ -116,30 +98,20 @@ namespace UnityEngine
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
-        Depth = 1,
-        Default = 7
+        ARGB32 = 0
     }
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
-
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        public RenderTexture(int width, int height, int depth)
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
         }
 
-        public int depth { get; set; }
-
-        public RenderTextureFormat format { get; set; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
 
         public static RenderTexture active { get; set; }
-
-        public bool Create() { return true; }
 
         public void Release() { }
 
@@ -158,8 +130,6 @@ namespace UnityEngine
         public Vector4 border { get; set; }
 
         public Vector2 pivot { get; private set; }
-
-        public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / 100f, rect.height / 100f, 0f)); } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
