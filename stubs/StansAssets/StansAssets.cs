@@ -4,9 +4,7 @@ using System;
 
 public class ISN_Result
 {
-    public ISN_Result(bool isSucceeded) { IsSucceeded = isSucceeded; }
-
-    public bool IsSucceeded { get; private set; }
+    public bool IsSucceeded { get; }
 }
 
 public static class IOSCamera

@@ -18,12 +18,6 @@ namespace UniRx
         public override bool Equals(object obj) { return obj is Unit; }
 
         public override int GetHashCode() { return 0; }
-
-        public override string ToString() { return "()"; }
-
-        public static bool operator ==(Unit a, Unit b) { return true; }
-
-        public static bool operator !=(Unit a, Unit b) { return false; }
     }
 
     public interface ISubject<TSource, TResult> : IObserver<TSource>, IObservable<TResult>
@@ -37,8 +31,6 @@ namespace UniRx
     public sealed class Subject<T> : ISubject<T>, IDisposable
     {
         private readonly System.Reactive.Subjects.Subject<T> _inner = new System.Reactive.Subjects.Subject<T>();
-
-        public bool HasObservers { get { return _inner.HasObservers; } }
 
         public void OnNext(T value) { _inner.OnNext(value); }
 
@@ -56,10 +48,6 @@ namespace UniRx
     {
         private readonly System.Reactive.Subjects.Subject<T> _changes = new System.Reactive.Subjects.Subject<T>();
         private T _value;
-
-        public ReactiveProperty() { }
-
-        public ReactiveProperty(T initialValue) { _value = initialValue; }
 
         public T Value
         {
@@ -83,28 +71,17 @@ namespace UniRx
             _changes.OnCompleted();
             _changes.Dispose();
         }
-
-        public override string ToString() { return _value == null ? "(null)" : _value.ToString(); }
     }
 
     public class BoolReactiveProperty : ReactiveProperty<bool>
     {
-        public BoolReactiveProperty() { }
-
-        public BoolReactiveProperty(bool initialValue) : base(initialValue) { }
     }
 
     public sealed class CompositeDisposable : IDisposable
     {
         private readonly System.Reactive.Disposables.CompositeDisposable _inner = new System.Reactive.Disposables.CompositeDisposable();
 
-        public int Count { get { return _inner.Count; } }
-
-        public bool IsDisposed { get { return _inner.IsDisposed; } }
-
         public void Add(IDisposable item) { _inner.Add(item); }
-
-        public bool Remove(IDisposable item) { return _inner.Remove(item); }
 
         public void Clear() { _inner.Clear(); }
 

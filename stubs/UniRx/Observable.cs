@@ -29,8 +29,6 @@ namespace UniRx
 
         public static IObservable<T> Throw<T>(Exception error) { return Rx.Throw<T>(error, ImmediateScheduler.Instance); }
 
-        public static IObservable<T> Never<T>() { return Rx.Never<T>(); }
-
         public static IObservable<T> Defer<T>(Func<IObservable<T>> observableFactory) { return Rx.Defer(observableFactory); }
 
         // Observable.Start runs its work on the scheduler at once (a hot observable). Without a
@@ -49,11 +47,7 @@ namespace UniRx
 
         public static IObservable<long> Timer(TimeSpan dueTime) { return Rx.Timer(dueTime, Scheduler.Time); }
 
-        public static IObservable<long> Timer(TimeSpan dueTime, IScheduler scheduler) { return Rx.Timer(dueTime, scheduler.Rx()); }
-
         public static IObservable<long> Interval(TimeSpan period) { return Rx.Interval(period, Scheduler.Time); }
-
-        public static IObservable<long> Interval(TimeSpan period, IScheduler scheduler) { return Rx.Interval(period, scheduler.Rx()); }
 
         public static IObservable<T> FromEvent<T>(Action<Action<T>> addHandler, Action<Action<T>> removeHandler)
         {
@@ -132,12 +126,6 @@ namespace UniRx
 
         public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext) { return Rx.Do(source, onNext); }
 
-        public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) { return Rx.Do(source, onNext, onCompleted); }
-
-        public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext, Action<Exception> onError) { return Rx.Do(source, onNext, onError); }
-
-        public static IObservable<T> DoOnError<T>(this IObservable<T> source, Action<Exception> onError) { return Rx.Do(source, _ => { }, onError); }
-
         public static IObservable<T> DoOnCompleted<T>(this IObservable<T> source, Action onCompleted) { return Rx.Do(source, _ => { }, onCompleted); }
 
         public static IObservable<T> DoOnSubscribe<T>(this IObservable<T> source, Action onSubscribe)
@@ -183,10 +171,6 @@ namespace UniRx
 
         public static IObservable<T> FirstOrDefault<T>(this IObservable<T> source, Func<T, bool> predicate) { return Rx.FirstOrDefaultAsync(source, predicate); }
 
-        public static IObservable<T> Last<T>(this IObservable<T> source) { return Rx.LastAsync(source); }
-
-        public static IObservable<T> Take<T>(this IObservable<T> source, int count) { return Rx.Take(source, count); }
-
         public static IObservable<T> Skip<T>(this IObservable<T> source, int count) { return Rx.Skip(source, count); }
 
         public static IObservable<T> TakeUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) { return Rx.TakeUntil(source, other); }
@@ -205,8 +189,6 @@ namespace UniRx
         public static IObservable<T> AsObservable<T>(this IObservable<T> source) { return Rx.AsObservable(source); }
 
         public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime) { return Rx.Delay(source, dueTime, Scheduler.Time); }
-
-        public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan dueTime, IScheduler scheduler) { return Rx.Delay(source, dueTime, scheduler.Rx()); }
 
         public static IObservable<T> DelaySubscription<T>(this IObservable<T> source, TimeSpan dueTime) { return Rx.DelaySubscription(source, dueTime, Scheduler.Time); }
 

@@ -9,18 +9,11 @@ namespace UniRx
 {
     public static class ObservableWWW
     {
-        public static IObservable<string> Get(string url) { return Fetch(() => new WWW(url)); }
-
         public static IObservable<string> Post(string url, byte[] postData, Dictionary<string, string> headers)
-        {
-            return Fetch(() => new WWW(url, postData, headers));
-        }
-
-        private static IObservable<string> Fetch(Func<WWW> start)
         {
             return Rx.Create<string>(observer =>
             {
-                var www = start();
+                var www = new WWW(url, postData, headers);
                 var subscription = new System.Reactive.Disposables.SerialDisposable();
                 Action check = null;
                 check = () =>
@@ -45,12 +38,6 @@ namespace UniRx
 
     public class WWWErrorException : Exception
     {
-        public WWWErrorException(WWW www) : base(www.error) { RawErrorMessage = www.error; Text = www.text; }
-
-        public string RawErrorMessage { get; private set; }
-
-        public string Text { get; private set; }
-
-        public override string ToString() { return RawErrorMessage + " " + Text; }
+        public WWWErrorException(WWW www) : base(www.error) { }
     }
 }

@@ -10,13 +10,9 @@ using RxScheduler = System.Reactive.Concurrency.IScheduler;
 
 namespace UniRx
 {
+    /// <summary>What the scripts hand to Observable.Start; the engine schedulers behind it are Rx.NET schedulers.</summary>
     public interface IScheduler
     {
-        DateTimeOffset Now { get; }
-
-        IDisposable Schedule(Action action);
-
-        IDisposable Schedule(TimeSpan dueTime, Action action);
     }
 
     public static class Scheduler
@@ -59,10 +55,6 @@ namespace UniRx
         private double Clock { get { return _unscaled ? Engine.UnscaledTime : Engine.Time; } }
 
         public DateTimeOffset Now { get { return Epoch + TimeSpan.FromSeconds(Clock); } }
-
-        public IDisposable Schedule(Action action) { return Enqueue(Clock, action); }
-
-        public IDisposable Schedule(TimeSpan dueTime, Action action) { return Enqueue(Clock + Math.Max(0.0, dueTime.TotalSeconds), action); }
 
         public IDisposable Schedule<TState>(TState state, Func<RxScheduler, TState, IDisposable> action)
         {
