@@ -17,7 +17,6 @@ namespace AppodealAds.Unity.Api
         public const int NON_SKIPPABLE_VIDEO = 256;
 
         private const float LoadSeconds = 1f;
-        private const float RetrySeconds = 10f;
         /// <summary>How long an ad stays on screen: a video plays, an interstitial waits to be closed.</summary>
         private const float ShowSeconds = 2f;
 
@@ -63,7 +62,7 @@ namespace AppodealAds.Unity.Api
                 if ((adTypes & type) == 0 || (_initialized & type) != 0) continue;
                 if (type == SKIPPABLE_VIDEO && (_confirmed & SKIPPABLE_VIDEO) == 0) continue;
                 _initialized |= type;
-                Load(type, LoadSeconds);
+                Load(type);
             }
         }
 
@@ -92,25 +91,16 @@ namespace AppodealAds.Unity.Api
                     () => _interstitialListener?.onInterstitialClosed(),
                     () => _skippableListener?.onSkippableVideoClosed(),
                     () => _nonSkippableListener?.onNonSkippableVideoClosed());
-                Load(type, LoadSeconds);
+                Load(type);
             });
             return true;
         }
 
-        private static void Load(int type, float delay)
+        private static void Load(int type)
         {
-            Later(delay, () =>
+            Later(LoadSeconds, () =>
             {
                 if ((_initialized & type) == 0) return;
-                if (StandIn.Ads.LoadFails)
-                {
-                    Notify(type, "failed to load",
-                        () => _interstitialListener?.onInterstitialFailedToLoad(),
-                        () => _skippableListener?.onSkippableVideoFailedToLoad(),
-                        () => _nonSkippableListener?.onNonSkippableVideoFailedToLoad());
-                    Load(type, RetrySeconds);
-                    return;
-                }
                 _loaded |= type;
                 Notify(type, "loaded",
                     () => _interstitialListener?.onInterstitialLoaded(),

@@ -9,18 +9,11 @@ namespace StandIn
     {
         static Ads()
         {
-            Engine.Resetting += () =>
-            {
-                Shown.Clear();
-                LoadFails = false;
-            };
+            Engine.Resetting += () => Shown.Clear();
         }
 
         /// <summary>The type of each ad shown (Appodeal.INTERSTITIAL, SKIPPABLE_VIDEO, NON_SKIPPABLE_VIDEO), in order.</summary>
         public static List<int> Shown { get; } = new List<int>();
-
-        /// <summary>While set, every load fails (reported through the listeners) and is tried again later.</summary>
-        public static bool LoadFails { get; set; }
 
         /// <summary>The ad types initialize took in (skippable video only if confirmed first).</summary>
         public static int Initialized { get { return Appodeal.Initialized; } }

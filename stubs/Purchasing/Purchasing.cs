@@ -214,7 +214,7 @@ namespace UnityEngine.Purchasing
                 if (product == null || !products.all.Contains(product) || !product.availableToPurchase)
                     _listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
                 else if (!StandIn.Store.IsApproved(product.definition))
-                    _listener.OnPurchaseFailed(product, StandIn.Store.FailureReason);
+                    _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
                 else
                     Deliver(product);
             });

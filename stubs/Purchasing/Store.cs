@@ -32,14 +32,14 @@ namespace StandIn
             Reset();
         }
 
-        /// <summary>False: initialization fails with PurchasingUnavailable.</summary>
-        public static bool Available { get; set; }
-
-        /// <summary>What a purchase of a product nobody approved fails with (PaymentDeclined by default).</summary>
-        public static PurchaseFailureReason FailureReason { get; set; }
-
         /// <summary>Prices in rubles by product id or store-specific id; 149 for a product not listed.</summary>
-        public static Dictionary<string, decimal> Prices { get; private set; }
+        private static readonly Dictionary<string, decimal> Prices = new Dictionary<string, decimal>
+        {
+            { "minigame1", 149m },
+            { "minigame2", 149m },
+            { "backpack1", 75m },
+            { "stickers", 75m }
+        };
 
         /// <summary>Lets the buyer pay for this product (its id or store-specific id): buying and restoring it succeed.</summary>
         public static void Approve(string productId)
@@ -68,8 +68,7 @@ namespace StandIn
         {
             Later(() =>
             {
-                if (!Available) listener.OnInitializeFailed(InitializationFailureReason.PurchasingUnavailable);
-                else if (definitions.Count == 0) listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+                if (definitions.Count == 0) listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
                 else
                 {
                     var controller = new StoreController(listener, definitions.Select(MakeProduct).ToArray());
@@ -182,15 +181,6 @@ namespace StandIn
                 _transactions = 0;
             }
             _later.Clear();
-            Available = true;
-            FailureReason = PurchaseFailureReason.PaymentDeclined;
-            Prices = new Dictionary<string, decimal>
-            {
-                { "minigame1", 149m },
-                { "minigame2", 149m },
-                { "backpack1", 75m },
-                { "stickers", 75m }
-            };
         }
 
         internal class Purchase
