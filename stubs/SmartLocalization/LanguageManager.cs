@@ -71,7 +71,7 @@ namespace SmartLocalization
         public string GetTextValue(string key)
         {
             if (key != null && _texts.TryGetValue(key, out var text)) return text;
-            Debug.LogError("LanguageManager.cs: Invalid Key:" + key + " for language: " + CurrentlyLoadedCulture?.languageCode);
+            Debug.LogError("LanguageManager: no text under the key " + key + " in the language " + CurrentlyLoadedCulture?.languageCode);
             return null;
         }
 
@@ -85,7 +85,7 @@ namespace SmartLocalization
         private void LoadCultures()
         {
             var asset = Resources.Load<TextAsset>(CulturesPath);
-            if (asset == null) Debug.LogError("LanguageManager.cs: no supported cultures at Resources/" + CulturesPath);
+            if (asset == null) Debug.LogError("LanguageManager: no supported cultures at Resources/" + CulturesPath);
             else _cultures = JsonConvert.DeserializeObject<List<SmartCultureInfo>>(asset.text);
         }
 
@@ -94,7 +94,7 @@ namespace SmartLocalization
             var asset = cultureInfo == null ? null : Resources.Load<TextAsset>(LanguagePath + cultureInfo.languageCode);
             if (asset == null)
             {
-                Debug.LogError("LanguageManager.cs: no language data for " + cultureInfo?.languageCode);
+                Debug.LogError("LanguageManager: no language data for " + cultureInfo?.languageCode);
                 return false;
             }
             _texts = JsonConvert.DeserializeObject<Dictionary<string, string>>(asset.text);

@@ -44,13 +44,9 @@ public class iTween : MonoBehaviour
     private bool _started;
     private bool _disposed;
 
+    /// <summary>The arguments taken in pairs: key, value.</summary>
     public static Hashtable Hash(params object[] args)
     {
-        if (args.Length % 2 != 0)
-        {
-            Debug.LogError("Tween Error: Hash requires an even number of arguments!");
-            return null;
-        }
         var table = new Hashtable(args.Length / 2);
         for (int i = 0; i < args.Length; i += 2) table.Add(args[i], args[i + 1]);
         return table;
@@ -140,7 +136,7 @@ public class iTween : MonoBehaviour
                 break;
         }
         if (_args["oncomplete"] is string method)
-            gameObject.SendMessage(method, _args["oncompleteparams"], SendMessageOptions.DontRequireReceiver);
+            gameObject.SendMessage(method, null, SendMessageOptions.DontRequireReceiver);
     }
 
     private void Restart()
