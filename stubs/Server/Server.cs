@@ -30,6 +30,8 @@ namespace StandIn
         private static readonly List<Validation> _validations = new List<Validation>();
         private static string _bannerConfig;
         private static string _adConfig;
+        /// <summary>The base URL while running (http://127.0.0.1:port), else null.</summary>
+        private static string _url;
 
         static Server()
         {
@@ -37,15 +39,12 @@ namespace StandIn
             Reset();
         }
 
-        /// <summary>The base URL while running (http://127.0.0.1:port), else null.</summary>
-        public static string Url { get; private set; }
-
-        /// <summary>Starts the server on a free port (once) and points WWW at it; returns the base URL.</summary>
-        public static string Start()
+        /// <summary>Starts the server on a free port (once) and points WWW at it.</summary>
+        public static void Start()
         {
             lock (_lock)
             {
-                if (_listener != null) return Url;
+                if (_listener != null) return;
                 for (int attempt = 0; ; attempt++)
                 {
                     var url = "http://127.0.0.1:" + FreePort();
@@ -60,10 +59,10 @@ namespace StandIn
                         continue;
                     }
                     _listener = listener;
-                    Url = url;
+                    _url = url;
                     Environment.SetEnvironmentVariable("STANDIN_SERVER_URL", url);
                     Task.Run(() => Listen(listener));
-                    return url;
+                    return;
                 }
             }
         }
@@ -77,7 +76,7 @@ namespace StandIn
                 Environment.SetEnvironmentVariable("STANDIN_SERVER_URL", null);
                 _listener.Close();
                 _listener = null;
-                Url = null;
+                _url = null;
             }
         }
 
@@ -162,9 +161,9 @@ namespace StandIn
                 string body;
                 using (var reader = new StreamReader(request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                 var host = request.Headers["X-Original-Host"];
-                lock (_lock) _requests.Add(new ServerRequest(request.HttpMethod, host, request.RawUrl, body));
+                lock (_lock) _requests.Add(new ServerRequest(request.RawUrl));
                 var path = request.RawUrl.Split('?')[0];
-                reply = Route(path, request.QueryString, body, host != null ? "http://" + host : Url);
+                reply = Route(path, request.QueryString, body, host != null ? "http://" + host : _url);
             }
             catch (Exception e)
             {
@@ -191,8 +190,8 @@ namespace StandIn
             if (path == "/mobile/web/index.php" && query["r"] == "player/push") return Push(body);
             if (path == "/api/submit/") return Submit(body);
             if (path == "/api/ping") return Json(200, new JObject { ["success"] = true });
-            var m = Regex.Match(path, "^/api/apps/([^/]*)/products/([^/]+)/transactions/validate$");
-            if (m.Success) return Validate(m.Groups[1].Value, Uri.UnescapeDataString(m.Groups[2].Value), body);
+            var m = Regex.Match(path, "^/api/apps/[^/]*/products/([^/]+)/transactions/validate$");
+            if (m.Success) return Validate(Uri.UnescapeDataString(m.Groups[1].Value), body);
             if (path == "/www/delivery/jzbl.php") return Feed(query["zoneid"] ?? "", origin);
             m = Regex.Match(path, "^/standin/banners/([^/]+)\\.png$");
             if (m.Success) return BannerPicture(Uri.UnescapeDataString(m.Groups[1].Value));
@@ -238,12 +237,12 @@ namespace StandIn
             return Json(200, new JObject { ["success"] = true });
         }
 
-        private static Reply Validate(string app, string product, string body)
+        private static Reply Validate(string product, string body)
         {
             var token = ParseObject(body)?["purchase_token"]?.ToString();
             if (string.IsNullOrEmpty(token)) return Json(400, new JObject { ["success"] = false, ["error_msg"] = "purchase_token is required" });
             bool valid = Store.IsValidToken(product, token);
-            lock (_lock) _validations.Add(new Validation(app, product, token, valid));
+            lock (_lock) _validations.Add(new Validation(valid));
             var answer = new JObject { ["success"] = true, ["valid"] = valid };
             if (!valid) answer["error_msg"] = "Unknown purchase token for product " + product;
             return Json(200, answer);
@@ -365,12 +364,12 @@ namespace StandIn
         }
     }
 
-    /// <summary>A request the server stand-in got: method, X-Original-Host, path and query, body.</summary>
-    public sealed record ServerRequest(string Method, string Host, string Url, string Body);
+    /// <summary>A request the server stand-in got: its path and query.</summary>
+    public sealed record ServerRequest(string Url);
 
     /// <summary>A banner tracking request: Kind "show" (impression) or "click".</summary>
     public sealed record TrackingHit(string Kind, string ZoneId, string BannerId);
 
-    /// <summary>A purchase validation request and whether the server found the token valid.</summary>
-    public sealed record Validation(string AppId, string Product, string PurchaseToken, bool Valid);
+    /// <summary>A purchase validation request: whether the server found the token valid.</summary>
+    public sealed record Validation(bool Valid);
 }
