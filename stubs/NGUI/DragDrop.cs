@@ -1,7 +1,7 @@
 // Stand-in for NGUI's drag and drop: UIDragDropItem runs NGUI 3.x's drag lifecycle from the
 // messages UICamera sends (press, drag start past the restriction, drag moves that follow the
-// pointer, release over a surface) through the virtuals the game's items override;
-// UIDragDropRoot names the transform dragged items move under; UIDragDropContainer takes a drop.
+// pointer, release) through the virtuals the game's items override; UIDragDropRoot names the
+// transform dragged items move under.
 using System;
 using UnityEngine;
 
@@ -10,18 +10,13 @@ public class UIDragDropItem : MonoBehaviour
     public enum Restriction
     {
         None,
-        Horizontal,
-        Vertical,
-        PressAndHold
+        Vertical
     }
 
-    /// <summary>Horizontal or Vertical: a drag starts only if the pointer moved mostly that way;
-    /// PressAndHold: it starts after the pointer is held a second.</summary>
+    /// <summary>Vertical: a drag starts only if the pointer moved at least as far up or down as sideways.</summary>
     public Restriction restriction = Restriction.None;
 
     public bool interactable = true;
-
-    private const float PressAndHoldDelay = 1f;
 
     [NonSerialized] protected Transform mTrans;
     [NonSerialized] protected Transform mParent;
@@ -34,7 +29,6 @@ public class UIDragDropItem : MonoBehaviour
     [NonSerialized] protected UIDragScrollView mDragScrollView;
     [NonSerialized] protected bool mDragging;
     [NonSerialized] private bool mPressed;
-    [NonSerialized] private float mDragStartTime;
     [NonSerialized] private UICamera.MouseOrTouch mTouch;
 
     protected virtual void Awake()
@@ -63,7 +57,6 @@ public class UIDragDropItem : MonoBehaviour
         {
             if (mPressed) return;
             mTouch = UICamera.currentTouch;
-            mDragStartTime = RealTime.time + PressAndHoldDelay;
             mPressed = true;
         }
         else if (mPressed && mTouch == UICamera.currentTouch)
@@ -73,18 +66,11 @@ public class UIDragDropItem : MonoBehaviour
         }
     }
 
-    private void Update()
-    {
-        if (restriction == Restriction.PressAndHold && mPressed && !mDragging && mDragStartTime < RealTime.time) StartDragging();
-    }
-
     private void OnDragStart()
     {
         if (!interactable || !enabled || mTouch != UICamera.currentTouch) return;
         var delta = mTouch != null ? mTouch.totalDelta : Vector2.zero;
-        if (restriction == Restriction.Horizontal && Mathf.Abs(delta.x) < Mathf.Abs(delta.y)) return;
         if (restriction == Restriction.Vertical && Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) return;
-        if (restriction == Restriction.PressAndHold) return;
         StartDragging();
     }
 
@@ -158,30 +144,22 @@ public class UIDragDropItem : MonoBehaviour
         mTrans.position = cam.ScreenToWorldPoint(screen + (Vector3)delta);
     }
 
-    /// <summary>Puts the item down: its collider back on, under the surface's UIDragDropContainer if
-    /// there is one, else back under the parent it was dragged from; that grid or table lays it out in
-    /// the next frame; scrolling comes back a moment later. Then OnDragDropEnd.</summary>
+    /// <summary>Puts the item down: its collider back on, back under the parent it was dragged from,
+    /// whose grid or table lays it out in the next frame; scrolling comes back once this release is
+    /// over. Then OnDragDropEnd.</summary>
     protected virtual void OnDragDropRelease(GameObject surface)
     {
         if (mButton != null) mButton.isEnabled = true;
         else if (mCollider != null) mCollider.enabled = true;
         else if (mCollider2D != null) mCollider2D.enabled = true;
 
-        var container = surface ? NGUITools.FindInParents<UIDragDropContainer>(surface) : null;
-        if (container != null)
-        {
-            mTrans.parent = container.reparentTarget != null ? container.reparentTarget : container.transform;
-            var pos = mTrans.localPosition;
-            pos.z = 0f;
-            mTrans.localPosition = pos;
-        }
-        else mTrans.parent = mParent;
-
-        mParent = mTrans.parent;
+        mTrans.parent = mParent;
         mGrid = NGUITools.FindInParents<UIGrid>(mParent);
         mTable = NGUITools.FindInParents<UITable>(mParent);
 
-        if (mDragScrollView != null) Invoke("EnableDragScrollView", 0.001f);
+        // Not at once: the OnPress(false) of this release, still to come, must not reach the scroll
+        // view as the end of a drag of its own.
+        if (mDragScrollView != null) Invoke(nameof(EnableDragScrollView), 0f);
         NGUITools.MarkParentAsChanged(gameObject);
         if (mTable != null) mTable.repositionNow = true;
         if (mGrid != null) mGrid.repositionNow = true;
@@ -213,10 +191,4 @@ public class UIDragDropRoot : MonoBehaviour
     {
         if (root == transform) root = null;
     }
-}
-
-/// <summary>A surface that keeps what is dropped on it (under reparentTarget, if set).</summary>
-public class UIDragDropContainer : MonoBehaviour
-{
-    public Transform reparentTarget;
 }

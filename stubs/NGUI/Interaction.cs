@@ -35,7 +35,7 @@ public class EventDelegate
         if (mTarget == null || string.IsNullOrEmpty(mMethodName)) return false;
         if (!Messages.Has(mTarget, mMethodName))
         {
-            Debug.LogError("Could not find method '" + mMethodName + "' on " + mTarget.GetType());
+            Debug.LogError("EventDelegate: " + mTarget.GetType().Name + " has no method " + mMethodName + " to call.");
             return false;
         }
         Messages.Send(mTarget, mMethodName);
@@ -61,23 +61,21 @@ public class EventDelegate
     }
 }
 
-/// <summary>Tints the widget of its tween target (its own object unless set) by state: the default
-/// colour, hover, pressed or disabled. Colours change at once.</summary>
+/// <summary>Tints the widget on its object by state: the default colour, pressed or disabled.
+/// Colours change at once.</summary>
 public class UIButtonColor : MonoBehaviour
 {
     public enum State
     {
         Normal,
-        Hover,
         Pressed,
         Disabled
     }
 
-    public GameObject tweenTarget;
-
+    /// <summary>The game's buttons keep and set it; nothing here hovers, so it is never shown.</summary>
     public Color hover = new Color(225f / 255f, 200f / 255f, 150f / 255f, 1f);
 
-    public Color pressed = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f);
+    private static readonly Color PressedColor = new Color(183f / 255f, 163f / 255f, 123f / 255f, 1f);
 
     public Color disabledColor = Color.grey;
 
@@ -110,8 +108,7 @@ public class UIButtonColor : MonoBehaviour
     internal virtual void OnInit()
     {
         mInitDone = true;
-        if (tweenTarget == null) tweenTarget = gameObject;
-        mWidget = tweenTarget.GetComponent<UIWidget>();
+        mWidget = GetComponent<UIWidget>();
         if (mWidget != null) mDefaultColor = mWidget.color;
     }
 
@@ -148,8 +145,7 @@ public class UIButtonColor : MonoBehaviour
         if (mWidget == null) return;
         switch (mState)
         {
-            case State.Hover: mWidget.color = hover; break;
-            case State.Pressed: mWidget.color = pressed; break;
+            case State.Pressed: mWidget.color = PressedColor; break;
             case State.Disabled: mWidget.color = disabledColor; break;
             default: mWidget.color = mDefaultColor; break;
         }

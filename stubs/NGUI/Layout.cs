@@ -47,9 +47,6 @@ public class UIGrid : UIWidgetContainer
 
     public Arrangement arrangement = Arrangement.Horizontal;
 
-    /// <summary>Cells per line before the next line starts; 0 puts every child on one line.</summary>
-    public int maxPerLine;
-
     public float cellWidth = 200f;
 
     public float cellHeight = 200f;
@@ -78,29 +75,21 @@ public class UIGrid : UIWidgetContainer
         ResetPosition(GetChildList());
     }
 
-    /// <summary>Puts each child in its cell, left to right then down (Horizontal) or down then right.</summary>
+    /// <summary>Puts the children in one line of cells: left to right (Horizontal) or downwards (Vertical).</summary>
     protected virtual void ResetPosition(List<Transform> list)
     {
         mReposition = false;
-        int x = 0, y = 0;
+        int i = 0;
         foreach (var t in list)
         {
             float depth = t.localPosition.z;
             var pos = arrangement == Arrangement.Horizontal
-                ? new Vector3(cellWidth * x, -cellHeight * y, depth)
-                : new Vector3(cellWidth * y, -cellHeight * x, depth);
-            if (animateSmoothly && Application.isPlaying && (t.localPosition - pos).sqrMagnitude >= 0.0001f)
-            {
-                var sp = SpringPosition.Begin(t.gameObject, pos, 15f);
-                sp.updateScrollView = true;
-                sp.ignoreTimeScale = true;
-            }
+                ? new Vector3(cellWidth * i, 0f, depth)
+                : new Vector3(0f, -cellHeight * i, depth);
+            if (animateSmoothly && (t.localPosition - pos).sqrMagnitude >= 0.0001f)
+                SpringPosition.Begin(t.gameObject, pos, 15f).ignoreTimeScale = true;
             else t.localPosition = pos;
-            if (++x >= maxPerLine && maxPerLine > 0)
-            {
-                x = 0;
-                ++y;
-            }
+            i++;
         }
     }
 }
@@ -113,11 +102,6 @@ public class UITable : UIWidgetContainer
     {
         hideInactive = true;
     }
-
-    /// <summary>Cells per row before the next row starts; 0 puts every child in one row.</summary>
-    public int columns;
-
-    public Vector2 padding = Vector2.zero;
 
     public bool keepWithinPanel;
 
@@ -147,82 +131,44 @@ public class UITable : UIWidgetContainer
 
     public virtual void Reposition()
     {
-        if (Application.isPlaying && !mInitDone && NGUITools.GetActive(this)) Init();
+        if (!mInitDone && NGUITools.GetActive(this)) Init();
         mReposition = false;
         var children = GetChildList();
         if (children.Count > 0) LayOut(children);
-        if (keepWithinPanel && mPanel != null)
-        {
-            mPanel.ConstrainTargetToBounds(transform, true);
-            var sv = mPanel.GetComponent<UIScrollView>();
-            if (sv != null) sv.UpdateScrollbars(true);
-        }
+        if (keepWithinPanel && mPanel != null) mPanel.ConstrainTargetToBounds(transform, true);
         onReposition?.Invoke();
     }
 
-    /// <summary>Each child's widgets take the room they need: columns as wide as their widest cell, rows
-    /// as tall as their tallest, from the top left, with padding around every cell.</summary>
+    /// <summary>Puts the children in one row from the top left, each in a cell as wide as the box
+    /// around its widgets and its own origin.</summary>
     private void LayOut(List<Transform> children)
     {
-        int rows = columns > 0 ? children.Count / columns + 1 : 1;
-        int cols = columns > 0 ? columns : children.Count;
-        var bounds = new Bounds[rows, cols];
-        var colBounds = new Bounds[cols];
-        var rowBounds = new Bounds[rows];
-        int x = 0, y = 0;
+        float xOffset = 0f;
         foreach (var t in children)
         {
             var b = NGUIMath.CalculateRelativeWidgetBounds(t, t, !hideInactive);
             var scale = t.localScale;
             b.SetMinMax(Vector3.Scale(b.min, scale), Vector3.Scale(b.max, scale));
-            bounds[y, x] = b;
-            colBounds[x].Encapsulate(b);
-            rowBounds[y].Encapsulate(b);
-            if (++x >= columns && columns > 0)
-            {
-                x = 0;
-                ++y;
-            }
-        }
-        x = y = 0;
-        float xOffset = 0f, yOffset = 0f;
-        foreach (var t in children)
-        {
-            var b = bounds[y, x];
+            var cell = new Bounds();
+            cell.Encapsulate(b);
             var pos = t.localPosition;
-            pos.x = xOffset + b.extents.x - b.center.x + padding.x;
-            pos.y = -yOffset - b.extents.y - b.center.y - padding.y;
+            pos.x = xOffset + b.extents.x - b.center.x;
+            pos.y = -b.extents.y - b.center.y;
             t.localPosition = pos;
-            xOffset += colBounds[x].size.x + padding.x * 2f;
-            if (++x >= columns && columns > 0)
-            {
-                x = 0;
-                ++y;
-                xOffset = 0f;
-                yOffset += rowBounds[y - 1].size.y + padding.y * 2f;
-            }
+            xOffset += cell.size.x;
         }
     }
 }
 
 /// <summary>
 /// A scroll view: the panel on the same object shows part of the content below it. Dragging moves
-/// the panel's transform and the clip region the opposite way, so the content slides under a
-/// clip that stays put; on release the content springs back inside the clip (or, with a
+/// the panel's transform sideways and the clip region the opposite way, so the content slides under
+/// a clip that stays put; on release the content springs back inside the clip (or, with a
 /// UICenterOnChild, onto the nearest child). There is no momentum: a flick stops where it is let go.
 /// </summary>
 [RequireComponent(typeof(UIPanel))]
 public class UIScrollView : MonoBehaviour
 {
-    public enum Movement
-    {
-        Horizontal,
-        Vertical,
-        Unrestricted
-    }
-
-    public Movement movement = Movement.Horizontal;
-
     /// <summary>How far the content moves, in the panel's units, for one unit of Scroll.</summary>
     private const float ScrollStep = 100f;
 
@@ -230,10 +176,6 @@ public class UIScrollView : MonoBehaviour
     [System.NonSerialized] internal UICenterOnChild centerOnChild;
 
     internal UIPanel panel { get { return GetComponent<UIPanel>(); } }
-
-    internal bool canMoveHorizontally { get { return movement != Movement.Vertical; } }
-
-    internal bool canMoveVertically { get { return movement != Movement.Horizontal; } }
 
     /// <summary>The content's box in the scroll view's space.</summary>
     internal Bounds bounds { get { return NGUIMath.CalculateRelativeWidgetBounds(transform, transform); } }
@@ -246,7 +188,8 @@ public class UIScrollView : MonoBehaviour
         SetDragAmount(0f, 0f, true);
     }
 
-    /// <summary>Scrolls to a fraction of the content: x from its left edge (0) to its right (1), y from its top (0) to its bottom (1).</summary>
+    /// <summary>Scrolls to a fraction of the content, x, from its left edge (0) to its right (1); the
+    /// content moves only sideways, so y is not used.</summary>
     public void SetDragAmount(float x, float y, bool updateScrollbars)
     {
         var p = panel;
@@ -254,18 +197,15 @@ public class UIScrollView : MonoBehaviour
         var b = bounds;
         if (b.min.x == b.max.x || b.min.y == b.max.y) return;
         var clip = p.finalClipRegion;
-        float hx = clip.z * 0.5f, hy = clip.w * 0.5f;
+        float hx = clip.z * 0.5f;
         float ox = Mathf.Lerp(b.min.x + hx, b.max.x - hx, x);
-        float oy = Mathf.Lerp(b.max.y - hy, b.min.y + hy, y);
         if (!updateScrollbars)
         {
             var pos = transform.localPosition;
-            if (canMoveHorizontally) pos.x += clip.x - ox;
-            if (canMoveVertically) pos.y += clip.y - oy;
+            pos.x += clip.x - ox;
             transform.localPosition = pos;
         }
-        if (canMoveHorizontally) clip.x = ox;
-        if (canMoveVertically) clip.y = oy;
+        clip.x = ox;
         p.clipOffset = new Vector2(clip.x - p.baseClipRegion.x, clip.y - p.baseClipRegion.y);
     }
 
@@ -287,13 +227,13 @@ public class UIScrollView : MonoBehaviour
         p.clipOffset = new Vector2(p.clipOffset.x - relative.x, p.clipOffset.y - relative.y);
     }
 
-    /// <summary>The scroll wheel: moves the content along its axis, then springs it back inside the clip.</summary>
+    /// <summary>The scroll wheel: moves the content sideways, then springs it back inside the clip.</summary>
     public void Scroll(float delta)
     {
         if (!NGUITools.GetActive(this)) return;
         DisableSpring();
         var step = -delta * ScrollStep;
-        MoveRelative(canMoveVertically ? new Vector3(0f, step, 0f) : new Vector3(step, 0f, 0f));
+        MoveRelative(new Vector3(step, 0f, 0f));
         RestrictWithinBounds(false);
     }
 
@@ -322,8 +262,7 @@ public class UIScrollView : MonoBehaviour
         var screen = cam.WorldToScreenPoint(transform.position);
         var offset = cam.ScreenToWorldPoint(screen + (Vector3)delta) - cam.ScreenToWorldPoint(screen);
         var local = transform.InverseTransformDirection(offset);
-        if (!canMoveHorizontally) local.x = 0f;
-        if (!canMoveVertically) local.y = 0f;
+        local.y = 0f;
         local.z = 0f;
         MoveAbsolute(transform.TransformDirection(local));
     }
@@ -333,8 +272,7 @@ public class UIScrollView : MonoBehaviour
     {
         var b = bounds;
         var constraint = panel.CalculateConstrainOffset(b.min, b.max);
-        if (!canMoveHorizontally) constraint.x = 0f;
-        if (!canMoveVertically) constraint.y = 0f;
+        constraint.y = 0f;
         if (constraint.sqrMagnitude <= 0.1f) return false;
         if (instant) MoveRelative(constraint);
         else
@@ -408,7 +346,7 @@ public class UICenterOnChild : MonoBehaviour
             mScrollView = NGUITools.FindInParents<UIScrollView>(gameObject);
             if (mScrollView == null)
             {
-                Debug.LogWarning(GetType() + " requires " + typeof(UIScrollView) + " on a parent object in order to work", this);
+                Debug.LogWarning("UICenterOnChild on " + name + " has no UIScrollView above it: turned off.", this);
                 enabled = false;
                 return;
             }
@@ -437,8 +375,7 @@ public class UICenterOnChild : MonoBehaviour
             var panelTrans = panel.transform;
             centered = closest.gameObject;
             var offset = panelTrans.InverseTransformPoint(closest.position) - panelTrans.InverseTransformPoint(panelCenter);
-            if (!mScrollView.canMoveHorizontally) offset.x = 0f;
-            if (!mScrollView.canMoveVertically) offset.y = 0f;
+            offset.y = 0f;
             offset.z = 0f;
             SpringPanel.Begin(panel.gameObject, panelTrans.localPosition - offset, springStrength).onFinished = onFinished;
         }
@@ -492,7 +429,7 @@ public class SpringPosition : MonoBehaviour
     /// <summary>On the unscaled clock (RealTime) instead of the scaled one.</summary>
     public bool ignoreTimeScale;
 
-    /// <summary>Kept for NGUI's scroll bars, which this stand-in does not draw.</summary>
+    /// <summary>The game's grids set it; nothing here reads it.</summary>
     public bool updateScrollView;
 
     [System.NonSerialized] internal Vector3 target;

@@ -1,5 +1,5 @@
 // The host's side of the NGUI stand-in: a pointer the tests drive through UICamera's steps
-// (press, click, drag and drop, frame by frame) and atlases with sprite sizes for the blank art.
+// (a click, or a drag and drop frame by frame) and atlases with sprite sizes for the blank art.
 using System;
 using UnityEngine;
 
@@ -7,16 +7,6 @@ namespace StandIn
 {
     public static class Ngui
     {
-        /// <summary>
-        /// Presses (true) or lets go of (false) the object, at its place on the UI camera's screen.
-        /// Letting go over the pressed object clicks it, as a finger does.
-        /// </summary>
-        public static void Press(GameObject go, bool pressed)
-        {
-            if (pressed) UICamera.HostPress(go);
-            else UICamera.HostRelease(go);
-        }
-
         /// <summary>Presses and lets go of the object: OnPress(true), OnPress(false), OnClick.</summary>
         public static void Click(GameObject go)
         {

@@ -1,22 +1,16 @@
 // Stand-in for NGUI's tweens: UITweener with TweenPosition and TweenAlpha. An enabled tween moves
-// its factor from 0 to 1 (forward) or back (reverse) over its duration, after its delay, on the
-// unscaled clock unless ignoreTimeScale is off; it lands exactly on from or to, disables itself
-// and runs its onFinished delegates.
+// its factor from 0 to 1 (forward) or back (reverse) over its duration, on the unscaled clock; it
+// lands exactly on its start or its end, disables itself and runs its onFinished delegates.
 using System.Collections.Generic;
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
 {
-    public bool ignoreTimeScale = true;
-
-    public float delay;
-
     public float duration = 1f;
 
     public List<EventDelegate> onFinished = new List<EventDelegate>();
 
     [System.NonSerialized] private bool mStarted;
-    [System.NonSerialized] private float mStartTime;
     [System.NonSerialized] private float mFactor;
     [System.NonSerialized] private bool mReverse;
     [System.NonSerialized] private bool mNotifying;
@@ -32,15 +26,12 @@ public abstract class UITweener : MonoBehaviour
 
     private void DoUpdate()
     {
-        float delta = ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
-        float time = ignoreTimeScale ? Time.unscaledTime : Time.time;
+        float delta = Time.unscaledDeltaTime;
         if (!mStarted)
         {
             delta = 0f;
             mStarted = true;
-            mStartTime = time + delay;
         }
-        if (time < mStartTime) return;
         mFactor += duration == 0f ? (mReverse ? -1f : 1f) : (mReverse ? -delta : delta) / duration;
         if (duration == 0f || mFactor > 1f || mFactor < 0f)
         {
@@ -80,7 +71,7 @@ public abstract class UITweener : MonoBehaviour
         DoUpdate();
     }
 
-    /// <summary>Back to the start of the way it last played (from, or to when reversed).</summary>
+    /// <summary>Back to the start of the way it last played (its start, or its end when reversed).</summary>
     public void ResetToBeginning()
     {
         mStarted = false;
@@ -98,29 +89,25 @@ public abstract class UITweener : MonoBehaviour
     protected abstract void OnUpdate(float factor);
 }
 
-/// <summary>Moves its object's local position between from and to.</summary>
+/// <summary>Moves its object's local position from (0, 0, 0) to its to position.</summary>
 public class TweenPosition : UITweener
 {
-    public Vector3 from;
-
     public Vector3 to;
 
     protected override void OnUpdate(float factor)
     {
-        transform.localPosition = from * (1f - factor) + to * factor;
+        transform.localPosition = to * factor;
     }
 }
 
-/// <summary>Fades the alpha of the widget or panel on its object (or under it) between from and to.</summary>
+/// <summary>Fades the alpha of the widget or panel on its object (or under it) from its from value to 1.</summary>
 public class TweenAlpha : UITweener
 {
     public float from = 1f;
 
-    public float to = 1f;
-
     protected override void OnUpdate(float factor)
     {
         var rect = GetComponent<UIRect>() ?? GetComponentInChildren<UIRect>();
-        if (rect != null) rect.alpha = from * (1f - factor) + to * factor;
+        if (rect != null) rect.alpha = from * (1f - factor) + factor;
     }
 }

@@ -292,7 +292,7 @@ public class UICamera : MonoBehaviour
             var parameters = method.GetParameters();
             if (parameters.Length == 1 && arg != null && !parameters[0].ParameterType.IsInstanceOfType(arg))
             {
-                Debug.LogError("Failed to call function " + message + " of class " + mb.GetType().Name + ": it does not take a " + arg.GetType().Name);
+                Debug.LogError(mb.GetType().Name + "." + message + " does not take a " + arg.GetType().Name + ": not sent.");
                 continue;
             }
             Messages.Send(mb, message, arg);

@@ -243,7 +243,8 @@ public class UIPanel : UIRect
 
     public Vector4 baseClipRegion;
 
-    public Vector2 clipOffset;
+    /// <summary>How far scrolling has moved the clip region.</summary>
+    internal Vector2 clipOffset;
 
     public int depth { get { return mDepth; } set { mDepth = value; } }
 
@@ -355,7 +356,7 @@ public class UIAtlas : MonoBehaviour
         set
         {
             for (var rep = value; rep != null; rep = rep.mReplacement)
-                if (rep == this) { Debug.LogError("Circular reference detected"); return; }
+                if (rep == this) { Debug.LogError("UIAtlas " + name + ": that replacement leads back to this atlas; not set."); return; }
             mReplacement = value;
         }
     }
