@@ -26,82 +26,46 @@ namespace UnityEngine
             Engine.Resetting += () => _messages.Clear();
 
             Define("com.unity3d.player.UnityPlayer")
-                .Field("currentActivity", typeof(AndroidJavaObject), () => new AndroidJavaObject(_classes[Activity]));
+                .Field("currentActivity", () => new AndroidJavaObject(_classes[Activity]));
             Define(Activity)
-                .Method("getContentResolver", typeof(AndroidJavaObject), a => new AndroidJavaObject(_classes[Resolver]));
+                .Method("getContentResolver", a => new AndroidJavaObject(_classes[Resolver]));
             Define(Resolver);
             Define("android.provider.Settings$Secure")
-                .Static("getString", typeof(string), a => (string)a[1] == "android_id" ? Device.AndroidId : null, typeof(AndroidJavaObject), typeof(string));
+                .Method("getString", a => (string)a[1] == "android_id" ? Device.AndroidId : null);
             // PERMISSION_GRANTED is 0, PERMISSION_DENIED -1.
             Define("android.support.v4.content.ContextCompat")
-                .Static("checkSelfPermission", typeof(int), a => Device.GrantedPermissions.Contains((string)a[1]) ? 0 : -1, typeof(AndroidJavaObject), typeof(string));
+                .Method("checkSelfPermission", a => Device.GrantedPermissions.Contains((string)a[1]) ? 0 : -1);
 
             // The account is readable only with the contacts permission; without it, or without an
             // account, the plugin answers an empty name.
             Define(Plugin + "PluginsActivity")
-                .Static("GetGoogleUsername", typeof(string), a => Device.GrantedPermissions.Contains(GetAccounts) ? Device.AccountName ?? "" : "")
-                .Static("IsTablet", typeof(bool), a => Device.IsTablet)
-                .Static("SaveScreenshotToLibrary", typeof(bool), a => SaveScreenshot((byte[])a[0]), typeof(byte[]));
+                .Method("GetGoogleUsername", a => Device.GrantedPermissions.Contains(GetAccounts) ? Device.AccountName ?? "" : "")
+                .Method("IsTablet", a => Device.IsTablet)
+                .Method("SaveScreenshotToLibrary", a => SaveScreenshot((byte[])a[0]));
             Define(Plugin + "PermissionProvider")
-                .Static("verifyPermissions", typeof(void), a => VerifyPermissions((string)a[0], (int)a[1], (string[])a[2]), typeof(string), typeof(int), typeof(string[]));
+                .Method("verifyPermissions", a => VerifyPermissions((string)a[0], (int)a[1], (string[])a[2]));
             Define(Plugin + "UnityNotificationManager")
-                .Static("SetNotification", typeof(void), SetNotification, typeof(int), typeof(long), typeof(string), typeof(string), typeof(string),
-                    typeof(int), typeof(int), typeof(int), typeof(string), typeof(string), typeof(int))
-                .Static("CancelNotification", typeof(void), a => { Device.Notifications.RemoveAll(n => n.Id == (int)a[0]); return null; }, typeof(int))
-                .Static("CancelAllLocalNotifications", typeof(void), a => { Device.Notifications.Clear(); return null; });
+                .Method("SetNotification", SetNotification)
+                .Method("CancelNotification", a => { Device.Notifications.RemoveAll(n => n.Id == (int)a[0]); return null; })
+                .Method("CancelAllLocalNotifications", a => { Device.Notifications.Clear(); return null; });
         }
 
         internal static JavaClass FindClass(string name)
         {
             if (name != null && _classes.TryGetValue(name, out var found)) return found;
-            throw new AndroidJavaException("java.lang.ClassNotFoundException: " + name);
+            throw new InvalidOperationException("The Android stand-in has no Java class " + name + ".");
         }
 
-        internal static object GetStatic(JavaClass cls, string name, Type type)
+        internal static object GetStatic(JavaClass cls, string name)
         {
-            if (name != null && cls.Fields.TryGetValue(name, out var field) && field.Type == type) return field.Get();
-            throw new AndroidJavaException("java.lang.NoSuchFieldError: no \"" + Signature(type) + "\" field \"" + name + "\" in class \"" + JavaName(cls) + "\"");
+            if (name != null && cls.Fields.TryGetValue(name, out var get)) return get();
+            throw new InvalidOperationException("The Android stand-in's " + cls.Name + " has no field " + name + ".");
         }
 
-        internal static object Invoke(JavaClass cls, bool isStatic, string name, Type returns, object[] args)
+        internal static object Invoke(JavaClass cls, string name, object[] args)
         {
-            args = args ?? new object[0];
-            var method = cls.Methods.FirstOrDefault(m => m.Name == name && m.IsStatic == isStatic && m.Returns == returns && Fits(m.Parameters, args));
-            if (method == null)
-                throw new AndroidJavaException("java.lang.NoSuchMethodError: no " + (isStatic ? "static" : "non-static") + " method with name='" + name
-                    + "' signature='(" + string.Concat(args.Select(ArgSignature)) + ")" + Signature(returns) + "' in class L" + JavaName(cls) + ";");
-            return method.Body(args);
-        }
-
-        private static bool Fits(Type[] parameters, object[] args)
-        {
-            if (parameters.Length != args.Length) return false;
-            for (int i = 0; i < args.Length; i++)
-            {
-                if (args[i] == null ? parameters[i].IsValueType
-                    : parameters[i] == typeof(AndroidJavaObject) ? !(args[i] is AndroidJavaObject) : args[i].GetType() != parameters[i])
-                    return false;
-            }
-            return true;
-        }
-
-        private static string JavaName(JavaClass cls) { return cls.Name.Replace('.', '/'); }
-
-        private static string ArgSignature(object arg)
-        {
-            return arg is AndroidJavaObject o ? "L" + JavaName(o.javaClass) + ";" : arg == null ? "Ljava/lang/Object;" : Signature(arg.GetType());
-        }
-
-        private static string Signature(Type t)
-        {
-            if (t == typeof(void)) return "V";
-            if (t == typeof(int)) return "I";
-            if (t == typeof(long)) return "J";
-            if (t == typeof(bool)) return "Z";
-            if (t == typeof(byte)) return "B";
-            if (t == typeof(string)) return "Ljava/lang/String;";
-            if (t.IsArray) return "[" + Signature(t.GetElementType());
-            return "Ljava/lang/Object;";
+            if (name != null && cls.Methods.TryGetValue(name, out var body)) return body(args ?? new object[0]);
+            throw new InvalidOperationException("The Android stand-in's " + cls.Name + " has no method " + name + ".");
         }
 
         private static bool SaveScreenshot(byte[] png)
@@ -134,7 +98,7 @@ namespace UnityEngine
         private static void UnitySendMessage(string gameObjectName, string method, string arg)
         {
             var go = GameObject.Find(gameObjectName);
-            if (go == null) Debug.LogWarning("SendMessage: object " + gameObjectName + " not found!");
+            if (go == null) Debug.LogWarning("UnitySendMessage: no object named " + gameObjectName + " for " + method + "; the answer is lost.");
             else go.SendMessage(method, arg);
         }
 
@@ -176,40 +140,26 @@ namespace UnityEngine
             return cls;
         }
 
+        /// <summary>A Java class as the scripts reach it: its fields and methods by name.</summary>
         internal class JavaClass
         {
             public readonly string Name;
-            public readonly Dictionary<string, (Type Type, Func<object> Get)> Fields = new Dictionary<string, (Type, Func<object>)>();
-            public readonly List<JavaMethod> Methods = new List<JavaMethod>();
+            public readonly Dictionary<string, Func<object>> Fields = new Dictionary<string, Func<object>>();
+            public readonly Dictionary<string, Func<object[], object>> Methods = new Dictionary<string, Func<object[], object>>();
 
             public JavaClass(string name) { Name = name; }
 
-            public JavaClass Field(string name, Type type, Func<object> get)
+            public JavaClass Field(string name, Func<object> get)
             {
-                Fields[name] = (type, get);
+                Fields[name] = get;
                 return this;
             }
 
-            public JavaClass Static(string name, Type returns, Func<object[], object> body, params Type[] parameters)
+            public JavaClass Method(string name, Func<object[], object> body)
             {
-                Methods.Add(new JavaMethod { Name = name, IsStatic = true, Returns = returns, Body = body, Parameters = parameters });
+                Methods[name] = body;
                 return this;
             }
-
-            public JavaClass Method(string name, Type returns, Func<object[], object> body, params Type[] parameters)
-            {
-                Methods.Add(new JavaMethod { Name = name, IsStatic = false, Returns = returns, Body = body, Parameters = parameters });
-                return this;
-            }
-        }
-
-        internal class JavaMethod
-        {
-            public string Name;
-            public bool IsStatic;
-            public Type Returns;
-            public Type[] Parameters;
-            public Func<object[], object> Body;
         }
 
         private class Message
