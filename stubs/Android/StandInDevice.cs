@@ -43,7 +43,7 @@ namespace StandIn
         private static void Reset()
         {
             AndroidId = "5f3c1a9e07b2d846";
-            AccountName = "player.standin@gmail.com";
+            AccountName = "player@example.com";
             IsTablet = false;
             GrantedPermissions.Clear();
             UserGrants = true;
