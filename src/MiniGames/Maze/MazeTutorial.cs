@@ -1,4 +1,3 @@
-using System;
 namespace MiniGames.Maze
 {
     using System;
