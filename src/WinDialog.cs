@@ -61,7 +61,8 @@ public class WinDialog : MonoBehaviour, IWinDialog
 		activeTween.ResetToBeginning();
 		activeTween.PlayForward();
 
-        // The sticker check runs before the statistic, which records whether a hint was used.
+        // Opens the sticker window once this level's block of ten is all won without help; the
+        // statistic records whether a hint was used.
         CheckAndShowWinStickerWindow();
         GVStatistics.Instance.CompleteGameEvent(CoreData.Instance.activeMiniGame.ToString(), CoreData.Instance.nActiveLevel, completeWithHelp);
     }
