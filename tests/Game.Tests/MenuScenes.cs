@@ -18,9 +18,7 @@ public static class MenuScenes
     public static MainMenu Boot(Action progress = null)
     {
         // No cross-promo banner in the feed: the ad asked for on the way into the shop is then the
-        // video or nothing. (With a banner cached, that transition hangs: the boot scene of
-        // example/Scenes.cs keeps the NguiAd under the fade object, inactive between fades, so
-        // NormeNo finds no banner view.)
+        // video or nothing. (A banner would hold that transition until skipped, which these tests never do.)
         Server.SetBanners("4");
         Play.Boot();
         RegisterWindows();
