@@ -1,4 +1,3 @@
-#pragma warning disable SYSLIB0011 // the saves are BinaryFormatter files
 using System.Linq;
 using UniRx;
 using StandIn;
@@ -160,12 +159,9 @@ public class MainMenuTests : GameTest
 
         Ngui.Click(Find("Close"));
         Assert.Null(Object.FindObjectOfType<OptionsWindow>());
-        using (var file = System.IO.File.OpenRead(Application.persistentDataPath + "/playerData.dat"))
-        {
-            var saved = ((System.Collections.Generic.List<CoreData.PlayerData>)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(file)).Single();
-            Assert.Equal(0.25f, saved.sfxVolume);
-            Assert.Equal(0.5f, saved.musicVolume);
-        }
+        var saved = Assert.Single(Play.Saves());
+        Assert.Equal(0.25f, saved.sfxVolume);
+        Assert.Equal(0.5f, saved.musicVolume);
         Assert.Empty(Host.Errors);
     }
 

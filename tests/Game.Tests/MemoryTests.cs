@@ -51,9 +51,7 @@ public class MemoryTests : GameTest
         Play.Boot();
         MatchAll(Load(0));
         Assert.True(Play.UntilWon(5f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, Play.Saved().memoryLevelStatuses[0]);
-        Assert.Equal(CoreData.eLevelStatus.OPEN, Play.Saved().memoryLevelStatuses[1]);
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.MEMORY, saved: d => d.memoryLevelStatuses);
     }
 
     [Fact]

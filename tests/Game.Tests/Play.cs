@@ -1,3 +1,4 @@
+#pragma warning disable SYSLIB0011 // the saves are BinaryFormatter files
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -138,12 +139,15 @@ public static class Play
         Host.Step();
     }
 
-    /// <summary>The player's progress as the last save wrote it to playerData.dat.</summary>
-    public static CoreData.PlayerData Saved()
+    /// <summary>The players' progress as the last save wrote it to playerData.dat.</summary>
+    public static List<CoreData.PlayerData> Saves()
     {
         using (var file = File.OpenRead(Application.persistentDataPath + "/playerData.dat"))
-            return ((List<CoreData.PlayerData>)new BinaryFormatter().Deserialize(file)).Last();
+            return (List<CoreData.PlayerData>)new BinaryFormatter().Deserialize(file);
     }
+
+    /// <summary>The last player's progress in the save.</summary>
+    public static CoreData.PlayerData Saved() { return Saves().Last(); }
 
     /// <summary>A short slide whose end calls the named method, as the scene's tween events do.</summary>
     private static TweenPosition Tween(GameObject parent, string name, MonoBehaviour onFinished = null, string method = null)
@@ -162,11 +166,20 @@ public static class Play
         return Host.RunUntil(() => UI.WinDialog.gameObject.activeSelf, seconds);
     }
 
-    /// <summary>What a won level leaves: the level complete (without help unless said), the next one open, nothing failed.</summary>
-    public static void AssertWon(CoreData.eMiniGame game, int level = 0, CoreData.eLevelStatus status = CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP)
+    /// <summary>
+    /// What a won level leaves: the level complete (without help unless said), the next one open,
+    /// nothing failed; and, given the game's statuses in the player data, the same in the last save.
+    /// </summary>
+    public static void AssertWon(CoreData.eMiniGame game, int level = 0, CoreData.eLevelStatus status = CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP,
+        Func<CoreData.PlayerData, CoreData.eLevelStatus[]> saved = null)
     {
         Xunit.Assert.Equal(status, CoreData.Instance.GetLevelStatus(game, level));
         Xunit.Assert.Equal(CoreData.eLevelStatus.OPEN, CoreData.Instance.GetLevelStatus(game, level + 1));
+        if (saved != null)
+        {
+            Xunit.Assert.Equal(status, saved(Saved())[level]);
+            Xunit.Assert.Equal(CoreData.eLevelStatus.OPEN, saved(Saved())[level + 1]);
+        }
         Xunit.Assert.Empty(Host.Errors);
     }
 }

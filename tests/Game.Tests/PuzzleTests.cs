@@ -115,9 +115,7 @@ public class PuzzleTests : GameTest
         // The win waited for the mission's speech: its bubble slid in and back (an NGUI tween) to close it.
         Assert.False(Play.UI.TelvavelSpeakDialog.gameObject.activeSelf);
         Assert.Equal(Vector3.zero, Play.UI.TelvavelSpeakDialog.tweenPos.transform.localPosition);
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, Play.Saved().puzzleLevelStatuses[0]);
-        Assert.Equal(CoreData.eLevelStatus.OPEN, Play.Saved().puzzleLevelStatuses[1]);
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.PUZZLE, saved: d => d.puzzleLevelStatuses);
     }
 
     [Fact]

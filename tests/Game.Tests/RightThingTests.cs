@@ -61,9 +61,7 @@ public class RightThingTests : GameTest
         Assert.Equal("stage 2 card 0", Get<Text>(Cards[0], "_text").text);
         Choose(2);
         Assert.True(Play.UntilWon(5f));
-        Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITHOUT_HELP, Play.Saved().rightThingLevelStatuses[0]);
-        Assert.Equal(CoreData.eLevelStatus.OPEN, Play.Saved().rightThingLevelStatuses[1]);
-        Assert.Empty(Host.Errors);
+        Play.AssertWon(CoreData.eMiniGame.RightThing, saved: d => d.rightThingLevelStatuses);
     }
 
     [Fact]
