@@ -71,18 +71,10 @@ public class MazeTests : GameTest
         });
     }
 
-    /// <summary>Holds the pointer down where the world point shows on screen, for a few frames.</summary>
-    private static void Hold(float x, float z)
+    /// <summary>Where the world points (x, 0, z) show on screen, each found when it is reached.</summary>
+    private static IEnumerable<Vector2> OnScreen(params (float x, float z)[] points)
     {
-        Host.MousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, 0, z));
-        Host.MouseButton(0, true);
-        Host.Step(3);
-    }
-
-    private static void Release()
-    {
-        Host.MouseButton(0, false);
-        Host.Step();
+        return points.Select(p => (Vector2)Camera.main.WorldToScreenPoint(new Vector3(p.x, 0, p.z)));
     }
 
     [Fact]
@@ -90,24 +82,17 @@ public class MazeTests : GameTest
     {
         var game = Start(0);
         Host.Run(2.5f);
-        Hold(0, 2);
-        Hold(0, 3);
+        Play.Drag(OnScreen((0, 2), (0, 3)), 3, letGo: false);
         Assert.Equal(new Vector3(0, 0, 3), game.transform.position);
 
         // Into the swamp at the end of the branch: the next move pushes the character back a cell
         // and the helper speaks.
-        Hold(1, 3);
-        Hold(2, 3);
-        Hold(2, 3.2f);
-        Release();
+        Play.Drag(OnScreen((1, 3), (2, 3), (2, 3.2f)), 3);
         Assert.True(Host.RunUntil(() => Play.UI.TelvavelSpeakDialog.gameObject.activeSelf, 2f));
         Assert.Equal(new Vector3(1, 0, 3), game.transform.position);
         Assert.True(Host.RunUntil(() => !Play.UI.TelvavelSpeakDialog.gameObject.activeSelf, 5f));
 
-        Hold(0, 3);
-        Hold(0, 4.5f);
-        Hold(0, 6);
-        Release();
+        Play.Drag(OnScreen((0, 3), (0, 4.5f), (0, 6)), 3);
         Assert.True(Play.UntilWon(10f));
         Play.AssertWon(CoreData.eMiniGame.MAZE);
     }

@@ -149,6 +149,29 @@ public static class Play
     /// <summary>The last player's progress in the save.</summary>
     public static CoreData.PlayerData Saved() { return Saves().Last(); }
 
+    /// <summary>
+    /// Presses the mouse on the first screen point and moves it through the others, so many frames
+    /// at each; then lets go for a frame, unless told to hold on.
+    /// </summary>
+    public static void Drag(IEnumerable<Vector2> points, int frames = 1, bool letGo = true)
+    {
+        foreach (var point in points)
+        {
+            Host.MousePosition = point;
+            Host.MouseButton(0, true);
+            Host.Step(frames);
+        }
+        if (!letGo) return;
+        Host.MouseButton(0, false);
+        Host.Step();
+    }
+
+    /// <summary>Drags the mouse straight from one screen point to another in so many one-frame moves.</summary>
+    public static void Drag(Vector2 from, Vector2 to, int moves)
+    {
+        Drag(Enumerable.Range(0, moves + 1).Select(i => Vector2.Lerp(from, to, i / (float)moves)));
+    }
+
     /// <summary>A short slide whose end calls the named method, as the scene's tween events do.</summary>
     private static TweenPosition Tween(GameObject parent, string name, MonoBehaviour onFinished = null, string method = null)
     {

@@ -73,16 +73,7 @@ public class PuzzleTests : GameTest
     /// <summary>Drags with the mouse (the game reads it itself) from one screen point to another.</summary>
     private static void Drag(Vector2 from, Vector2 to)
     {
-        Host.MousePosition = from;
-        Host.MouseButton(0, true);
-        Host.Step();
-        for (int i = 1; i <= 5; i++)
-        {
-            Host.MousePosition = Vector2.Lerp(from, to, i / 5f);
-            Host.Step();
-        }
-        Host.MouseButton(0, false);
-        Host.Step();
+        Play.Drag(from, to, 5);
         Host.Run(0.5f);
     }
 

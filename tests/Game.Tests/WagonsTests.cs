@@ -70,17 +70,7 @@ public class WagonsTests : GameTest
     /// <summary>Presses the mouse on a world point, moves it in steps to another, and lets go.</summary>
     private static void Drag(Vector3 from, Vector3 to)
     {
-        Vector2 a = Camera.main.WorldToScreenPoint(from), b = Camera.main.WorldToScreenPoint(to);
-        Host.MousePosition = a;
-        Host.MouseButton(0, true);
-        Host.Step();
-        for (int i = 1; i <= 10; i++)
-        {
-            Host.MousePosition = Vector2.Lerp(a, b, i / 10f);
-            Host.Step();
-        }
-        Host.MouseButton(0, false);
-        Host.Step();
+        Play.Drag(Camera.main.WorldToScreenPoint(from), Camera.main.WorldToScreenPoint(to), 10);
     }
 
     /// <summary>Turns the train by dragging the front wagon sideways until the ticket's wagon is at the front.</summary>

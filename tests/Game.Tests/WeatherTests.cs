@@ -179,12 +179,7 @@ public class WeatherTests : GameTest
     private void TakeOffDrag(Vector3 bone, float pixels)
     {
         Vector2 from = _characterCamera.WorldToScreenPoint(bone);
-        Host.MousePosition = from;
-        Host.MouseButton(0, true);
+        Play.Drag(new[] { from, from + new Vector2(pixels, 0) });
         Host.Step();
-        Host.MousePosition = from + new Vector2(pixels, 0);
-        Host.Step();
-        Host.MouseButton(0, false);
-        Host.Step(2);
     }
 }
