@@ -50,34 +50,12 @@ namespace UnityEngine.EventSystems
 
         protected virtual void OnEnable() { }
 
-        protected virtual void Start() { }
-
-        protected virtual void OnDisable() { }
-
         protected virtual void OnDestroy() { }
-
-        public virtual bool IsActive() { return isActiveAndEnabled; }
     }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
-
-        public bool used { get; private set; }
-
-        public void Use() { used = true; }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public enum InputButton
-        {
-            Left,
-            Right,
-            Middle
-        }
-
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
 
         public Vector2 position { get; set; }
 
@@ -87,18 +65,10 @@ namespace UnityEngine.EventSystems
 
         public RaycastResult pointerPressRaycast { get; set; }
 
-        public RaycastResult pointerCurrentRaycast { get; set; }
-
         public GameObject pointerDrag { get; set; }
 
-        public GameObject pointerPress { get; set; }
-
-        public InputButton button { get; set; }
-
-        public bool dragging { get; set; }
-
-        public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; } }
-
+        /// <summary>Always null: no canvas here is given a camera (see RectTransformUtility).</summary>
+        public Camera pressEventCamera { get { return null; } }
     }
 
     public struct RaycastResult
@@ -107,38 +77,18 @@ namespace UnityEngine.EventSystems
 
         public BaseRaycaster module;
 
-        public float distance;
-
-        public int depth;
-
-        public Vector3 worldPosition;
-
-        public Vector2 screenPosition;
-
         public bool isValid { get { return module != null && gameObject != null; } }
     }
 
     public abstract class BaseRaycaster : UIBehaviour
     {
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
-
-        public virtual Camera eventCamera { get { return null; } }
     }
 
+    /// <summary>No scene here holds an event system: the host delivers pointer events itself
+    /// (StandIn.Pointer), so there is never a current one.</summary>
     public class EventSystem : UIBehaviour
     {
-        private static EventSystem _current;
-
-        public static EventSystem current { get { return _current; } set { _current = value; } }
-
-        protected override void OnEnable()
-        {
-            if (_current == null) _current = this;
-        }
-
-        protected override void OnDisable()
-        {
-            if (_current == this) _current = null;
-        }
+        public static EventSystem current { get { return null; } }
     }
 }

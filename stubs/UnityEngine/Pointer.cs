@@ -11,23 +11,20 @@ namespace StandIn
     public static class Pointer
     {
         /// <summary>Press and release on the object: down, up and click.</summary>
-        public static void Click(GameObject target) { Click(target, ScreenPosition(target)); }
-
-        public static void Click(GameObject target, Vector2 position)
+        public static void Click(GameObject target)
         {
-            var data = NewData(target, position);
+            var data = new PointerEventData(EventSystem.current) { position = ScreenPosition(target) };
             Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             Send<IPointerUpHandler>(target, h => h.OnPointerUp(data));
             Send<IPointerClickHandler>(target, h => h.OnPointerClick(data));
         }
 
-        /// <summary>Drags the object from one screen point to another over some frames, then drops it on what is under the end point.</summary>
-        public static void Drag(GameObject target, Vector2 from, Vector2 to, int frames = 5, GameObject dropOn = null)
+        /// <summary>Drags the object from one screen point to another over five frames, then lets go.</summary>
+        public static void Drag(GameObject target, Vector2 from, Vector2 to)
         {
-            var data = NewData(target, from);
-            data.pointerDrag = target;
+            const int frames = 5;
+            var data = new PointerEventData(EventSystem.current) { position = from, pointerDrag = target };
             Send<IPointerDownHandler>(target, h => h.OnPointerDown(data));
-            data.dragging = true;
             Send<IBeginDragHandler>(target, h => h.OnBeginDrag(data));
             var last = from;
             for (int i = 1; i <= frames; i++)
@@ -39,31 +36,16 @@ namespace StandIn
                 last = next;
                 Send<IDragHandler>(target, h => h.OnDrag(data));
             }
-            if (dropOn != null) Send<IDropHandler>(dropOn, h => h.OnDrop(data));
             Send<IPointerUpHandler>(target, h => h.OnPointerUp(data));
-            data.dragging = false;
             Send<IEndDragHandler>(target, h => h.OnEndDrag(data));
         }
 
-        private static PointerEventData NewData(GameObject target, Vector2 position)
-        {
-            var raycaster = target.GetComponentInParent<BaseRaycaster>();
-            return new PointerEventData(EventSystem.current)
-            {
-                position = position,
-                pressPosition = position,
-                pointerPress = target,
-                pointerPressRaycast = new RaycastResult { gameObject = target, module = raycaster, screenPosition = position },
-                pointerCurrentRaycast = new RaycastResult { gameObject = target, module = raycaster, screenPosition = position }
-            };
-        }
-
-        /// <summary>Where the object is on the screen, through the camera of its canvas (or the main camera).</summary>
+        /// <summary>Where the object is on the screen: a canvas is in screen pixels; else through the main camera.</summary>
         public static Vector2 ScreenPosition(GameObject target)
         {
-            var canvas = target.GetComponentInParent<Canvas>();
-            var cam = canvas != null ? canvas.EventCamera : Camera.main;
-            return cam == null ? (Vector2)target.transform.position : (Vector2)cam.WorldToScreenPoint(target.transform.position);
+            var cam = Camera.main;
+            if (target.GetComponentInParent<Canvas>() != null || cam == null) return target.transform.position;
+            return cam.WorldToScreenPoint(target.transform.position);
         }
 
         private static void Send<T>(GameObject target, Action<T> call) where T : class, IEventSystemHandler
