@@ -66,15 +66,7 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Engine.Destroy(obj); }
 
-        public static void Destroy(Object obj, float t)
-        {
-            if (t <= 0f) Engine.Destroy(obj);
-            else Engine.Schedule(t, () => Engine.Destroy(obj));
-        }
-
         public static void DestroyImmediate(Object obj) { Engine.DestroyImmediate(obj); }
-
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { Engine.DestroyImmediate(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -84,22 +76,9 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object
-        {
-            return Instantiate(original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            var clone = Instantiate(original);
-            var t = (clone as GameObject)?.transform ?? (clone as Component)?.transform;
-            t?.SetParent(parent, worldPositionStays);
-            return clone;
-        }
-
         public static Object Instantiate(Object original)
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (original == null) throw new ArgumentException("Instantiate needs an object to copy, and got none.");
             return Cloner.Clone(original);
         }
 
@@ -134,7 +113,7 @@ namespace UnityEngine
         [NonSerialized] internal bool isAsset;
         [NonSerialized] internal int sceneHandle;
 
-        public GameObject() : this("New Game Object") { }
+        public GameObject() : this("GameObject") { }
 
         public GameObject(string name) : this(name, new Type[0]) { }
 
@@ -158,8 +137,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public bool activeSelf { get { return _activeSelf; } }
 
         /// <summary>Active itself and under active parents; a prefab asset is never active.</summary>
@@ -177,10 +154,6 @@ namespace UnityEngine
                 return true;
             }
         }
-
-        public Scene scene { get { return new Scene(_transform.root.gameObject.sceneHandle); } }
-
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public void SetActive(bool value)
         {
@@ -250,8 +223,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
         public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -264,7 +235,7 @@ namespace UnityEngine
                     Messages.Send(mb, methodName, value);
                 }
             if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+                Debug.LogError("No script on " + name + " has a method " + methodName + ".");
         }
 
         public static GameObject Find(string name)
@@ -289,11 +260,7 @@ namespace UnityEngine
 
         public string tag { get { return go.tag; } set { go.tag = value; } }
 
-        public bool CompareTag(string tag) { return go.tag == tag; }
-
         public T GetComponent<T>() { return go.GetComponent<T>(); }
-
-        public Component GetComponent(Type type) { return go.GetComponent(type); }
 
         public T[] GetComponents<T>() { return go.GetComponents<T>(); }
 
@@ -304,14 +271,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
-
-        public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-
-        public void SendMessage(string methodName) { go.SendMessage(methodName); }
-
-        public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -343,7 +302,7 @@ namespace UnityEngine
         {
             if (go == null || !go.activeInHierarchy)
             {
-                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                Debug.LogError("StartCoroutine on " + name + ": its object is not active, so the coroutine does not run.");
                 return null;
             }
             return Coroutine.Start(this, routine);
@@ -355,23 +314,11 @@ namespace UnityEngine
                 if (c.Runs(routine)) c.Stop();
         }
 
-        public void StopCoroutine(Coroutine routine) { routine?.Stop(); }
-
         public void StopAllCoroutines()
         {
             foreach (var c in coroutines.ToArray()) c.Stop();
         }
 
         public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            Engine.AddInvoke(this, methodName, time, repeatRate);
-        }
-
-        public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-
-        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-
     }
 }
