@@ -46,28 +46,10 @@ namespace UnityEngine
         internal override Vector3 LocalSize { get { return size; } }
     }
 
+    /// <summary>The default capsule: radius 0.5 and height 2, upright.</summary>
     public class CapsuleCollider : Collider
     {
-        public Vector3 center { get; set; }
-
-        public float radius { get; set; } = 0.5f;
-
-        public float height { get; set; } = 2f;
-
-        /// <summary>The axis of the capsule: 0 = X, 1 = Y, 2 = Z.</summary>
-        public int direction { get; set; } = 1;
-
-        internal override Vector3 LocalCenter { get { return center; } }
-
-        internal override Vector3 LocalSize
-        {
-            get
-            {
-                var size = Vector3.one * radius * 2f;
-                size[direction] = Mathf.Max(height, radius * 2f);
-                return size;
-            }
-        }
+        internal override Vector3 LocalSize { get { return new Vector3(1f, 2f, 1f); } }
     }
 
     public class Collider2D : Behaviour
@@ -118,8 +100,6 @@ namespace UnityEngine
     {
         public Vector3 point { get; set; }
 
-        public Vector3 normal { get; set; }
-
         public float distance { get; set; }
 
         public Collider collider { get; set; }
@@ -129,13 +109,7 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        public int value;
-
         public static int NameToLayer(string layerName) { return Array.IndexOf(StandIn.Host.LayerNames, layerName); }
-
-        public static implicit operator int(LayerMask mask) { return mask.value; }
-
-        public static implicit operator LayerMask(int intVal) { return new LayerMask { value = intVal }; }
     }
 
     public static class Physics
@@ -159,8 +133,6 @@ namespace UnityEngine
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers); }
 
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, DefaultRaycastLayers); }
-
         /// <summary>The nearest collider whose world box the ray meets within the distance, on the layers in the mask.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
@@ -172,7 +144,7 @@ namespace UnityEngine
                 if (!c.bounds.IntersectRay(ray, out float distance) || distance > maxDistance) continue;
                 if (found && distance >= hitInfo.distance) continue;
                 found = true;
-                hitInfo = new RaycastHit { collider = c, distance = distance, point = ray.GetPoint(distance), normal = -ray.direction };
+                hitInfo = new RaycastHit { collider = c, distance = distance, point = ray.GetPoint(distance) };
             }
             return found;
         }
@@ -182,7 +154,7 @@ namespace UnityEngine
             var hits = new List<RaycastHit>();
             foreach (var c in Colliders)
                 if (c.bounds.IntersectRay(ray, out float distance))
-                    hits.Add(new RaycastHit { collider = c, distance = distance, point = ray.GetPoint(distance), normal = -ray.direction });
+                    hits.Add(new RaycastHit { collider = c, distance = distance, point = ray.GetPoint(distance) });
             return hits.OrderBy(h => h.distance).ToArray();
         }
 
@@ -225,7 +197,5 @@ namespace UnityEngine
             return Engine.GameObjects.Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents<Collider2D>())
                 .Where(c => c.enabled && c.OverlapPoint(point)).ToArray();
         }
-
-        public static Collider2D OverlapPoint(Vector2 point) { return OverlapPointAll(point).FirstOrDefault(); }
     }
 }
