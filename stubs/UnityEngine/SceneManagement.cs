@@ -21,21 +21,7 @@ namespace UnityEngine.SceneManagement
 
         internal Scene(int handle) { _handle = handle; }
 
-        public int handle { get { return _handle; } }
-
         public string name { get { return SceneManager.NameOf(_handle); } }
-
-        public bool isLoaded { get { return _handle == SceneManager.ActiveHandle || _handle == SceneManager.DontDestroyOnLoadHandle; } }
-
-        public bool IsValid() { return _handle != 0; }
-
-        public static bool operator ==(Scene a, Scene b) { return a._handle == b._handle; }
-
-        public static bool operator !=(Scene a, Scene b) { return a._handle != b._handle; }
-
-        public override bool Equals(object other) { return other is Scene s && s._handle == _handle; }
-
-        public override int GetHashCode() { return _handle; }
     }
 
     public static class SceneManager
@@ -61,7 +47,6 @@ namespace UnityEngine.SceneManagement
             _names.Clear();
             _pending.Clear();
             sceneLoaded = null;
-            _names[DontDestroyOnLoadHandle] = "DontDestroyOnLoad";
             ActiveHandle = ++_nextHandle;
             _names[ActiveHandle] = "";
         }
@@ -70,9 +55,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() { return new Scene(ActiveHandle); }
 
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        public static void LoadScene(string sceneName)
         {
             if (!Known(sceneName)) return;
             _pending.Add((sceneName, new AsyncOperation()));
@@ -89,7 +72,7 @@ namespace UnityEngine.SceneManagement
         private static bool Known(string sceneName)
         {
             if (StandIn.Host.SceneNames.Contains(sceneName)) return true;
-            Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
+            Debug.LogError("LoadScene: the host registered no scene named '" + sceneName + "'.");
             return false;
         }
 

@@ -5,14 +5,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
@@ -22,28 +21,17 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null, null) { }
 
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             StandIn.Host.BeginIO();
             Task.Run(() => Fetch(url, postData, headers));
         }
 
-        public string url { get; private set; }
-
         public bool isDone { get { return _done; } }
-
-        public float progress { get { return _done ? 1f : 0f; } }
 
         public override bool keepWaiting { get { return !_done; } }
 
         public string error { get { return _done ? _error : null; } }
-
-        public byte[] bytes { get { return _done ? _bytes : new byte[0]; } }
 
         public string text { get { return _done ? Encoding.UTF8.GetString(_bytes) : ""; } }
 
@@ -58,8 +46,6 @@ namespace UnityEngine
         }
 
         public static string EscapeURL(string s) { return Uri.EscapeDataString(s ?? "").Replace("%20", "+"); }
-
-        public void Dispose() { }
 
         private async Task Fetch(string url, byte[] postData, Dictionary<string, string> headers)
         {
@@ -91,7 +77,7 @@ namespace UnityEngine
             }
             catch (Exception e)
             {
-                _error = e is TaskCanceledException ? "Request timeout" : e.InnerException?.Message ?? e.Message;
+                _error = e is TaskCanceledException ? "The request timed out" : e.InnerException?.Message ?? e.Message;
             }
             finally
             {
@@ -109,26 +95,15 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>The scripts send their own bodies; they take only the form's headers.</summary>
     public class WWWForm
     {
-        private readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
-
-        public void AddField(string fieldName, string value) { _fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
-
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
+        public void AddField(string fieldName, string value) { }
 
         /// <summary>A new dictionary each time, holding the form's content type.</summary>
         public Dictionary<string, string> headers
         {
             get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
-        }
-
-        public byte[] data
-        {
-            get
-            {
-                return Encoding.UTF8.GetBytes(string.Join("&", _fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value))));
-            }
         }
     }
 }
