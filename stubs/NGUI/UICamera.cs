@@ -93,13 +93,13 @@ public class UICamera : MonoBehaviour
     private static IEnumerable<Camera> Cameras()
     {
         return _list.Where(u => u != null && u.isActiveAndEnabled).Select(u => u.GetComponent<Camera>())
-            .Where(c => c != null && c.enabled).OrderByDescending(c => c.depth);
+            .Where(c => c != null && c.enabled);
     }
 
-    /// <summary>The camera that shows this object: a UI camera whose mask takes its layer, a camera above it, or the main one.</summary>
+    /// <summary>The camera that shows this object: a UI camera, a camera above it, or the main one.</summary>
     internal static Camera CameraFor(GameObject go)
     {
-        var cam = Cameras().FirstOrDefault(c => (c.cullingMask & (1 << go.layer)) != 0);
+        var cam = Cameras().FirstOrDefault();
         return cam ?? NGUITools.FindInParents<Camera>(go) ?? mainCamera ?? Camera.main;
     }
 
@@ -117,10 +117,10 @@ public class UICamera : MonoBehaviour
             var ray = cam.ScreenPointToRay(pos);
             var hits = new List<(GameObject go, Vector3 point, float distance)>();
             foreach (var hit in Physics.RaycastAll(ray))
-                if (Seen(cam, hit.collider.gameObject)) hits.Add((hit.collider.gameObject, hit.point, hit.distance));
+                hits.Add((hit.collider.gameObject, hit.point, hit.distance));
             var flat = OnPlane(ray);
             foreach (var c in Physics2D.OverlapPointAll(flat))
-                if (Seen(cam, c.gameObject)) hits.Add((c.gameObject, flat, Vector3.Distance(ray.origin, flat)));
+                hits.Add((c.gameObject, flat, Vector3.Distance(ray.origin, flat)));
             var best = hits.Where(h => VisibleInPanels(h.go, h.point))
                 .OrderByDescending(h => RaycastDepth(h.go)).ThenBy(h => h.distance).FirstOrDefault();
             if (best.go != null)
@@ -134,8 +134,6 @@ public class UICamera : MonoBehaviour
         if (first != null) lastWorldPosition = OnPlane(first.ScreenPointToRay(pos));
         return null;
     }
-
-    private static bool Seen(Camera cam, GameObject go) { return (cam.cullingMask & (1 << go.layer)) != 0; }
 
     /// <summary>Where a ray meets the plane z = 0, where NGUI's 2-D colliders lie.</summary>
     private static Vector3 OnPlane(Ray ray)

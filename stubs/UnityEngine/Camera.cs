@@ -24,11 +24,6 @@ namespace UnityEngine
 
         public float nearClipPlane { get { return 0.3f; } }
 
-        public float depth { get { return 0f; } }
-
-        /// <summary>Every layer.</summary>
-        public int cullingMask { get { return -1; } }
-
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         public RenderTexture targetTexture { get; set; }

@@ -188,19 +188,14 @@ namespace UnityEngine
             c.destroyed = true;
         }
 
-        internal static void AddInvoke(MonoBehaviour target, string method, float delay, float repeat)
+        internal static void AddInvoke(MonoBehaviour target, string method, float delay)
         {
-            _invokes.Add(new Invocation { Target = target, Method = method, Due = Time + delay, Repeat = repeat });
+            _invokes.Add(new Invocation { Target = target, Method = method, Due = Time + delay });
         }
 
         internal static void Schedule(float delay, Action action)
         {
-            _invokes.Add(new Invocation { Action = action, Due = Time + delay, Repeat = -1f });
-        }
-
-        internal static void CancelInvoke(MonoBehaviour target, string method)
-        {
-            _invokes.RemoveAll(i => i.Target == target && (method == null || i.Method == method));
+            _invokes.Add(new Invocation { Action = action, Due = Time + delay });
         }
 
         /// <summary>One frame of the player loop.</summary>
@@ -271,14 +266,13 @@ namespace UnityEngine
             foreach (var invoke in _invokes.Where(i => i.Due <= Time).OrderBy(i => i.Due).ToList())
             {
                 if (!_invokes.Contains(invoke)) continue;
-                if (invoke.Repeat > 0f) invoke.Due += invoke.Repeat;
-                else _invokes.Remove(invoke);
+                _invokes.Remove(invoke);
                 if (invoke.Action != null)
                 {
                     Run(invoke.Action);
                     continue;
                 }
-                if (invoke.Target == null) { _invokes.Remove(invoke); continue; }
+                if (invoke.Target == null) continue;
                 if (Messages.Has(invoke.Target, invoke.Method)) Messages.Send(invoke.Target, invoke.Method);
                 else Debug.LogError("Invoke: " + invoke.Target.GetType().Name + " has no method " + invoke.Method + ".");
             }
@@ -321,7 +315,6 @@ namespace UnityEngine
             public string Method;
             public Action Action;
             public float Due;
-            public float Repeat;
         }
     }
 

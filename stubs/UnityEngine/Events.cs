@@ -21,10 +21,4 @@ namespace UnityEngine.Events
             foreach (var listener in _listeners.ToArray()) listener();
         }
     }
-
-    /// <summary>No script listens to these events: invoking one does nothing.</summary>
-    public class UnityEvent<T0>
-    {
-        public void Invoke(T0 arg0) { }
-    }
 }

@@ -170,8 +170,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
-                    if (required != null && GetComponent(required) == null) AddComponent(required);
+                if (GetComponent(require.required) == null) AddComponent(require.required);
             if (type == typeof(Transform)) return _transform;
             if (type == typeof(RectTransform))
             {
@@ -319,6 +318,6 @@ namespace UnityEngine
             foreach (var c in coroutines.ToArray()) c.Stop();
         }
 
-        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time, -1f); }
+        public void Invoke(string methodName, float time) { Engine.AddInvoke(this, methodName, time); }
     }
 }
