@@ -190,13 +190,21 @@ public class KitchenTests : GameTest
         Assert.DoesNotContain(asked, Fridge());
         Assert.Contains(other, Fridge());
 
-        // After a feed the idle hint feeds the food asked next.
-        asked = Get<Refrigerator>(game, "_refrigerator").RandomQuestItem.Value;
-        Assert.True(Host.RunUntil(() => Play.UI.HintDialog.gameObject.activeSelf, 30f));
-        Host.Tap(KeyCode.Return);
-        Host.Run(1f);
-        Assert.Equal(2, Filled(game, "_eatableProgressBar"));
-        Assert.DoesNotContain(asked, Fridge());
+        // After a feed the idle hint feeds the food asked next, the fridge's last quest food, and
+        // then the quest food brought back in its place. Yes is taken once the dialog has slid in.
+        for (int fed = 2; fed <= 3; fed++)
+        {
+            asked = Get<Refrigerator>(game, "_refrigerator").RandomQuestItem.Value;
+            Assert.True(Host.RunUntil(() => Play.UI.HintDialog.gameObject.activeSelf, 30f));
+            Host.Run(1f);
+            Host.Tap(KeyCode.Return);
+            Host.Run(1f);
+            Assert.Equal(fed, Filled(game, "_eatableProgressBar"));
+            Assert.DoesNotContain(asked, Fridge());
+            var shown = Fridge().Where(i => i.gameObject.activeSelf).ToArray();
+            Assert.Equal(8, shown.Length);
+            Assert.Contains(Get<Refrigerator>(game, "_refrigerator").RandomQuestItem.Value, shown.Where(i => i.Item.IsQuest));
+        }
         Assert.Empty(Host.Errors);
     }
 }

@@ -105,7 +105,7 @@ namespace MiniGames.Kitchen
 			}
 			_items.Remove(dragDropItem);
 			_lastKilledItem.Add(item);
-			Destroy(dragDropItem.gameObject);
+			NGUITools.Destroy(dragDropItem.gameObject);
 			
 			this.CheckQuestItemAvalablity();
 			this._table.repositionNow = true;
