@@ -1,9 +1,9 @@
 // Stand-in for the engine's Java bridge (UnityEngine.AndroidJavaObject and AndroidJavaClass): a
 // call or a field is answered by name by the Java classes that AndroidDevice plays; an unknown
-// class, field or method throws.
+// class, field or method throws. Disposing holds nothing to release: no Java reference is made.
 namespace UnityEngine
 {
-    public class AndroidJavaObject
+    public class AndroidJavaObject : System.IDisposable
     {
         internal readonly AndroidDevice.JavaClass javaClass;
 
@@ -16,6 +16,8 @@ namespace UnityEngine
         public void CallStatic(string methodName, params object[] args) { AndroidDevice.Invoke(javaClass, methodName, args); }
 
         public T CallStatic<T>(string methodName, params object[] args) { return (T)AndroidDevice.Invoke(javaClass, methodName, args); }
+
+        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

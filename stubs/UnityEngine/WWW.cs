@@ -2,22 +2,25 @@
 // yielded from coroutines until done. When the environment variable STANDIN_SERVER_URL is set
 // (for example http://127.0.0.1:5123), every http(s) host the scripts name is sent there instead,
 // with the original host in the X-Original-Host header; without it the scripts' own hosts are used.
+// Dispose cancels a request still running.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
         private volatile bool _done;
         private string _error;
         private byte[] _bytes = new byte[0];
+        private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
 
         public WWW(string url) : this(url, null, null) { }
 
@@ -71,7 +74,7 @@ namespace UnityEngine
                     request.Content = new ByteArrayContent(postData);
                     request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType ?? "application/x-www-form-urlencoded");
                 }
-                using var response = await Client.SendAsync(request);
+                using var response = await Client.SendAsync(request, _cancel.Token);
                 _bytes = await response.Content.ReadAsByteArrayAsync();
                 if (!response.IsSuccessStatusCode) _error = (int)response.StatusCode + " " + response.ReasonPhrase;
             }
@@ -85,6 +88,8 @@ namespace UnityEngine
                 StandIn.Host.EndIO();
             }
         }
+
+        public void Dispose() { _cancel.Cancel(); }
 
         /// <summary>The scripts' hosts, pointed at the server stand-in when the setting names one.</summary>
         private static Uri Redirect(Uri uri)
