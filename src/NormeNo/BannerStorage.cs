@@ -78,13 +78,13 @@ namespace NormeNo
 
         private void SaveTimestamps()
         {
-            // Written as {id:timestamp,...} with ids unquoted; LoadTimestamps reads it back
-            // through a lenient JSON parser into string values.
+            // Written as {"id":timestamp,...} with ids as JSON strings; LoadTimestamps reads it
+            // back through a lenient JSON parser into string values.
             var pairs = new StringBuilder("{");
             for (var i = 0; i < _banners.Length; i++)
             {
                 if (i > 0) pairs.Append(",");
-                pairs.Append(_banners[i].Id).Append(":").Append(_banners[i].ShowTimestamp);
+                pairs.Append(JsonConvert.SerializeObject(_banners[i].Id)).Append(":").Append(_banners[i].ShowTimestamp);
             }
             pairs.Append("}");
             PlayerPrefs.SetString(ShowCounterKey, pairs.ToString());

@@ -213,6 +213,22 @@ public class AdTests : GameTest
     }
 
     [Fact]
+    public void ShowTimesOfBannersWithADashInTheirIdsOutlastARestart()
+    {
+        for (int run = 0; run < 2; run++)
+        {
+            if (run > 0) Restart();
+            Server.BannerConfig = "{\"show_banner_interval\":0}";
+            Server.SetBanners("4", ("a-1", Link), ("a-2", Link + "2"));
+            Boot();
+            Go(Shop, throughGate: true);
+            Assert.True(BannerUp);
+            Assert.True(Host.RunUntil(() => Impressions == 1, 5f));
+            Assert.Equal(run == 0 ? "a-1" : "a-2", Server.TrackingHits.Single().BannerId);
+        }
+    }
+
+    [Fact]
     public void TheAdConfigIsKeptTheSdkStartsWithTheEnabledTypesAndAFirstRunGetsNoVideo()
     {
         Server.AdConfig = "{\"show_video_interval\":0,\"show_interstitial_interval\":-1,\"show_first\":\"false\"}";
