@@ -10,7 +10,7 @@ namespace IxroLix
         {
             // The timestamp is set when the event is created, not when it is sent, and is part of
             // the signature.
-            Timestamp = System.DateTime.Now.ToUnixTimestamp();
+            Timestamp = System.DateTime.UtcNow.ToUnixTimestamp();
         }
 
         public string EventType { get; set; }

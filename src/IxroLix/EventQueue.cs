@@ -122,7 +122,7 @@ namespace IxroLix
         {
             // Each file already holds a JSON array, so it is embedded as is into the entries
             // field.
-            var jsonString = String.Format("{{\"clientTimestamp\":{0},\"entries\":{1}}}", System.DateTime.Now.ToUnixTimestamp(), content);
+            var jsonString = String.Format("{{\"clientTimestamp\":{0},\"entries\":{1}}}", System.DateTime.UtcNow.ToUnixTimestamp(), content);
             var headers = new Dictionary<string, string> {
                 {"Content-Type", "application/json"},
                 {"Content-Length", jsonString.Length.ToString()}
