@@ -178,10 +178,12 @@ namespace IxroLix
                     if (www.error != null)
                     {
                         Debug.LogWarning("Error when sending events: " + www.error);
+                        www.Dispose();
                         yield return new WaitForSeconds(5);
                     }
                     else
                     {
+                        www.Dispose();
                         DeleteFile(filePath);
                         break;
                     }
@@ -220,9 +222,9 @@ namespace IxroLix
             string eventsDir = GetEventsDir();
             if (!Directory.Exists(eventsDir))
                 Directory.CreateDirectory(eventsDir);
-            // Names have one-second resolution, so two stores in the same second overwrite the
-            // earlier file.
-            var filename = "events_" + System.DateTime.Now.ToString("yyyy.MM.dd_HH.mm.ss") + ".json";
+            // Names have one-second resolution; the random part keeps two stores in the same
+            // second from overwriting the earlier file.
+            var filename = "events_" + System.DateTime.Now.ToString("yyyy.MM.dd_HH.mm.ss") + "_" + Guid.NewGuid().ToString("N") + ".json";
             var filePath = Path.Combine(eventsDir, filename);
             try
             {
