@@ -51,7 +51,7 @@ namespace NormeNo
             catch (System.Exception ex)
             {
                 Debug.LogWarning("Can't get banner info from json :" + ex.ToString());
-                return null;
+                return res;
             }
 
             foreach (var item in items)

@@ -134,6 +134,10 @@ namespace NormeNo
                 {
                     Destroy(bannerInstance);
                 }
+                _banner.Closed -= OnBannerClosed;
+                _banner.InternetNotReachable -= OnInternetNotReachable;
+                _banner.PageOpened -= OnPageOpened;
+                return null;
             }
 
             if (BannerShown != null)
