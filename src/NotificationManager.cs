@@ -108,6 +108,7 @@ public class NotificationManager : InitableBehaviour
         AndroidJavaClass obj = new AndroidJavaClass(fullClassName);
         if (null != obj)
             obj.CallStatic("CancelAllLocalNotifications");
+        obj.Dispose();
     }
 
     private void SendNotification(int id, long delay, string title, string message, Color32 bgColor, bool sound = true, bool vibrate = true, bool lights = true, string bigIcon = "", string smallIcon = "")
@@ -116,6 +117,7 @@ public class NotificationManager : InitableBehaviour
         // Delay is passed in milliseconds, and the color is packed as 0xRRGGBB.
         if (null != obj)
             obj.CallStatic("SetNotification", id, delay * 1000, title, message, message, sound ? 1 : 0, vibrate ? 1 : 0, lights ? 1 : 0, "app_icon", "notify_icon_small", (int)bgColor.r * 65536 + (int)bgColor.g * 256 + (int)bgColor.b);
+        obj.Dispose();
     }
 
     private void CancelNotification(int id)
@@ -123,5 +125,6 @@ public class NotificationManager : InitableBehaviour
         AndroidJavaClass obj = new AndroidJavaClass(fullClassName);
         if (null != obj)
             obj.CallStatic("CancelNotification", id);
+        obj.Dispose();
     }
 }
