@@ -224,7 +224,7 @@ public class GVStatistics : InitableBehaviour
 
 	public void SaveScreenshotEvent(int nBack, List<int> numStickers)
 	{
-		IxroLixMain.AddEvent("SAVE_SCREENSHOT", new Dictionary<string, object> { { "numBack", nBack }, { "creativeSessionId", creativeSessionId } });
+		IxroLixMain.AddEvent("SAVE_SCREENSHOT", new Dictionary<string, object> { { "numBack", nBack }, { "numStickers", numStickers }, { "creativeSessionId", creativeSessionId } });
 	}
 
 	///
