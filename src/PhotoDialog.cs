@@ -7,16 +7,26 @@ public class PhotoDialog : MonoBehaviour
 
     private CarouselBackgrondsScroll scrollElements;
 
+    // The widget's size before the first photo; every photo is fitted into it.
+    private int maxWidth;
+    private int maxHeight;
+
     public void Show(Texture2D texture, CarouselBackgrondsScroll scroll)
     {
         scrollElements = scroll;
 
         uiTexture.mainTexture = texture;
 
+        if (maxWidth == 0)
+        {
+            maxWidth = uiTexture.width;
+            maxHeight = uiTexture.height;
+        }
+
         // Scales the texture to fit inside the widget while keeping its aspect ratio. For example,
         // 1280x720 in 640x640 gives a divider of max(2, 1.125) = 2, so 640x360.
-        float divider = Mathf.Max((float) texture.width  / uiTexture.width,
-                                  (float) texture.height / uiTexture.height);
+        float divider = Mathf.Max((float) texture.width  / maxWidth,
+                                  (float) texture.height / maxHeight);
         uiTexture.width  = Mathf.RoundToInt(texture.width / divider);
         uiTexture.height = Mathf.RoundToInt(texture.height / divider);
         

@@ -58,12 +58,14 @@ public class PhotoManagerWebCamera : MonoBehaviour, IPhotoManager
             _webCamera.OnDisableAsObservable().First().Select(_ =>
             {
                 Texture2D resultTexture = EndTakePhoto();
-                _webCameraImage.Pause();
+                if (_webCameraImage != null)
+                    _webCameraImage.Pause();
                 return resultTexture;
             }).DoOnCancel(() =>
             {
                 TurnOffCamera();
-                _webCameraImage.Pause();
+                if (_webCameraImage != null)
+                    _webCameraImage.Pause();
             }).DoOnSubscribe(() =>
             {
                 StartCamera();
@@ -83,7 +85,7 @@ public class PhotoManagerWebCamera : MonoBehaviour, IPhotoManager
         _webCameraTexture.mainTexture = _webCameraImage;
 
         // The switch icon shows the facing direction that a change would select.
-        _changeCameraTexture.mainTexture = WebCamTexture.devices[_cameraIndex].isFrontFacing
+        _changeCameraTexture.mainTexture = SelectCameraDevice().isFrontFacing
             ? _rearFacingTexture
             : _frontFacingTexture;
         _webCamera.SetActive(true);
@@ -108,7 +110,7 @@ public class PhotoManagerWebCamera : MonoBehaviour, IPhotoManager
         WebCamDevice device = SelectCameraDevice();
         _webCameraImage = new WebCamTexture(device.name, Screen.width, Screen.height, 15);
         yield return new WaitForEndOfFrame();
-        _changeCameraTexture.mainTexture = WebCamTexture.devices[_cameraIndex].isFrontFacing
+        _changeCameraTexture.mainTexture = device.isFrontFacing
             ? _rearFacingTexture
             : _frontFacingTexture;
         _webCameraImage.Play();

@@ -138,6 +138,31 @@ public class CreativeTests : GameTest
     }
 
     [Fact]
+    public void AShotWhileTheCameraSwitchesGivesAPhotoAndTheNextStillFillsTheDialog()
+    {
+        Carousel();
+        Ngui.Click(Find("Take Photo"));
+        Host.Run(0.5f);
+        Ngui.Click(Find("Switch"));
+        Host.Step();
+        // The other camera is not up yet: the shot is the blank square frame.
+        Ngui.Click(Find("Shutter"));
+        Host.Step();
+        var photo = Find("Photo").GetComponent<UITexture>();
+        Assert.Equal((400, 400), (photo.width, photo.height));
+        Ngui.Click(Find("OK"));
+        Host.Run(3f);
+
+        Ngui.Click(Find("Take Photo"));
+        Host.Run(0.5f);
+        Ngui.Click(Find("Shutter"));
+        Host.Step();
+        Assert.Equal((640, 400), (photo.width, photo.height));
+        Assert.Null(Info());
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void ACameraRefusedSaysSoAndTakesNoPhoto()
     {
         Carousel();

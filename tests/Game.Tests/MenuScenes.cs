@@ -164,7 +164,7 @@ public static class MenuScenes
 
     /// <summary>The "CreativeBackSelect" scene: a carousel of seven backgrounds (the last three only
     /// with the backgrounds pack) and the photo element, play and back, the camera with its shutter
-    /// and the photo dialog.</summary>
+    /// and switch, and the photo dialog.</summary>
     public static void BackSelect()
     {
         var root = MainCameraRoot();
@@ -186,10 +186,11 @@ public static class MenuScenes
         elements[7].gameObject.SetActive(false);
 
         var preview = Scenes.Child(root, "Camera Preview");
-        var camera = Scenes.Child(root, "Photo Manager").AddComponent<PhotoManagerWebCamera>()
-            .Set("_webCamera", preview)
+        var camera = Scenes.Child(root, "Photo Manager").AddComponent<PhotoManagerWebCamera>();
+        var photos = camera.gameObject.AddComponent<PhotoManager>();
+        camera.Set("_webCamera", preview)
             .Set("_webCameraTexture", preview.AddComponent<UITexture>())
-            .Set("_changeCameraTexture", Scenes.Child(preview, "Switch").AddComponent<UITexture>());
+            .Set("_changeCameraTexture", Button(preview, "Switch", photos, "ChangeCamera").AddComponent<UITexture>());
         Button(preview, "Shutter", camera, "TurnOffCamera");
         preview.SetActive(false);
         var dialog = Scenes.Child(root, "Photo Dialog").AddComponent<PhotoDialog>();
@@ -203,7 +204,7 @@ public static class MenuScenes
             .Set("_scrollElements", elements.Take(7).ToList())
             .Set("_grid", grid)
             .Set("_btnPhoto", Button(root, "Take Photo", carousel, "TakePhoto"))
-            .Set("_photoManager", camera.gameObject.AddComponent<PhotoManager>())
+            .Set("_photoManager", photos)
             .Set("_photoScrollElement", elements[7])
             .Set("_photoDialog", dialog)
             .Set("_hideIfNotBought", elements.Skip(4).Take(3).ToList());
