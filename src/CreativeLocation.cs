@@ -94,7 +94,7 @@ public class CreativeLocation : MonoBehaviour
         // write.
         if (saveData == null)
         {
-            saveData = new CoreData.LocationData() { numLocation = numLocation };
+            saveData = new CoreData.LocationData() { numLocation = numLocation >= 7 ? numLocation - 7 : numLocation };
         }
     }
 
@@ -292,6 +292,7 @@ public class CreativeLocation : MonoBehaviour
         RenderTexture.active = null;
 		Camera.main.targetTexture = null;
 		rt.Release();
+		Destroy(rt);
 	}
 
 

@@ -71,6 +71,7 @@ public class ScreenshotDialog : Zenrivia.Window
                 // handler and skips this block.
                 var unityPlayer = new AndroidJavaClass("zenrivia.mult.i.androidnotifications.PluginsActivity");
                 bool isSaved = unityPlayer.CallStatic<bool>("SaveScreenshotToLibrary", ((Texture2D)uiTexture.mainTexture).EncodeToPNG());
+                unityPlayer.Dispose();
                 if (!isSaved)
                 {
                     GameObject infoWnd = WindowManager.OpenWindow(WindowManager.eWindow.INFO, false);
