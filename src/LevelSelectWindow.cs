@@ -127,7 +127,7 @@ public class LevelSelectWindow : MonoBehaviour
 
 			int lastOpenedLevelInWheel = LastOpenedLevelInWheel(i);
 
-			wheels[i].RotateToLevel(lastOpenedLevelInWheel);
+			wheels[i].RotateToLevel(lastOpenedLevelInWheel % 10);
 		}
 	}
 
@@ -270,7 +270,7 @@ public class LevelSelectWindow : MonoBehaviour
 			activeWheel.EndDrag();
 		}
 	}
-	void FixedUpdate()
+	void LateUpdate()
 	{
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{

@@ -35,8 +35,8 @@ public class UIGridWithFlexibleCellSize : UIGrid
                 }
                 else if (arrangement == Arrangement.Vertical)
                 {
-                    // Vertical steps subtract cellHeight from the item's height.
-                    lineHeight += Mathf.RoundToInt(size.y - cellHeight);
+                    // Vertical steps go down by the item's height plus cellHeight.
+                    lineHeight -= Mathf.RoundToInt(size.y + cellHeight);
                 }
             }
 
