@@ -149,7 +149,7 @@ public class DragablePanel : MonoBehaviour
                 plaingSound = false;
                 AudioManager.StopSound(soundDrag);
             }
-            if(timeWithoutDrag >= 2)
+            if(!plaingSound)
             {
                 replaySound = true;
             }

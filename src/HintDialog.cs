@@ -111,7 +111,7 @@ using UniRx.Triggers;
             {
                 Hide();
             }
-            if (Input.GetKeyDown(KeyCode.Return))
+            if (Input.GetKeyDown(KeyCode.Return) && IsDialogVisible.Value)
             {
                 OnApplyedClicked();
             }

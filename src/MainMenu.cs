@@ -250,6 +250,7 @@ public class MainMenu : MonoBehaviour
         UIRenderTexture.mainTexture = null;
         // The texture is created per transition and must be released so it does not accumulate.
         texture.Release();
+        Destroy(texture);
 
         IsAnimated = false;
     }

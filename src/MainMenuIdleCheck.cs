@@ -17,6 +17,7 @@ public class MainMenuIdleCheck : MonoBehaviour
     {
         if (_target)
         {
+            _scaleTween?.Kill(true);
             _scaleTween = _target.DOPunchScale(_punchAddition, _duration, _vibrato, _elasticity);
         }
     }

@@ -175,13 +175,15 @@ public class TelvavelSpeakDialog : MonoBehaviour, IDialogCallbacks
 
     public IObservable<Unit> HideObservalbe()
     {
-        // Hide is run on subscribe and the stream then emits nothing until the object is disabled.
+        // Hide is run on subscribe and the stream then emits nothing until the object is disabled;
+        // it emits once then and ends.
         return Observable.Create<Unit>(observable =>
         {
             Hide();
+            observable.OnCompleted();
             return Disposable.Empty;
         })
-        .Concat(gameObject.OnDisableAsObservable());
+        .Concat(gameObject.OnDisableAsObservable().First());
     }
 
     public void TouchAnywhere()

@@ -10,7 +10,7 @@ public class UISortBehavior : MonoBehaviour
 	{
 		m_renderer = GetComponent<Renderer>();
 
-		Renderer _renderer = widgetInBackOfMe.GetComponent<Renderer>();
+		Renderer _renderer = widgetInBackOfMe ? widgetInBackOfMe.GetComponent<Renderer>() : null;
 		if(_renderer)
 			m_widgetMaterial = _renderer.material;
 	}

@@ -15,6 +15,7 @@ public class WinStickerWindow : Window {
 		spriteSticker.spriteName = (numSticker+1)+"_0";
 		spriteSticker.MakePixelPerfect();
 		isClose = false;
+		allowClose = false;
 
 		mTransformRotation.localScale = Vector3.one/2;
 		mTransformBack.localScale = Vector3.one/2;
