@@ -118,10 +118,10 @@ public class KitchenLevelData: MonoBehaviour
 		var questables = questable.Take(questLength).ToArray();
 
         // When there are too few non-quest items to fill the slots, extra quest items fill the
-        // gap, e.g. capacity 8 with 5 others takes 3 quest items.
+        // gap, e.g. capacity 8 with 5 others takes 3 quest items; the other quest items follow.
         if(another.Length < capacity - questLength)
         {
-			return another.Concat(questable.Take(capacity - another.Length)).Shuffle().ToList();
+			return another.Concat(questable.Take(capacity - another.Length)).Shuffle().Concat(questable.Skip(capacity - another.Length)).ToList();
         }
         var randomy = questables.Concat(another.Take(capacity - questables.Length)).Shuffle().ToArray();
 		// The shuffled visible set comes first and every remaining item is appended for later

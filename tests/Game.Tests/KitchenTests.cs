@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using MiniGames.Kitchen;
 using StandIn;
@@ -17,7 +18,8 @@ public class KitchenTests : GameTest
     /// <summary>
     /// The Kitchen scene: the fridge table with eight anchors and its item prefab, the kid and the
     /// bin (2-D drop areas), two progress bars, the heroes, the quest bubble and the level list:
-    /// level 0 asks for the fruits and the toy in any order, level 1 for the fruits in order.
+    /// level 0 asks for the fruits and the toy in any order, level 1 for the fruits in order, level 2
+    /// for every food but the carrot and the plum.
     /// </summary>
     private static KitchenGame Start(int level)
     {
@@ -57,6 +59,7 @@ public class KitchenTests : GameTest
                 var data = Scenes.Child(game.gameObject, "Level " + l).AddComponent<KitchenLevelData>();
                 data.fruitQuest = true;
                 data.toyQuest = l != 1;
+                data.dairy = data.drinkQuest = data.sweetnessQuest = data.meatQuest = data.productQuest = l == 2;
                 data.orderIsImportent = l == 1;
                 data.edibleInQuest = l == 1 ? 4 : 2;
                 data.noEdibleInQuest = l == 1 ? 0 : 1;
@@ -150,6 +153,15 @@ public class KitchenTests : GameTest
         Assert.Equal(2, Filled(game, "_eatableProgressBar"));
         Assert.Equal(1, Filled(game, "_noEatableProgressBar"));
         Play.AssertWon(CoreData.eMiniGame.KITCHEN);
+    }
+
+    [Fact]
+    public void WithFewOtherFoodsTheQuestFoodsTheFridgeCannotShowAreKeptForRefills()
+    {
+        var game = Start(2);
+        Assert.True(Host.RunUntil(() => game.IsAlive, 10f));
+        Assert.Equal(8, Fridge().Length);
+        Assert.Equal(Food.Length, Get<IList<KitchenItem>>(Get<Refrigerator>(game, "_refrigerator"), "_allItems").Count);
     }
 
     [Fact]
