@@ -10,7 +10,7 @@ public class CrosswalkTests : GameTest
     /// <summary>
     /// The Crosswalk scene: the game with its mission list (level 1: an easy field with lights the
     /// player switches; Masha and Papa cross from the left, then the crossing's car light is to be
-    /// turned red), the scene factory with the easy field prefab and the character factory.
+    /// turned red, twice), the scene factory with the easy field prefab and the character factory.
     /// </summary>
     private static CrosswalkGame Start(int level)
     {
@@ -23,6 +23,7 @@ public class CrosswalkTests : GameTest
             Steps = new List<MissionStep>
             {
                 new MissionStep { Targets = new[] { Character.Masha, Character.Papa }.Select(c => new Target { Character = c, From = Side.LeftStart, To = Side.CrosswalkEnd }).ToList() },
+                new MissionStep { Targets = new List<Target>(), CrosswalkSemaphoreToRed = Side.LeftStart },
                 new MissionStep { Targets = new List<Target>(), CrosswalkSemaphoreToRed = Side.LeftStart }
             }
         };
@@ -40,7 +41,8 @@ public class CrosswalkTests : GameTest
 
     /// <summary>
     /// The easy field prefab: a car light and a walkers' light linked opposite, one crosswalk with
-    /// two lines, and a road through it on which one car runs and stops before the crossing on red.
+    /// two lines, and a road through it on which one car runs and stops before the crossing on red;
+    /// a second crosswalk, from the right, under the same lights.
     /// </summary>
     private static GameField Field()
     {
@@ -64,6 +66,11 @@ public class CrosswalkTests : GameTest
             crosswalk.CarSemaphore = car;
             crosswalk.PedastrialSemaphore = walkers;
             crosswalk.Set("_lines", Enumerable.Range(0, 2).Select(i => new Line { Start = Point(go, "Line Start", i, -2), End = Point(go, "Line End", i, 2) }).ToArray());
+            var right = Clickable<CrosswalkInstance>(go, "Right Crosswalk", "OnCrosswalkClicked");
+            right.StartPosition = Side.RightStart;
+            right.EndPosition = Side.CrosswalkEnd;
+            right.CarSemaphore = car;
+            right.PedastrialSemaphore = walkers;
 
             var paths = Scenes.Child(go, "Paths").AddComponent<LevelPaths>();
             var state = car.gameObject.AddComponent<SemaphoreState>();
@@ -81,7 +88,7 @@ public class CrosswalkTests : GameTest
                 }
             };
             var carPrefab = Host.Prefab("Car", c => c.AddComponent<Car>()._path = new Path { ControlPoints = new GameObject[0], Semaphores = new SemaphoreState[0], CrossWalks = new CrossWalksInst[0] });
-            field = go.AddComponent<GameField>().Set("_semaphores", new Semaphore[] { car, walkers }).Set("_crosswalkInstances", new[] { crosswalk })
+            field = go.AddComponent<GameField>().Set("_semaphores", new Semaphore[] { car, walkers }).Set("_crosswalkInstances", new[] { crosswalk, right })
                 .Set("_carsManager", Scenes.Child(go, "Cars").AddComponent<CarsManager>().Set("_carPrefabs", new[] { carPrefab }).Set("_levelPaths", paths));
         });
         return field;
@@ -104,7 +111,7 @@ public class CrosswalkTests : GameTest
         return t;
     }
 
-    private static CrosswalkInstance Crosswalk { get { return Object.FindObjectOfType<CrosswalkInstance>(); } }
+    private static CrosswalkInstance Crosswalk { get { return Object.FindObjectOfType<GameField>().CrossWalks.First(); } }
 
     private static void Tap(Component target, float wait)
     {
@@ -136,11 +143,17 @@ public class CrosswalkTests : GameTest
         Tap(crosswalk.CarSemaphore, 2f);
         Assert.Equal(Semaphore.Color.Red, crosswalk.CarSemaphore.CurrentColor);
         Assert.Equal(Semaphore.Color.Green, crosswalk.PedastrialSemaphore.CurrentColor);
+        // A tap on the empty crossing moves nobody and leaves the others to be tapped.
+        Tap(Object.FindObjectOfType<GameField>().CrossWalks.Last(), 0.5f);
         Tap(crosswalk, 0.5f);
         Assert.All(crosswalk.Characters.Zip(start), p => Assert.NotEqual(p.Second, p.First.transform.position));
         Assert.True(Host.RunUntil(() => !crosswalk.Characters.Any(), 3f));
 
-        // The last step has no walkers: it ends once the crossing's car light turns red after a tap.
+        // The last steps have no walkers: each ends once the crossing's car light turns red after
+        // taps, however many.
+        Tap(crosswalk.CarSemaphore, 1f);
+        Tap(crosswalk.CarSemaphore, 2f);
+        Assert.False(Play.UI.WinDialog.gameObject.activeSelf);
         Tap(crosswalk.CarSemaphore, 1f);
         Assert.False(Play.UI.WinDialog.gameObject.activeSelf);
         Tap(crosswalk.CarSemaphore, 0f);

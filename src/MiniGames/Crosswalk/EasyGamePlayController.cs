@@ -11,6 +11,7 @@ namespace MiniGames.Crosswalk
         GameField currentGameField;
 
         IDisposable _movingCharacters;
+        IDisposable _waitingForRed;
 
         /// <summary>
         /// Characters move only while cars face red, pedestrians face green, no car is on the
@@ -23,20 +24,27 @@ namespace MiniGames.Crosswalk
                 !currentGameField.GetCarsManager().isCarsOnCrossWalk(crosswalkInstance) &&
                 _movingCharacters == null && currentMissionStep.Targets.Any())
             {
-                _movingCharacters = crosswalkInstance.MoveAllCharacters().DoOnCompleted(CheckStepCondition).Subscribe();
+                // Marked busy before subscribing: a move with nothing to do completes at once and
+                // clears the mark in CheckStepCondition.
+                _movingCharacters = Disposable.Empty;
+                crosswalkInstance.MoveAllCharacters().DoOnCompleted(CheckStepCondition).Subscribe();
             }
         }
 
         /// <summary>
         /// A step with no targets is finished by turning the named crosswalk's car light red; only
-        /// the first red after the click advances the mission.
+        /// the first red after the last click advances the mission, once.
         /// </summary>
         protected override void OnSemaphoreClicked(Semaphore semaphore)
         {
             if (!currentMissionStep.Targets.Any())
             {
                 var crosswalk = currentGameField.GetCrosswalk(currentMissionStep.CrosswalkSemaphoreToRed);
-                crosswalk.CarSemaphore
+                if (_waitingForRed != null)
+                {
+                    _waitingForRed.Dispose();
+                }
+                _waitingForRed = crosswalk.CarSemaphore
                     .CurrentColorChanged.First(x => x == Semaphore.Color.Red)
                     .DoOnCompleted(ChangeMissionState)
                     .Subscribe()
