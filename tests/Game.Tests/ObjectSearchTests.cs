@@ -10,7 +10,8 @@ public class ObjectSearchTests : GameTest
 
     /// <summary>
     /// The ObjectSearch scene: icons in a table, the level data (level 0 asks for three of the first
-    /// three names), three street prefabs holding every item and a hatch with its lid.
+    /// three names), three street prefabs holding every item, a hatch with its lid and a well with
+    /// its lid, which has no verse.
     /// </summary>
     private static ObjectSearchGame Start(int level = 0)
     {
@@ -27,13 +28,16 @@ public class ObjectSearchTests : GameTest
                     item.AddComponent<BoxCollider>();
                     return item;
                 }).ToList();
-                var hatch = Scenes.Child(go, "hatch");
-                hatch.AddComponent<BoxCollider>();
-                var lid = Scenes.Child(hatch, "hatch_renderer");
-                lid.AddComponent<BoxCollider>();
-                var danger = hatch.AddComponent<DangerousObject>();
-                danger.protector = lid.AddComponent<ProtectorObject>();
-                danger.protector.dangetpus = danger;
+                foreach (var hazard in new[] { "hatch", "well" })
+                {
+                    var hatch = Scenes.Child(go, hazard);
+                    hatch.AddComponent<BoxCollider>();
+                    var lid = Scenes.Child(hatch, hazard == "hatch" ? "hatch_renderer" : "well_lid");
+                    lid.AddComponent<BoxCollider>();
+                    var danger = hatch.AddComponent<DangerousObject>();
+                    danger.protector = lid.AddComponent<ProtectorObject>();
+                    danger.protector.dangetpus = danger;
+                }
             });
             var root = Scenes.UiRoot();
             var effect = Scenes.Child(root, "Highlight");
@@ -120,5 +124,13 @@ public class ObjectSearchTests : GameTest
         Assert.Empty(lid.transform.parent.GetComponentsInChildren<BoxCollider>());
         Assert.True(Host.RunUntil(() => !Play.UI.TelvavelSpeakDialog.gameObject.activeSelf, 10f));
         Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
+    public void ADangerousObjectWithoutAVerseLeavesTheHintTimerRunning()
+    {
+        Start();
+        Pointer.Click(GameObject.Find("well_lid"));
+        Assert.True(Host.RunUntil(() => Play.UI.HintDialog.gameObject.activeSelf, 25f));
     }
 }

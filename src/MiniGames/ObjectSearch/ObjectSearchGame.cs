@@ -356,9 +356,6 @@ namespace MiniGames.ObjectSearch
 
 		private void ReadVerse(DangerousObject dangerous)
 		{
-			// The hint timer stays paused while the verse plays and resumes when the clip
-			// completes.
-			PauseHintTimer(true);
 			ResetTimer();
 
 			int verseNum = -1;
@@ -375,6 +372,10 @@ namespace MiniGames.ObjectSearch
 
 			if (verseNum < 0)
 				return;
+
+			// The hint timer stays paused while the verse plays and resumes when the clip
+			// completes.
+			PauseHintTimer(true);
 
 			// Removes the colliders of both the hazard and its protector so the verse cannot be
 			// triggered again.
