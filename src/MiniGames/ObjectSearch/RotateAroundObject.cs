@@ -37,7 +37,7 @@ namespace MiniGames.ObjectSearch
 			originRotationSpeed.x = rotationSpeedX;
 			originRotationSpeed.z = rotationSpeedZ;
 
-			angleY = startAngleOffset;
+			angleY = startAngleOffset * ((directionClockwise) ? 1 : -1);
 			angleX = 0;
 			angleZ = 0;
 
@@ -58,7 +58,7 @@ namespace MiniGames.ObjectSearch
 
 			// The start offset is applied in the travel direction, matching the sign used in
 			// Update.
-			mTransform.Rotate(Vector3.up, angleY*((directionClockwise) ? 1 : -1));
+			mTransform.Rotate(Vector3.up, angleY);
 			mTransform.Rotate(Vector3.right, angleX * ((directionClockwise) ? 1 : -1));
 			mTransform.Rotate(Vector3.forward, angleZ * ((directionClockwise) ? 1 : -1));
 
