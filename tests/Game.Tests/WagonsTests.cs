@@ -12,7 +12,7 @@ public class WagonsTests : GameTest
     /// <summary>
     /// The Wagons scene: the main camera, the train (WagonGame on its turning root, the head and
     /// the template wagon at the front of the circle), three passengers on the platform and the
-    /// level list (level 1: two passengers, tickets 1 and 2).
+    /// level list (level 1: two passengers, tickets 1 and 2; level 2: tickets 6 and 7, the far side).
     /// </summary>
     private static WagonGame Start(int level)
     {
@@ -47,7 +47,7 @@ public class WagonsTests : GameTest
                 return passenger;
             }).ToList();
             var config = new GameObject("WagonConfig").AddComponent<WagonConfig>().Set("_levels",
-                Enumerable.Repeat(new WagonGame.WagonLevel { passengersCount = 2, ticketNumbers = new List<int> { 1, 2 } }, 30).ToList());
+                Enumerable.Range(0, 30).Select(l => new WagonGame.WagonLevel { passengersCount = 2, ticketNumbers = l == 1 ? new List<int> { 6, 7 } : new List<int> { 1, 2 } }).ToList());
             var platform = new GameObject("First Passenger").transform;
             platform.position = new Vector3(3, -1, -8);
             game.Set("_firstPassengerPosition", platform).Set("_wagonConfig", config).Set("_locomotivTransform", train.transform);
@@ -109,7 +109,7 @@ public class WagonsTests : GameTest
     [Fact]
     public void TheThirdWrongDropBringsTheHintWhichSeatsTheFrontPassenger()
     {
-        var game = Start(0);
+        var game = Start(1);
         Host.Run(1f);
         var first = Front(game);
         for (int i = 0; i < 3; i++)

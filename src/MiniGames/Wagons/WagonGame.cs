@@ -358,10 +358,10 @@ namespace MiniGames.Wagons
                 {
                     if (_locomotivTransform)
                     {
-                        // Afterwards LogicalRotationY is resynced through DeltaAngle, keeping its
-                        // unwrapped range rather than adopting the 0..360 euler value.
-                        float deltaAngle = Mathf.DeltaAngle(LogicalRotationY, _locomotivTransform.eulerAngles.y);
-                        LogicalRotationY += deltaAngle;
+                        // Afterwards LogicalRotationY is resynced through DeltaAngle from the target,
+                        // keeping its unwrapped range rather than adopting the 0..360 euler value.
+                        float deltaAngle = Mathf.DeltaAngle(to, _locomotivTransform.eulerAngles.y);
+                        LogicalRotationY = to + deltaAngle;
                     }
                 });
         }
