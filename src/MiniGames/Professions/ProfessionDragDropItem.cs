@@ -47,7 +47,7 @@ namespace MiniGames.Professions
 		}
 
 		/// <summary>
-		/// Hint path: an item the player is holding is dropped back home, otherwise it flies to the
+		/// Hint path: an item the player is holding is first dropped back home; then it flies to the
 		/// professional.
 		/// </summary>
 		public IObservable<Unit> ForceDragToProfessional(Professional proffesional)
@@ -62,7 +62,7 @@ namespace MiniGames.Professions
 					                                                                               base.OnDragDropRelease(null);
 					                                                                               transform.parent = mParent;
 					                                                                               transform.localPosition = _startPosition;
-				                                                                               }));
+				                                                                               }), proffesional.MoveItem(this, 0.35f));
 			}
 
 			return Observable.Concat(doOnSubscribe, proffesional.MoveItem(this, 0.35f));
