@@ -93,7 +93,7 @@ namespace MiniGames.Weather
                     {
                         foreach (var slotType in clothesTypes)
                         {
-                            if (Equals(itemSlot, slotType))
+                            if (Equals(itemSlot, slotType) && WearItems.Contains(item))
                             {
                                 ShowHideDefaultClothes(item.slots, true);
                                 if (item.itemUI)

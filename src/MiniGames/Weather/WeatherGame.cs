@@ -238,7 +238,7 @@ namespace MiniGames.Weather
 				if (item.itemName == "рукавицы")
 				{
 					// Moves this one icon to a fixed local Y of -65.
-					item.icon.transform.localPosition = new Vector2(item.icon.transform.position.x, -65f);
+					item.icon.transform.localPosition = new Vector2(item.icon.transform.localPosition.x, -65f);
 				}
 				uiItems.Add(item);
 				needItems.RemoveAt(index);
@@ -473,10 +473,10 @@ namespace MiniGames.Weather
 
 			ResetTimer();
 			
-			lastClothesUpdateTime = Time.time;
+			lastClothesUpdateTime = gameTime;
 
-			var incorrectItemCount = character.WearItems.Count(game => !IsCorrectItem(game));
-			var correctItemCount = character.WearItems.Count(IsCorrectItem);
+			var incorrectItemCount = 0;
+			var correctItemCount = 0;
 			foreach (var item in character.WearItems)
 			{
 				if (IsCorrectItem(item))
