@@ -65,9 +65,9 @@ namespace MiniGames.ProfessionalHelp
 			
 			for (int i = 0; i < numWrongItems; i++)
 			{
-				// Range(int, int) excludes its max, so the last entry of addList is never picked;
+				// Range(int, int) excludes its max, so any entry of addList can be picked;
 				// numWrongItems must not exceed the pool size.
-				var wrongRandomValue = UnityEngine.Random.Range(0, addList.Count() - 1);
+				var wrongRandomValue = UnityEngine.Random.Range(0, addList.Count());
 				wrongAddList.Add(addList[wrongRandomValue]);
 				addList.RemoveAt(wrongRandomValue);
 			}
@@ -76,7 +76,7 @@ namespace MiniGames.ProfessionalHelp
 			{
 				// The exclusive max also keeps the correct item from being inserted at the very
 				// end of the list.
-				int randomValue = UnityEngine.Random.Range(0, wrongAddList.Count - 1);
+				int randomValue = UnityEngine.Random.Range(0, wrongAddList.Count);
 				var randomitem = Mathf.FloorToInt(UnityEngine.Random.value*levelData[numProfessional].itemNames.Count);
 				// while на случай равенства с другими индексами
 				while (wrongAddList.Contains(levelData[numProfessional].itemNames[randomitem]))
