@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using MiniGames.Kitchen;
 using StandIn;
@@ -160,8 +159,14 @@ public class KitchenTests : GameTest
     {
         var game = Start(2);
         Assert.True(Host.RunUntil(() => game.IsAlive, 10f));
+        var shown = Fridge().Select(i => i.Item).ToArray();
+        var fed = Fridge().First(i => i.Item.IsQuest && i.Item.type != KitchenItem.eType.TOY);
+        DropOn(fed, "Kid");
+        Assert.Equal(1, Filled(game, "_eatableProgressBar"));
         Assert.Equal(8, Fridge().Length);
-        Assert.Equal(Food.Length, Get<IList<KitchenItem>>(Get<Refrigerator>(game, "_refrigerator"), "_allItems").Count);
+        Assert.DoesNotContain(fed, Fridge());
+        Assert.Contains(Fridge(), i => i.Item.IsQuest && !shown.Contains(i.Item));
+        Assert.Empty(Host.Errors);
     }
 
     [Fact]

@@ -114,10 +114,11 @@ namespace MiniGames.Kitchen
         private void CheckQuestItemAvalablity()
         {
 			// While a quest item is still shown, the refill is a non-quest item not already in the
-			// fridge.
+			// fridge, or, when every one is shown, a quest item not shown nor eaten yet.
 			if(_items.Any(x => x.Item.IsQuest))
 			{
-                var newItem = _allItems.Except(_items.Select(x => x.Item)).Where(x => !x.IsQuest).Random();
+                var newItem = _allItems.Except(_items.Select(x => x.Item)).Where(x => !x.IsQuest).Random()
+                    ?? _allItems.Except(_items.Select(x => x.Item)).Except(_lastKilledItem).Random();
 				AddDraggable(newItem);
 			}
 			else
