@@ -140,7 +140,7 @@ public class MazePath : MonoBehaviour
 
                 // Skips points already taken, so the shared node between two segments keeps the
                 // trigger of the earlier segment and its From/To.
-                var alreadyExists = triggers.Any(t => EqualRoundedVector3(t.transform.position, currentPoint));
+                var alreadyExists = triggers.Any(t => EqualRoundedVector3(t.transform.localPosition, currentPoint));
                 if (alreadyExists)
                     continue;
 

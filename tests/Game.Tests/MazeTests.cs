@@ -112,6 +112,20 @@ public class MazeTests : GameTest
         Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITH_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.MAZE, 0));
     }
 
+    /// <summary>A path placed off the origin and scaled gets one trigger per cell, shared nodes too.</summary>
+    [Fact]
+    public void APathAwayFromTheOriginGetsOneTriggerPerCell()
+    {
+        Host.RegisterResource("PathTrigger", Host.Prefab("PathTrigger", go => Scenes.Child(go, "Arrow").AddComponent<MeshRenderer>()));
+        var path = new GameObject("Path").AddComponent<MazePath>();
+        path.transform.position = new Vector3(5, 0, 5);
+        path.transform.localScale = Vector3.one * 2;
+        path.nodes = Nodes.ToList();
+        MazePath.CreatePathTriggers(path);
+        Assert.Equal(9, path.Triggers.Count);
+        Assert.Equal(9, path.Triggers.Select(t => t.transform.localPosition).Distinct().Count());
+    }
+
     /// <summary>Waits for the hint offer (20 s without a move) and answers yes once it has slid in.</summary>
     private static void AcceptHint()
     {

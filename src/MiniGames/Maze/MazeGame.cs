@@ -208,7 +208,7 @@ namespace MiniGames.Maze
 		{
 			// Stops the helper's approach tween so its OnComplete cannot start a path flight
 			// during the win sequence.
-			DOTween.Kill(_telvavel.gameObject, false);
+			DOTween.Kill(_telvavel.transform, false);
 			EndCameraAnimation();
 		}
 
@@ -565,9 +565,9 @@ namespace MiniGames.Maze
 			_telvavel.SetActive(true);
 			_telvavel.GetComponent<Animation>().Play("Look At 1");
 			AudioManager.PlaySound(AudioManager.eSound.MAZE_WIN);
-			// Kills tweens on this object, including any path flight, before the final scene takes
-			// over the character's transform.
-			DOTween.Kill(gameObject, false);
+			// Kills tweens on the character's transform, including any path flight or push-back,
+			// before the final scene takes it over.
+			DOTween.Kill(transform, false);
 			_сameraTransform.gameObject.SetActive(false);
 			_lightGo.gameObject.SetActive(false);
 			_mazeFinalScene.gameObject.SetActive(true);
