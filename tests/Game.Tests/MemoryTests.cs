@@ -55,6 +55,17 @@ public class MemoryTests : GameTest
     }
 
     [Fact]
+    public void ALayoutWithAnOddSlotIsDealtAndWon()
+    {
+        Play.Boot();
+        var game = Load(0, slots: 5);
+        Assert.Equal(4, game.Cards.Count());
+        MatchAll(game);
+        Assert.True(Play.UntilWon(5f));
+        Play.AssertWon(CoreData.eMiniGame.MEMORY);
+    }
+
+    [Fact]
     public void AWrongPairFlipsBackAndTheThirdBringsTheHintThatOpensAPair()
     {
         Play.Boot();

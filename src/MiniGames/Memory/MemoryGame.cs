@@ -138,13 +138,13 @@ namespace MiniGames.Memory
         }
 
         /// <summary>
-        /// Cards are shuffled and then placed on the renderer positions in order, so the card count
-        /// must be at least the renderer count.
+        /// Cards are shuffled and then placed on the renderer positions in order; a renderer left
+        /// over by an odd count stays empty.
         /// </summary>
         private void SetupCards(ref Renderer[] renderers)
         {
             ShuffleCards();
-            for (int index = 0; index < renderers.Length; index++)
+            for (int index = 0; index < _cardsOnDesk.Count; index++)
             {
                 _cardsOnDesk[index].transform.position = renderers[index].transform.position;
             }
