@@ -44,7 +44,7 @@ namespace MiniGames.Puzzle {
 		/// </summary>
 		public virtual void OnDisable() {
 			if( onDrag ) {
-				if( RestorePosition ) RestoreState();
+				RestoreState();
 				onDrag = false;
 			}
 		}

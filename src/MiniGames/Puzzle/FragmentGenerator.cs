@@ -105,14 +105,21 @@ namespace MiniGames.Puzzle {
 
         /// <summary>
         /// Pieces are made strictly in sequence because they all reuse one template, mask and
-        /// camera pair. On cancel, the pieces built so far are destroyed.
+        /// camera pair. On cancel, the pieces built so far and their textures are destroyed, with
+        /// the texture of the piece in progress.
         /// </summary>
         private IObservable<FragmentObject[]> Make(Fragment[,] table, Image srcImage, RectTransform targetRect) {
             return FragmentSequence(table).Select(y => MakeFragment(y, srcImage, targetRect)).Concat().DoOnCancel(() => {
                 foreach (var obj in _cachedObjects) {
                     if (obj != null) {
+                        ((RenderTexture) obj.Image.texture).Release();
+                        Destroy(obj.Image.texture);
                         Destroy(obj.gameObject);
                     }
+                }
+                if (FragmentCamera != null && FragmentCamera.targetTexture != null) {
+                    FragmentCamera.targetTexture.Release();
+                    Destroy(FragmentCamera.targetTexture);
                 }
             }).ToArray();
         }

@@ -363,7 +363,7 @@ namespace MiniGames.Puzzle
 		{
 			// The pieces fade out first. Then the picture expands to full anchors while the mover
 			// hides, both at the same time.
-			return Observable.Start(() => _fragments)
+			return Observable.Start(() => _fragments, Scheduler.MainThread)
 				.SelectMany(x => Alpha(x, _winFadeTime))
 				.DoOnSubscribe(() => { _targetImage.enabled = true; })
 				.Concat(
