@@ -42,7 +42,9 @@ public class WordResourceConfig : MonoBehaviour
 			var myScript = (WordResourceConfig)target;
 			if(GUILayout.Button("Sort"))
 			{
+				Undo.RecordObject(myScript, "Sort letters");
 				myScript.Letters = myScript.Letters.OrderBy(x => x.Character).ToList();
+				EditorUtility.SetDirty(myScript);
 			}
 		}
 	}

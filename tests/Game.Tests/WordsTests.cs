@@ -3,6 +3,7 @@ using MiniGames;
 using MiniGames.Words;
 using StandIn;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -14,7 +15,7 @@ public class WordsTests : GameTest
     /// config (level 0: "Cat", falling letters) and a letter prefab. Runs until the letters have
     /// fallen into the tray.
     /// </summary>
-    private static WordsGame Start()
+    private static WordsGame Start(string text = "Cat")
     {
         Play.Boot();
         var prefab = Host.Prefab("Letter", go =>
@@ -38,7 +39,7 @@ public class WordsTests : GameTest
             letters.Prefab = prefab;
             letters.WordResourceConfig = config;
             var levels = game.gameObject.AddComponent<WordGameConfig>();
-            levels.LevelWords = new[] { new WordGameLevel { Word = "Cat", Type = WordGameLevel.GameType.Fall } };
+            levels.LevelWords = new[] { new WordGameLevel { Word = text, Type = WordGameLevel.GameType.Fall } };
 
             var word = Ui(canvas, "Word Panel").AddComponent<WordPanel>();
             word.Places = Enumerable.Range(0, 6).Select(i =>
@@ -145,5 +146,39 @@ public class WordsTests : GameTest
         }
         Assert.True(Play.UntilWon(10f));
         Assert.Equal(CoreData.eLevelStatus.COMPLETE_WITH_HELP, CoreData.Instance.GetLevelStatus(CoreData.eMiniGame.Words, 0));
+    }
+
+    /// <summary>
+    /// A second finger drags another tile while the first holds one: only the held tile's own
+    /// let-go is its drop, and that one flies back to the tray.
+    /// </summary>
+    [Fact]
+    public void AnotherTilesLetGoIsNoDropOfTheHeldTile()
+    {
+        var game = Start();
+        var held = game.Word.Letters[0];
+        var touch = new PointerEventData(EventSystem.current) { position = Pointer.ScreenPosition(held.gameObject) };
+        foreach (var h in held.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(touch);
+        Drop(game.Word.Letters[1], Slot(game.Word.Letters[1].Character));
+        Host.Run(0.5f);
+        Assert.Equal(0, Get<int>(game, "_mistakesMade"));
+        foreach (var h in held.GetComponents<IEndDragHandler>()) h.OnEndDrag(touch);
+        Host.Run(1.5f);
+        Assert.Equal(1, Get<int>(game, "_mistakesMade"));
+        Assert.Equal(Vector3.zero, held.transform.localPosition);
+    }
+
+    /// <summary>The tray shuffles a word with a repeated letter without ever spelling it.</summary>
+    [Fact]
+    public void TheTrayNeverSpellsAWordWithARepeatedLetter()
+    {
+        var game = Start("tat");
+        var slots = Object.FindObjectOfType<UnusedLetterPanel>().transform.Find("Slots");
+        for (int round = 0; round < 10; round++)
+        {
+            Assert.NotEqual("tat", string.Concat(slots.Cast<Transform>().Select(s => s.name)));
+            game.Restart();
+            Host.Run(2f);
+        }
     }
 }

@@ -61,9 +61,9 @@ namespace MiniGames.Words
 
         private void OnEndDrag(Letter letter)
         {
-            // Only one drop is reported for each take, even when the end-drag event comes for a
-            // tile that was not taken.
-            if (_currentLetter)
+            // Only one drop is reported for each take; an end-drag event for a tile that was not
+            // taken is ignored.
+            if (_currentLetter == letter)
             {
                 letter.EndShake();
                 _letterDropped.OnNext(letter);

@@ -16,11 +16,10 @@ namespace MiniGames.Words
         public void Init(ILetterAnimation letterAnimation, Word word)
         {
             _subscriptions.Clear();
-            // These subscriptions are not added to _subscriptions, so the Clear above and the
-            // Dispose in OnDestroy do not end them.
-            letterAnimation.LetterDropped.Subscribe(OnDropped);
-            letterAnimation.LetterTaken.Subscribe(OnTaken);
-            letterAnimation.PositionChanged.Subscribe(OnChanged);
+            // The Clear above and the Dispose in OnDestroy end these subscriptions.
+            letterAnimation.LetterDropped.Subscribe(OnDropped).AddTo(_subscriptions);
+            letterAnimation.LetterTaken.Subscribe(OnTaken).AddTo(_subscriptions);
+            letterAnimation.PositionChanged.Subscribe(OnChanged).AddTo(_subscriptions);
         }
 
         private void OnDropped(Letter letter)

@@ -70,8 +70,9 @@ namespace MiniGames.Words
                     }
                 }
                 // Takes a random free index that no tile with the same letter holds. If every free
-                // index is excluded, as when only repeated letters are left, the set is empty.
-                var next = UtilityExtensions.Random(trueOrder.Except(badOrder));
+                // index is excluded, as when only repeated letters are left, any free index is taken.
+                var allowed = trueOrder.Except(badOrder).ToList();
+                var next = UtilityExtensions.Random(allowed.Count > 0 ? allowed : trueOrder);
                 trueOrder.Remove(next);
                 // Sibling order sets where the slot appears in the tray, so this shuffles the
                 // letters on screen.
