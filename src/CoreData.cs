@@ -236,7 +236,16 @@ public class CoreData : MonoBehaviour {
         {
             Debug.LogFormat("File exists: {0}", filePath);
             file = File.Open(filePath, FileMode.Open);
-            playerDataList = (List<PlayerData>)bf.Deserialize(file);
+            try
+            {
+                playerDataList = (List<PlayerData>)bf.Deserialize(file);
+            }
+            catch (Exception e)
+            {
+                // A corrupt or cut-short file is skipped: the fresh data from Awake stays, and
+                // the next save writes over the file.
+                Debug.LogWarningFormat("Can't read file: {0}: {1}", filePath, e.Message);
+            }
 
             var isFound = false;
             foreach(var data in playerDataList)
@@ -276,7 +285,16 @@ public class CoreData : MonoBehaviour {
         {
             Debug.LogFormat("File exists: {0}", filePath);
             file = File.Open(filePath, FileMode.Open);
-            creativeLocationsDataList = (List<CreativeLocationsData>)bf.Deserialize(file);
+            try
+            {
+                creativeLocationsDataList = (List<CreativeLocationsData>)bf.Deserialize(file);
+            }
+            catch (Exception e)
+            {
+                // A corrupt or cut-short file is skipped: the fresh data from Awake stays, and
+                // the next save writes over the file.
+                Debug.LogWarningFormat("Can't read file: {0}: {1}", filePath, e.Message);
+            }
 
             var isFound = false;
             foreach (var data in creativeLocationsDataList)

@@ -125,6 +125,17 @@ public class StartupTests : GameTest
     }
 
     [Fact]
+    public void ACorruptSaveLetsTheGameStartAfreshAndSaveAgain()
+    {
+        File.WriteAllText(Application.persistentDataPath + "/playerData.dat", "cut short");
+        File.WriteAllText(Application.persistentDataPath + "/creativeLocationsData.dat", "cut short");
+        Play.Boot();
+        Assert.Equal(Account, Play.Saved().playerId);
+        Assert.True(Play.Saved().bMemoryTutorialComplete);
+        Assert.Empty(Host.Errors);
+    }
+
+    [Fact]
     public void TheServersProgressIsMergedAtStartAndTheResultPushedOnPauseAndEveryMinute()
     {
         var saved = CoreData.Instance.GetPlayerData();
