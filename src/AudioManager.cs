@@ -502,11 +502,13 @@ public class AudioManager : MonoBehaviour
 
 				// The source is busy with some other clip, for example a looping sound or a
 				// one-shot started by PlaySound. If that clip loops it will never free the source,
-				// so this entry's clips are copied to another free source. The entry itself stays,
-				// so waiting callers still get the finish signal later.
+				// so this entry's clips are moved to another free source, and waiting callers get
+				// the finish signal from there. The entry itself stays, emptied, so a cancel still
+				// finds it.
 				if (audioSource.clip != null && audioSource.clip != clip) {
 					if (audioSource.loop) {
 						var clips = scheduledClip.Clips;
+						scheduledClip.Clips = new List<AudioClip> ();
 						var source = GetFreeAudioSource();
 						var schedulerClip = BySource (source);
 						if (schedulerClip==null) {
@@ -559,6 +561,11 @@ public class AudioManager : MonoBehaviour
 
 	private void ClearReferences()
 	{
+		// The clips this manager queued itself are cancelled first, so no queue keeps them for
+		// the next frame to start again on the stopped sources.
+		_subscriptions.Clear ();
+		_zenriviaVoice.Clear ();
+
 		if (audioSources != null)
 		{
 			foreach (var audioSource in audioSources)
@@ -693,8 +700,8 @@ public class AudioManager : MonoBehaviour
 		{
 			if (instance != null)
 			{
-				// When a mini-game manager is disabled, the global instance stops all effect and
-				// voice sources and drops its link to it.
+				// When a mini-game manager is disabled, the global instance cancels the clips it
+				// queued, stops all effect and voice sources and drops its link to it.
 				instance.ClearReferences();
 			}
 		}
@@ -982,11 +989,13 @@ public class AudioManager : MonoBehaviour
 				source.clip = null;
 			}
 			// The next clip is started directly, so CheckFinish sees source.clip already equal to
-			// the queue head and does not restart it.
+			// the queue head and does not restart it; it is recorded as started, as CheckFinish
+			// does, so its finish is seen.
 			if (clips.Any ()) {
 				var firstClip = clips.First ();
 				source.clip = firstClip;
 				source.volume = sfxVolume;
+				_clippesStartedToPlay.Add(firstClip);
 				source.Play ();
 			}
 		});
