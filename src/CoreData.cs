@@ -766,7 +766,9 @@ public class CoreData : MonoBehaviour {
 
     public static bool IsTablet()
     {
-        var pluginClass = new AndroidJavaClass(ANDROID_PLUGIN_CLASS_NAME);
-        return pluginClass.CallStatic<bool>("IsTablet");
+        using (var pluginClass = new AndroidJavaClass(ANDROID_PLUGIN_CLASS_NAME))
+        {
+            return pluginClass.CallStatic<bool>("IsTablet");
+        }
     }
 }

@@ -28,7 +28,7 @@ public class ObjectInstaitor : MonoBehaviour
                 go.transform.localScale = Vector3.zero;
                 go.transform.DOScale(Vector3.one, 0.3f);
 
-            });
+            }).AddTo(this);
 
     }
 

@@ -6,6 +6,8 @@ public class SA_IdFactory  {
 
 		private const string PP_ID_KEY = "SA_IdFactory_Key";
 
+		private static System.Random random = new System.Random ();
+
 		public static int NextId {
 
 				get {
@@ -26,7 +28,6 @@ public class SA_IdFactory  {
 		public static string RandomString {
 				get {
 						var chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
-						var random = new System.Random ();
 						var result = new string (Enumerable.Repeat (chars, 8).Select (s => s[random.Next (s.Length)]).ToArray ());
 						return result;
 				}

@@ -54,8 +54,9 @@ public abstract class SA_Singleton<T> : MonoBehaviour where T : MonoBehaviour
 
 	
 	protected virtual void OnDestroy() {
-		_instance = null;
-		applicationIsQuitting = true;
+		if (_instance == this) {
+			_instance = null;
+		}
 	}
 
 

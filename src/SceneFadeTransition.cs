@@ -92,7 +92,7 @@ public class SceneFadeTransition : MonoBehaviour
         prepareScene.Prepare(currentScene, nextScene)
             .Concat(prepareScene.ShowTransitionScene(currentScene, nextScene))
             .Concat(prepareScene.EndTransition(currentScene, nextScene, fadeOutOnFinish))
-            .DoOnCompleted(() => instance.IsFading = false)
+            .DoOnCompleted(() => { if (instance.IsFading) instance.IsFading = false; })
             .Subscribe( _ => {}, Debug.LogException)
             .AddTo(instance.gameObject);
     }

@@ -30,16 +30,13 @@ public static class UtilityExtensions
     {
         if (collection == null)
             throw new ArgumentNullException("collection");
-        if (pageSize < 0)
+        if (pageSize <= 0)
             throw new ArgumentOutOfRangeException("pageSize");
 
         for (int i = 0; i < collection.Length; i++)
-            if (i % 2 == 0)
+            if (i % pageSize == 0)
             {
-                if (i + 1 < collection.Length)
-                    yield return new[] { collection[i], collection[i + 1] };
-                else
-                    yield return new[] { collection[i] };
+                yield return collection.Skip(i).Take(pageSize).ToArray();
             }
     }
 }

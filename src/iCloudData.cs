@@ -48,7 +48,7 @@ public class iCloudData {
 				return 0f;
 			}
 
-			return Convert.ToSingle(_val);
+			return Convert.ToSingle(_val, System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 

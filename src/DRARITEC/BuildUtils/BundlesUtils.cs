@@ -42,7 +42,7 @@ namespace DRARITEC.BuildUtils
                     return "pc";
             }
 
-            throw new NotSupportedException("platform=" + Application.platform);
+            throw new NotSupportedException("platform=" + platform);
         }
     }
 }

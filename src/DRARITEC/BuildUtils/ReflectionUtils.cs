@@ -26,14 +26,14 @@ namespace DRARITEC.BuildUtils
                 if (fieldType.IsEnum)
                 {
                     object b = CreateTypeInstance(fieldType);
-                    TryParseEnum(ref b, rawValue, true);
-                    field.SetValue(obj, b);
+                    if (TryParseEnum(ref b, rawValue, true))
+                        field.SetValue(obj, b);
                 }
                 else
                 {
                     object val = CreateTypeInstance(fieldType);
-                    TryConvertType(rawValue, ref val);
-                    field.SetValue(obj, val);
+                    if (TryConvertType(rawValue, ref val))
+                        field.SetValue(obj, val);
                 }
             }
 
@@ -49,14 +49,14 @@ namespace DRARITEC.BuildUtils
                 if (propType.IsEnum)
                 {
                     object b = CreateTypeInstance(propType);
-                    TryParseEnum(ref b, rawValue, true);
-                    prop.SetValue(obj, b, null);
+                    if (TryParseEnum(ref b, rawValue, true))
+                        prop.SetValue(obj, b, null);
                 }
                 else
                 {
                     object val = CreateTypeInstance(propType);
-                    TryConvertType(rawValue, ref val);
-                    prop.SetValue(obj, val, null);
+                    if (TryConvertType(rawValue, ref val))
+                        prop.SetValue(obj, val, null);
                 }
             }
         }
