@@ -74,9 +74,7 @@ public class SceneFadeTransition : MonoBehaviour
 
         instance.IsFading = true;
 
-        var prepareScene = instance;
-        var getActiveScene = SceneManager.GetActiveScene();
-        var currentScene = getActiveScene.name;
+        var currentScene = SceneManager.GetActiveScene().name;
         var colorForScene = instance.GetColorForScene(currentScene, nextScene);
         var colorTransparent = new Color(colorForScene.r, colorForScene.g, colorForScene.b, 0);
         // Starting from the transparent form of the target colour keeps the fade-in from jumping
@@ -89,9 +87,9 @@ public class SceneFadeTransition : MonoBehaviour
         // Order matters: cover the screen, show the transition scene, load the target, then
         // optionally uncover. IsFading is cleared only on completion, so an error leaves it set
         // and blocks later loads.
-        prepareScene.Prepare(currentScene, nextScene)
-            .Concat(prepareScene.ShowTransitionScene(currentScene, nextScene))
-            .Concat(prepareScene.EndTransition(currentScene, nextScene, fadeOutOnFinish))
+        instance.Prepare(currentScene, nextScene)
+            .Concat(instance.ShowTransitionScene(currentScene, nextScene))
+            .Concat(instance.EndTransition(currentScene, nextScene, fadeOutOnFinish))
             .DoOnCompleted(() => { if (instance.IsFading) instance.IsFading = false; })
             .Subscribe( _ => {}, Debug.LogException)
             .AddTo(instance.gameObject);
@@ -229,7 +227,7 @@ public class SceneFadeTransition : MonoBehaviour
         return Observable.Create<Color>(observer =>
         {
             var colorWrapper = new ColorWrapper(from);
-            var tween = DG.Tweening.DOTween.To(() => colorWrapper.value, x => colorWrapper.value = (Color)x, to, duration);
+            var tween = DG.Tweening.DOTween.To(() => colorWrapper.value, x => colorWrapper.value = x, to, duration);
             tween.OnUpdate(() => observer.OnNext(colorWrapper.value)).OnComplete(observer.OnCompleted);
             // Kill(true) completes the tween on dispose, so an unsubscribed fade still ends at its
             // final colour.
@@ -250,14 +248,14 @@ public class SceneFadeTransition : MonoBehaviour
     private IObservable<Unit> LoadScene(string scene)
     {
         
-        return Observable.Create<Unit>(observable =>
+        return Observable.Create<Unit>(observer =>
         {
             // A null or empty scene name falls back to the main menu.
             var sceneName = string.IsNullOrEmpty(scene) ? DefaultSceneName : scene;
             return SceneManager.LoadSceneAsync(sceneName).AsObservable()
                 .Select(_ => Unit.Default)
                 .Concat(CheckLoaderBlocker())
-                .Subscribe(observable.OnNext, observable.OnError, observable.OnCompleted);
+                .Subscribe(observer.OnNext, observer.OnError, observer.OnCompleted);
         });
     }
 
@@ -267,17 +265,17 @@ public class SceneFadeTransition : MonoBehaviour
     /// </summary>
     private IObservable<Unit> CheckLoaderBlocker()
     {
-        return Observable.Create<Unit>(observable =>
+        return Observable.Create<Unit>(observer =>
         {
             var blocker = FindObjectOfType<LoaderBlocker>();
             if (blocker != null)
             {
-                return blocker.Blocker.Subscribe(observable.OnNext,
-                    observable.OnError,
-                    observable.OnCompleted);
+                return blocker.Blocker.Subscribe(observer.OnNext,
+                    observer.OnError,
+                    observer.OnCompleted);
             }
 
-            observable.OnCompleted();
+            observer.OnCompleted();
             return Disposable.Empty;
         });
     }
