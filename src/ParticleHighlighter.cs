@@ -34,7 +34,7 @@ public class ParticleHighlighter : MonoBehaviour, IObjectSearchHighlighter
 
 	public IObservable<Unit> Highlight(GameObject target)
 	{
-		return Observable.Create<Unit>(observable =>
+		return Observable.Create<Unit>(observer =>
 				{
 					_particleEffect.SetActive(true);
 

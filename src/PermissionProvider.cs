@@ -56,7 +56,7 @@ public class PermissionProvider : MonoBehaviour
 
     private IObservable<Unit> VerifyRequest(int permissionId, params string[] permissions)
     {
-        return Observable.Create<Unit>(observable =>
+        return Observable.Create<Unit>(observer =>
         {
             Action<string, bool> callback = (code, state) =>
             {
@@ -68,11 +68,11 @@ public class PermissionProvider : MonoBehaviour
                     if (state)
                     {
                         // Emits no value: success is signalled by completion alone.
-                        observable.OnCompleted();
+                        observer.OnCompleted();
                     }
                     else
                     {
-                        observable.OnError(new Exception("No storage permission"));
+                        observer.OnError(new Exception("No storage permission"));
                     }
                 }
             };
