@@ -25,8 +25,8 @@ public class IncorrectAspectRatio : MonoBehaviour
 
     private void CheckAspect()
     {
-        var range = (float)Screen.width / Screen.height;
-        if (Screen.width < Screen.height || range <= _minAspect || range >= _maxAspect)
+        var aspect = (float)Screen.width / Screen.height;
+        if (Screen.width < Screen.height || aspect <= _minAspect || aspect >= _maxAspect)
         {
             _blockWindow.SetActive(true);
         }

@@ -11,12 +11,12 @@ public class UICameraFillByTexture : MonoBehaviour {
 
 	[ContextMenu("Execute")]
 	void Execute() {
-		float texAspectRatio = (float)Screen.width / (float)Screen.height;
-		float screenAspectRatio = texAspectRatio / texture.aspectRatio;
-		if (texture.aspectRatio > texAspectRatio) {
-			screenAspectRatio = 1.0f;
+		float screenAspectRatio = (float)Screen.width / Screen.height;
+		float scale = screenAspectRatio / texture.aspectRatio;
+		if (texture.aspectRatio > screenAspectRatio) {
+			scale = 1.0f;
 		}
-		transform.localScale = new Vector3(screenAspectRatio, screenAspectRatio, 1);
+		transform.localScale = new Vector3(scale, scale, 1);
 		// Cached so Update reruns this only when the texture or screen size changes.
 		prevWidth = Screen.width;
 		prevHeight = Screen.height;
