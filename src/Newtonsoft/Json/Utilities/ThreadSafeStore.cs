@@ -49,9 +49,9 @@ namespace Newtonsoft.Json.Utilities
                 else
                 {
                     // double check locking
-                    TValue className;
-                    if (_store.TryGetValue(key, out className))
-                        return className;
+                    TValue storedValue;
+                    if (_store.TryGetValue(key, out storedValue))
+                        return storedValue;
 
                     // Copy, add, then swap the reference, so lock-free readers never see a
                     // half-updated dictionary.
