@@ -9,10 +9,10 @@ public static class CanvasExtensions
 		{
 			camera = Camera.main;
 		}
-		Vector3 vector = camera.WorldToViewportPoint(world_position);
-		RectTransform component = ((Component)canvas).GetComponent<RectTransform>();
+		Vector3 viewportPoint = camera.WorldToViewportPoint(world_position);
+		RectTransform rectTransform = canvas.GetComponent<RectTransform>();
 		// Maps viewport 0..1 to canvas units centred on origin; x 0.75 on width 800 gives 200.
-		return new Vector2(vector.x * component.sizeDelta.x - component.sizeDelta.x * 0.5f, vector.y * component.sizeDelta.y - component.sizeDelta.y * 0.5f);
+		return new Vector2(viewportPoint.x * rectTransform.sizeDelta.x - rectTransform.sizeDelta.x * 0.5f, viewportPoint.y * rectTransform.sizeDelta.y - rectTransform.sizeDelta.y * 0.5f);
 	}
 
 	public static void AddTouchCollider(this GameObject obj)
