@@ -10,9 +10,9 @@ public class UISortBehavior : MonoBehaviour
 	{
 		m_renderer = GetComponent<Renderer>();
 
-		Renderer _renderer = widgetInBackOfMe ? widgetInBackOfMe.GetComponent<Renderer>() : null;
-		if(_renderer)
-			m_widgetMaterial = _renderer.material;
+		Renderer widgetRenderer = widgetInBackOfMe ? widgetInBackOfMe.GetComponent<Renderer>() : null;
+		if(widgetRenderer)
+			m_widgetMaterial = widgetRenderer.material;
 	}
 
 	/// <summary>
