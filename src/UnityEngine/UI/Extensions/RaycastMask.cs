@@ -26,14 +26,14 @@ namespace UnityEngine.UI.Extensions
 
             RectTransform t = (RectTransform)transform;
             Vector2 localPos;
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(transform as RectTransform, sp, eventCamera, out localPos);
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(t, sp, eventCamera, out localPos);
             // Moves the origin from the pivot to the rect's bottom-left corner. With pivot 0.5 and
             // width 200, local x -100 becomes 0.
             Vector2 p = new Vector2(localPos.x + t.pivot.x * t.rect.width, localPos.y + t.pivot.y * t.rect.height);
 
             Rect spriteRect = _sprite.textureRect;
 
-            Rect uv = t.rect;
+            Rect rect = t.rect;
             int x = 0;
             int y = 0;
 
@@ -47,13 +47,13 @@ namespace UnityEngine.UI.Extensions
                     {
                         x = Mathf.FloorToInt(spriteRect.x + p.x);
                     }
-                    else if (p.x > uv.width - b.z)
+                    else if (p.x > rect.width - b.z)
                     {
-                        x = Mathf.FloorToInt(spriteRect.x + (spriteRect.width - (uv.width - p.x)));
+                        x = Mathf.FloorToInt(spriteRect.x + (spriteRect.width - (rect.width - p.x)));
                     }
                     else
                     {
-                        x = Mathf.FloorToInt(spriteRect.x + (b.x + ((p.x - b.x)/(uv.width - b.x - b.z))*
+                        x = Mathf.FloorToInt(spriteRect.x + (b.x + ((p.x - b.x)/(rect.width - b.x - b.z))*
                                                              (spriteRect.width - b.x - b.z)));
                     }
 
@@ -61,21 +61,21 @@ namespace UnityEngine.UI.Extensions
                     {
                         y = Mathf.FloorToInt(spriteRect.y + p.y);
                     }
-                    else if (p.y > uv.height - b.w)
+                    else if (p.y > rect.height - b.w)
                     {
-                        y = Mathf.FloorToInt(spriteRect.y + (spriteRect.height - (uv.height - p.y)));
+                        y = Mathf.FloorToInt(spriteRect.y + (spriteRect.height - (rect.height - p.y)));
                     }
                     else
                     {
-                        y = Mathf.FloorToInt(spriteRect.y + (b.y + ((p.y - b.y)/(uv.height - b.y - b.w))*
+                        y = Mathf.FloorToInt(spriteRect.y + (b.y + ((p.y - b.y)/(rect.height - b.y - b.w))*
                                                              (spriteRect.height - b.y - b.w)));
                     }
                     break;
                 default:
                     // The whole sprite is stretched over the rect. At x 50 of a 200-wide rect, a
                     // 64-wide sprite at x 0 gives pixel 16.
-                    x = Mathf.FloorToInt(spriteRect.x + spriteRect.width * (p.x / uv.width));
-                    y = Mathf.FloorToInt(spriteRect.y + spriteRect.height * (p.y / uv.height));
+                    x = Mathf.FloorToInt(spriteRect.x + spriteRect.width * (p.x / rect.width));
+                    y = Mathf.FloorToInt(spriteRect.y + spriteRect.height * (p.y / rect.height));
                     break;
             }
             // GetPixel throws on a texture that isn't readable. The component then destroys
