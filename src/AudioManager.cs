@@ -469,12 +469,7 @@ public class AudioManager : MonoBehaviour
 	}
 
 	private ScheduledToSource BySource(AudioSource source) {
-		var sch = _scheduledClips.FirstOrDefault (x => x.Source == source);
-		if (sch != null) {
-			return sch;
-		}
-
-		return null;
+		return _scheduledClips.FirstOrDefault (x => x.Source == source);
 	}
 
 	/// <summary>
@@ -1037,9 +1032,6 @@ public class AudioManager : MonoBehaviour
 		var data = GetSoundData(soundType);
 		if (data == null)
 		{
-			// Volume is written only when no fade tween is running, so a volume change during a
-			// fade does not cut the fade short; the fade-out completion callback reapplies it
-			// afterwards.
 			return;
 		}
 		
@@ -1063,6 +1055,9 @@ public class AudioManager : MonoBehaviour
 
 	private void UpdateMusicSourceVolume()
 	{
+		// Volume is written only when no fade tween is running, so a volume change during a
+		// fade does not cut the fade short; the fade-out completion callback reapplies it
+		// afterwards.
 		if (_musicFading == null || !_musicFading.IsPlaying ()) {
 			if (musicAudioSource != null) {
 				musicAudioSource.volume = this.CalculatedMusicVolume ;
