@@ -25,9 +25,9 @@ namespace DRARITEC.BuildUtils
                 var fieldType = field.FieldType;
                 if (fieldType.IsEnum)
                 {
-                    object b = CreateTypeInstance(fieldType);
-                    if (TryParseEnum(ref b, rawValue, true))
-                        field.SetValue(obj, b);
+                    object enumValue = CreateTypeInstance(fieldType);
+                    if (TryParseEnum(ref enumValue, rawValue, true))
+                        field.SetValue(obj, enumValue);
                 }
                 else
                 {
@@ -48,9 +48,9 @@ namespace DRARITEC.BuildUtils
                 Type propType = prop.PropertyType;
                 if (propType.IsEnum)
                 {
-                    object b = CreateTypeInstance(propType);
-                    if (TryParseEnum(ref b, rawValue, true))
-                        prop.SetValue(obj, b, null);
+                    object enumValue = CreateTypeInstance(propType);
+                    if (TryParseEnum(ref enumValue, rawValue, true))
+                        prop.SetValue(obj, enumValue, null);
                 }
                 else
                 {
