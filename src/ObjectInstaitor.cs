@@ -13,7 +13,7 @@ public class ObjectInstaitor : MonoBehaviour
         if (string.IsNullOrEmpty(TargetPath))
             return;
 
-        var target = Resources.LoadAsync(TargetPath).AsAsyncOperationObservable()
+        Resources.LoadAsync(TargetPath).AsAsyncOperationObservable()
             .Subscribe(x =>
             {
                 // Only the finished load is used, and a missing asset is ignored.
