@@ -33,8 +33,8 @@ public class HUDFPS : MonoBehaviour
 		if (timeleft <= 0.0) 
 		{
 			float fps = accum/frames;
-			string format = System.String.Format("{0:F2} FPS", fps);
-			GetComponent<GUIText>().text = format;
+			string text = System.String.Format("{0:F2} FPS", fps);
+			GetComponent<GUIText>().text = text;
 
 			// Colour thresholds: below 10 red, below 30 yellow, otherwise green.
 			if (fps < 10)
