@@ -15,11 +15,11 @@ public  class SA_ScreenShotMaker : SA_Singleton<SA_ScreenShotMaker> {
 				
 				yield return new WaitForEndOfFrame();
 
-				float width = Screen.width;
-				float height = Screen.height;
+				int width = Screen.width;
+				int height = Screen.height;
 
 
-				Texture2D tex = new Texture2D((int)width, (int)height, TextureFormat.RGB24, false);
+				Texture2D tex = new Texture2D(width, height, TextureFormat.RGB24, false);
 				tex.ReadPixels(new Rect(0, 0, width, height), 0, 0);
 				tex.Apply();
 
