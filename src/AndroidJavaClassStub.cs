@@ -8,12 +8,12 @@ public class AndroidJavaClassStub
 
     }
 
-    public void Call(params object[] method)
+    public void Call(params object[] args)
     {
 
     }
 
-    public void CallStatic(string verifypermissions, string name, int requestCode, string[] permissions)
+    public void CallStatic(string methodName, string name, int requestCode, string[] permissions)
     {
 
     }

@@ -8,7 +8,7 @@ public class AndroidJavaObjectStub
 
     }
 
-    public void Call(params object[] method)
+    public void Call(params object[] args)
     {
 
     }
