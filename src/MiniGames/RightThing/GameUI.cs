@@ -17,7 +17,7 @@ namespace MiniGames.RightThing
 		/// <summary>
 		/// Builds a new merged stream on each access, carrying clicks from every card.
 		/// </summary>
-		public IObservable<Choice> Chosen => Observable.Merge(_buttons.Select((GameCardUI x) => x.Clicked));
+		public IObservable<Choice> Chosen => Observable.Merge(_buttons.Select(x => x.Clicked));
 
 		public void Init(GameObject backgroundPrefab, params Choice[] choices)
 		{
@@ -32,8 +32,7 @@ namespace MiniGames.RightThing
 			}
 			for (int i = 0; i < choices.Length; i++)
 			{
-				Choice choice = choices[i];
-				_buttons[i].Init(choice);
+				_buttons[i].Init(choices[i]);
 			}
 		}
 
@@ -52,7 +51,7 @@ namespace MiniGames.RightThing
 		{
 			foreach (GameCardUI gameCardUI in _buttons)
 			{
-				((Component)gameCardUI).gameObject.SetActive(state);
+				gameCardUI.gameObject.SetActive(state);
 			}
 		}
 	}
