@@ -61,10 +61,10 @@ namespace MiniGames.ProfessionalHelp
                 // world to viewport through the scene camera, then back to world through the UI
                 // camera.
                 Camera gameCamera = icon.root.GetComponentInChildren<Camera>();
-                Vector3 vector3 = gameCamera.WorldToViewportPoint(icon.transform.position);
+                Vector3 destination = gameCamera.WorldToViewportPoint(icon.transform.position);
                 var uiCamera=NGUITools.FindInParents<Camera>(gameObject);
-                vector3 = uiCamera.ViewportToWorldPoint(vector3);
-                var tweener = transform.DOMove(vector3, time).OnComplete(observable.OnCompleted);
+                destination = uiCamera.ViewportToWorldPoint(destination);
+                var tweener = transform.DOMove(destination, time).OnComplete(observable.OnCompleted);
                 // Kill(true) completes the tween on dispose, so the item still lands and the
                 // release logic still runs.
                 return Disposable.Create(() => tweener.Kill(true));
