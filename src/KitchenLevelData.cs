@@ -34,15 +34,14 @@ public class KitchenLevelData: MonoBehaviour
             var others = before.Except(SpecificItems);
             return SpecificItems.Concat(others).ToList();
 		}
-        var list = before;
 
 		// Flags from an earlier level are cleared first, so only this level's categories count.
-		foreach(var item in list)
+		foreach(var item in before)
 		{
 			item.IsQuest = false;
 		}
 
-		foreach(var item in list)
+		foreach(var item in before)
 		{
 			switch(item.type)
 			{

@@ -69,8 +69,8 @@ public class KitchenProgressBar : MonoBehaviour
     /// </summary>
     public void AddOne()
     {
-        var gameObject = this._table.transform.GetChild(this._active).gameObject;
-        gameObject.GetComponent<UISprite>().color = this._progressShine;
+        var cell = this._table.transform.GetChild(this._active).gameObject;
+        cell.GetComponent<UISprite>().color = this._progressShine;
         this._active++;
     }
 }

@@ -64,7 +64,7 @@ namespace MiniGames.Kitchen
 			_allItems = allItems;
 			// Always takes exactly eight items, whatever _capacity is; allItems needs at least
 			// eight.
-			for(var i = 0; i < 8; i++)
+			for(var i = 0; i < KitchenUITable.countVisible; i++)
 			{
 				var item = allItems[i];
 				AddDraggable(item);
