@@ -128,9 +128,9 @@ namespace MiniGames.Crosswalk
         {
             // Queue logic runs only while at least one semaphore on the path is fired; otherwise
             // the car releases its stop place.
-            int carCount = GetFiredSemaphoreCountOnPath();
+            int firedSemaphoreCount = GetFiredSemaphoreCountOnPath();
 
-            if (carCount > 0)
+            if (firedSemaphoreCount > 0)
             {
                 CheckStopAtSemaphore(bezierParam);
                 CheckMoveInTrafficAtSemaphore();

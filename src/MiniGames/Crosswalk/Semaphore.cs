@@ -22,7 +22,7 @@ namespace MiniGames.Crosswalk
         /// <summary>
         /// Fires on every assignment, even when the color is unchanged.
         /// </summary>
-        ISubject<Color> _curentColor = new Subject<Color>();
+        ISubject<Color> _currentColorChanged = new Subject<Color>();
 
         public Color CurrentColor
         {
@@ -30,7 +30,7 @@ namespace MiniGames.Crosswalk
             set
             {
                 _currentColor = value;
-                _curentColor.OnNext(_currentColor);
+                _currentColorChanged.OnNext(_currentColor);
             }
         }
 
@@ -40,7 +40,7 @@ namespace MiniGames.Crosswalk
 
         public IObservable<Color> CurrentColorChanged
         {
-            get { return _curentColor; }
+            get { return _currentColorChanged; }
         }
 
         ISubject<Semaphore> _clicked = new Subject<Semaphore>();
@@ -136,7 +136,7 @@ namespace MiniGames.Crosswalk
 
         private void OnDestroy()
         {
-            _curentColor.OnCompleted();
+            _currentColorChanged.OnCompleted();
             if (_switching != null)
             {
                 _switching.Dispose();

@@ -7,7 +7,7 @@ namespace MiniGames.Crosswalk
     public class SemaphoreState : MonoBehaviour
     {
         public Semaphore _semaphore;
-        private IDisposable _Semaphore;
+        private IDisposable _subscription;
 
         public bool isSemaphoreFired { get; set; }
 
@@ -17,7 +17,7 @@ namespace MiniGames.Crosswalk
         /// </summary>
         void Start()
         {
-            _Semaphore = _semaphore.CurrentColorChanged.Subscribe(SemaphoreStateChange).AddTo(gameObject);
+            _subscription = _semaphore.CurrentColorChanged.Subscribe(SemaphoreStateChange).AddTo(gameObject);
         }
 
         void SemaphoreStateChange(Semaphore.Color color)
@@ -37,7 +37,7 @@ namespace MiniGames.Crosswalk
 
         void OnDestroy()
         {
-            _Semaphore.Dispose();
+            _subscription.Dispose();
         }
     }
 }

@@ -12,7 +12,7 @@ namespace MiniGames.Crosswalk
     {
         public Semaphore Semaphore;
         
-        private IDisposable _semaphore;
+        private IDisposable _subscription;
 
         [SerializeField]
         private SpriteRenderer _sprite;
@@ -24,7 +24,7 @@ namespace MiniGames.Crosswalk
         {
             // The subscription is tied to this object's lifetime by AddTo and also disposed
             // explicitly in OnDestroy.
-            _semaphore = Semaphore
+            _subscription = Semaphore
                 .CurrentColorChanged
                 .Subscribe(ColorChanged)
                 .AddTo(gameObject);
@@ -52,7 +52,7 @@ namespace MiniGames.Crosswalk
 
         private void OnDestroy()
         {
-            _semaphore.Dispose();
+            _subscription.Dispose();
         }
     }
 }
