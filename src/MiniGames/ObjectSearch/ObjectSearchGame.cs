@@ -95,14 +95,14 @@ namespace MiniGames.ObjectSearch
 				.AddTo(_subscriptions)
 				.AddTo(_clickHandlers);
 
-			// levelNum must not exceed the number of icons or the number of listed item names.
-			int levelNum = levelData.levels[levelComplexity].items.Count;
+			// numItems must not exceed the number of icons or the number of listed item names.
+			int numItems = levelData.levels[levelComplexity].items.Count;
 			var items = levelData.levels[levelComplexity]
 				.items
 				.Select(index => levelData.items[index])
 				.ToList();
 
-			for (int i = 0; i < levelNum; i++)
+			for (int i = 0; i < numItems; i++)
 			{
 				var icon = itemIcons[i];
 				icon.gameObject.SetActive(true);
@@ -113,7 +113,7 @@ namespace MiniGames.ObjectSearch
 				items.Remove(icon.spriteName);
 			}
 
-			for (int i = levelNum; i < itemIcons.Count; i++)
+			for (int i = numItems; i < itemIcons.Count; i++)
 			{
 				itemIcons[i].gameObject.SetActive(false);
 			}

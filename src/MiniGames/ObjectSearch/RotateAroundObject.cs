@@ -43,8 +43,8 @@ namespace MiniGames.ObjectSearch
 
 			// The pivot sits at the origin's position and is parented under it with its world pose
 			// kept. Rotating the pivot therefore swings this object around the origin.
-			var ts = new GameObject(name);
-			mTransform = ts.transform;
+			var pivot = new GameObject(name);
+			mTransform = pivot.transform;
 			mTransform.position = originObject.transform.position;
 			transform.SetParent(mTransform);
 			mTransform.SetParent(originObject, true);
