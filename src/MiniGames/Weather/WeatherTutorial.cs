@@ -48,9 +48,9 @@ namespace MiniGames.Weather
             return Observable.Create<ClothesDragDropItem>(observable =>
             {
                 var targetItems = _weatherGame.TargetItems;
-                foreach (var level in targetItems)
+                foreach (var targetItem in targetItems)
                 {
-                    observable.OnNext(_weatherGame.ByName(level.sName));
+                    observable.OnNext(_weatherGame.ByName(targetItem.sName));
                 }
                 observable.OnCompleted();
                 return Disposable.Empty;
