@@ -87,14 +87,14 @@ namespace MiniGames.Wagons
             _wagons.Add(wagon);
             for (int i = 1; i < numWagons; i++)
             {
-                GameObject wagon2 = Instantiate(wagon.gameObject);
-                wagon2.name = wagon.name;
-                wagon2.transform.parent = transform;
-                wagon2.transform.position = wagon.transform.position;
+                GameObject wagonCopy = Instantiate(wagon.gameObject);
+                wagonCopy.name = wagon.name;
+                wagonCopy.transform.parent = transform;
+                wagonCopy.transform.position = wagon.transform.position;
                 // Each copy is rotated about the world origin, so wagon i ends up
                 // WagonRotationAngle * i degrees from the template around the circle.
-                wagon2.transform.RotateAround(Vector3.zero, Vector3.up, WagonRotationAngle * i);
-                _wagons.Add(wagon2.GetComponent<Wagon>());
+                wagonCopy.transform.RotateAround(Vector3.zero, Vector3.up, WagonRotationAngle * i);
+                _wagons.Add(wagonCopy.GetComponent<Wagon>());
             }
 
             // Init runs only after every copy is added, so each wagon's index matches its position
