@@ -45,7 +45,7 @@ namespace MiniGames.Maze
 		private GameObject _mazeGo;
 		private MazePath _mazePath;
 
-		private Transform _сameraTransform;
+		private Transform _cameraTransform;
 
 		[SerializeField] private CapsuleCollider _capsulCollider;
 
@@ -69,7 +69,7 @@ namespace MiniGames.Maze
 
 		private void Awake()
 		{
-			_сameraTransform = Camera.main.transform;
+			_cameraTransform = Camera.main.transform;
 		}
 
 		private void OnDestroy()
@@ -160,7 +160,7 @@ namespace MiniGames.Maze
 			_telvavel.transform.parent = null;
 			_telvavel.SetActive(false);
 
-			_сameraTransform.gameObject.SetActive(true);
+			_cameraTransform.gameObject.SetActive(true);
 
 			_lightGo.SetActive(true);
 
@@ -515,14 +515,14 @@ namespace MiniGames.Maze
 				_cameraRotationAndMove.Kill(false);
 			}
 
-			_сameraTransform.position = new Vector3(_startPosition.x, 0.75f, _startPosition.z - 2f);
-			_сameraTransform.rotation = Quaternion.identity;
+			_cameraTransform.position = new Vector3(_startPosition.x, 0.75f, _startPosition.z - 2f);
+			_cameraTransform.rotation = Quaternion.identity;
 			transform.localScale = Vector3.one * 0.5f;
 
 			var duration = 2f;
 			_cameraRotationAndMove = DOTween.Sequence();
-			_cameraRotationAndMove.Join(_сameraTransform.DORotate(new Vector3(75, 0, 0), duration).SetEase(Ease.InOutSine));
-			_cameraRotationAndMove.Join(_сameraTransform.transform.DOMove(_mazePath.cameraPosition, duration).SetEase(Ease.InOutSine));
+			_cameraRotationAndMove.Join(_cameraTransform.DORotate(new Vector3(75, 0, 0), duration).SetEase(Ease.InOutSine));
+			_cameraRotationAndMove.Join(_cameraTransform.transform.DOMove(_mazePath.cameraPosition, duration).SetEase(Ease.InOutSine));
 			_cameraRotationAndMove.Join(transform.DOScale(Vector3.one * 2f, duration).SetEase(Ease.InOutSine));
 			_cameraRotationAndMove.OnComplete(StartCameraAnimationComplete);
 			_cameraRotationAndMove.Play();
@@ -547,8 +547,8 @@ namespace MiniGames.Maze
 			var duration = 1.5f;
 			var cameraRotationAndMove = DOTween.Sequence();
 			cameraRotationAndMove.Join(transform.DOScale(Vector3.one, duration).SetEase(Ease.Linear));
-			cameraRotationAndMove.Join(_сameraTransform.DORotate(new Vector3(0, 0, 0), duration, RotateMode.FastBeyond360).SetEase(Ease.Linear));
-			cameraRotationAndMove.Join(_сameraTransform.DOMove(new Vector3(transform.position.x, 1.5f, transform.position.z - 2.3f), duration).SetEase(Ease.Linear));
+			cameraRotationAndMove.Join(_cameraTransform.DORotate(new Vector3(0, 0, 0), duration, RotateMode.FastBeyond360).SetEase(Ease.Linear));
+			cameraRotationAndMove.Join(_cameraTransform.DOMove(new Vector3(transform.position.x, 1.5f, transform.position.z - 2.3f), duration).SetEase(Ease.Linear));
 			cameraRotationAndMove.Play();
 
 			_fadeInOutTween.PlayForward();
@@ -568,7 +568,7 @@ namespace MiniGames.Maze
 			// Kills tweens on the character's transform, including any path flight or push-back,
 			// before the final scene takes it over.
 			DOTween.Kill(transform, false);
-			_сameraTransform.gameObject.SetActive(false);
+			_cameraTransform.gameObject.SetActive(false);
 			_lightGo.gameObject.SetActive(false);
 			_mazeFinalScene.gameObject.SetActive(true);
 			_mazeFinalScene.Init(_fadeInOutTween.duration, transform, _telvavel.transform);
