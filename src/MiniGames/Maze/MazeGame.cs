@@ -404,7 +404,7 @@ namespace MiniGames.Maze
 					var dir = (path[i + 1].position - path[i].position).normalized;
 					// Arrows face away from the direction of travel (+180). The last cell keeps
 					// the previous cell's angle.
-					angle = Mathf.Atan2(dir.x, dir.z) * 180 / 3.1415927f + 180;
+					angle = Mathf.Atan2(dir.x, dir.z) * 180 / Mathf.PI + 180;
 				}
 				path[i].localEulerAngles = new Vector3(0, angle, 0);
 				path[i].GetComponentInChildren<Renderer>().enabled = true;
