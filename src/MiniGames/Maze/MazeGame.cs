@@ -118,9 +118,9 @@ namespace MiniGames.Maze
 
 			// Each tier has ten mazes. For example, level 23 loads "maze_hard_04" and level 9
 			// loads "maze_easy_10".
-			var level_ = level % 10 + 1;
-			mazeName += level_ < 10 ? "0" : string.Empty;
-			mazeName += level_;
+			var mazeNumber = level % 10 + 1;
+			mazeName += mazeNumber < 10 ? "0" : string.Empty;
+			mazeName += mazeNumber;
 			_mazeGo = Instantiate(Resources.Load(mazeName)) as GameObject;
 			_mazePath = (Instantiate(Resources.Load(mazeName + "_path")) as GameObject).GetComponent<MazePath>();
 		}
