@@ -115,8 +115,8 @@ namespace MiniGames.Memory
             for (int index = 0; index < numCards; index++)
             {
                 var randomIndex = UnityEngine.Random.Range(index, cards.Count);
-                randomCards.Add((GameObject) Instantiate(cards[randomIndex]));
-                randomCards.Add((GameObject) Instantiate(cards[randomIndex]));
+                randomCards.Add(Instantiate(cards[randomIndex]));
+                randomCards.Add(Instantiate(cards[randomIndex]));
                 var tempCard = cards[randomIndex];
                 cards[randomIndex] = cards[index];
                 cards[index] = tempCard;
