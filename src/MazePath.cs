@@ -144,7 +144,7 @@ public class MazePath : MonoBehaviour
                 if (alreadyExists)
                     continue;
 
-                var trigger = Instantiate(triggerTemplate) as GameObject;
+                var trigger = Instantiate(triggerTemplate);
                 trigger.GetComponentInChildren<Renderer>().enabled = false;
 
 	            // Only the two endpoints carry the node's own type; in-between triggers are always
