@@ -37,9 +37,9 @@ namespace MiniGames.Puzzle
         /// Opposite shapes face each other, so a Tab next to a Blank interlocks. None means the
         /// side is still open and is picked at random. Fill stays Fill.
         /// </summary>
-        private SideType FromNeighbor(SideType leftNeighbor)
+        private SideType FromNeighbor(SideType neighbor)
         {
-            switch (leftNeighbor)
+            switch (neighbor)
             {
                 case SideType.Tab:
                     return SideType.Blank;
