@@ -48,8 +48,8 @@ namespace MiniGames.Puzzle
 
 			// Level 0-9 picks textures 0-9 in turn, and level 10 wraps back to texture 0. The
 			// narration in Read uses the same index.
-			int prevLevelSetCounter = CurrentLevel % 10;
-			_chosenTexture = Resources.Load("Texture" + prevLevelSetCounter) as Texture2D;
+			int textureIndex = CurrentLevel % 10;
+			_chosenTexture = Resources.Load("Texture" + textureIndex) as Texture2D;
 
 			Init(_chosenTexture);
 
