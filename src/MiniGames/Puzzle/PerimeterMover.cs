@@ -17,22 +17,22 @@ namespace MiniGames.Puzzle {
         [SerializeField] private float _fragmentPositionOffset = 0.025f;
         [SerializeField] private float _moveTime = 1;
 
-        public IObservable<FragmentObject[]> Move(FragmentObject[] fragments2D) {
+        public IObservable<FragmentObject[]> Move(FragmentObject[] fragments) {
             return Observable.Create<FragmentObject[]>(observable => {
-                int numRow = fragments2D.Max(x => x.Row) + 1;
-                int numColumn = fragments2D.Max(x => x.Column) + 1;
+                int numRow = fragments.Max(x => x.Row) + 1;
+                int numColumn = fragments.Max(x => x.Column) + 1;
                 
                 // The excluded piece stays in place, so only the returned pieces are animated.
-                FragmentObject[] zeroIndexFragments = ExcludeRandom(fragments2D.ToArray(), numRow, numColumn);
+                FragmentObject[] fragmentsToMove = ExcludeRandom(fragments.ToArray(), numRow, numColumn);
                 
-                observable.OnNext(zeroIndexFragments);
+                observable.OnNext(fragmentsToMove);
                 observable.OnCompleted();
                 
                 return Disposable.Empty;
             }).SelectMany(unsolvedFragments => {
                 // All pieces are assumed to share one size, so the first piece's rect sizes every
                 // target point.
-                Vector2 fragmentSize = fragments2D.First().GetComponent<RectTransform>().rect.size;
+                Vector2 fragmentSize = fragments.First().GetComponent<RectTransform>().rect.size;
                 Vector2[] targetPoints = MakeTargetPoints(fragmentSize, unsolvedFragments.Length);
 
                 return SpreadFragmentsAnimation(unsolvedFragments, targetPoints);
@@ -111,20 +111,20 @@ namespace MiniGames.Puzzle {
                 }
             }
 
-            FragmentObject lastOfMane;
+            FragmentObject excluded;
             if (canBeExcluded.Count == 0) {
                 var row = Random.Range(0, rows); 
                 var column = Random.Range(0, columns);
-                lastOfMane = fragments[row * columns + column];
+                excluded = fragments[row * columns + column];
             }
             else {
                 var index = Random.Range(0, canBeExcluded.Count);
-                lastOfMane = canBeExcluded[index];
+                excluded = canBeExcluded[index];
             }
             // Clears the slot by the piece's own Row and Column, so the removed piece is left out
             // of the result.
-            fragments[lastOfMane.Row * columns + lastOfMane.Column] = null;
-            lastOfMane.transform.SetAsFirstSibling();
+            fragments[excluded.Row * columns + excluded.Column] = null;
+            excluded.transform.SetAsFirstSibling();
             
             return fragments.ToArray().Where(obj => obj != null).ToArray();
         }
