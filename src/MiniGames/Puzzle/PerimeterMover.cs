@@ -126,7 +126,7 @@ namespace MiniGames.Puzzle {
             fragments[excluded.Row * columns + excluded.Column] = null;
             excluded.transform.SetAsFirstSibling();
             
-            return fragments.ToArray().Where(obj => obj != null).ToArray();
+            return fragments.Where(obj => obj != null).ToArray();
         }
     }
 }
