@@ -216,10 +216,9 @@ namespace MiniGames.Memory
         {
             return Observable.Start(() =>
             {
-                var cards = Enumerable.Except(_cardsOnDesk, _openedCards)
+                return Enumerable.Except(_cardsOnDesk, _openedCards)
                                 .GroupBy(x => x.name)
                                 .Random();
-                return cards;
             }, Scheduler.MainThread)
                 .Select(x => Observable.Concat(
                     SelectCard(x.First().transform),
