@@ -57,14 +57,13 @@ namespace MiniGames.Words
             var trueOrder = _places.Select(x => t++).ToList();
             foreach (var letterPlace in _places)
             {
-                var place = letterPlace;
                 // badOrder holds every index whose letter is the same as this one, including this
                 // letter's own index.
                 var badOrder = new List<int>();
                 for (var i = 0; i < _places.Count; i++)
                 {
                     var testLetterPlace = _places[i];
-                    if (testLetterPlace.Letter.Character == place.Letter.Character)
+                    if (testLetterPlace.Letter.Character == letterPlace.Letter.Character)
                     {
                         badOrder.Add(i);
                     }
@@ -76,7 +75,7 @@ namespace MiniGames.Words
                 trueOrder.Remove(next);
                 // Sibling order sets where the slot appears in the tray, so this shuffles the
                 // letters on screen.
-                place.Place.SetSiblingIndex(next);
+                letterPlace.Place.SetSiblingIndex(next);
             }
         }
 
