@@ -45,7 +45,7 @@ namespace MiniGames.Maze
 		private GameObject _mazeGo;
 		private MazePath _mazePath;
 
-		private Transform _сameraTransform;
+		private Transform _cameraTransform;
 
 		[SerializeField] private CapsuleCollider _capsulCollider;
 
@@ -69,7 +69,7 @@ namespace MiniGames.Maze
 
 		private void Awake()
 		{
-			_сameraTransform = Camera.main.transform;
+			_cameraTransform = Camera.main.transform;
 		}
 
 		private void OnDestroy()
@@ -118,9 +118,9 @@ namespace MiniGames.Maze
 
 			// Each tier has ten mazes. For example, level 23 loads "maze_hard_04" and level 9
 			// loads "maze_easy_10".
-			var level_ = level % 10 + 1;
-			mazeName += level_ < 10 ? "0" : string.Empty;
-			mazeName += level_;
+			var mazeNumber = level % 10 + 1;
+			mazeName += mazeNumber < 10 ? "0" : string.Empty;
+			mazeName += mazeNumber;
 			_mazeGo = Instantiate(Resources.Load(mazeName)) as GameObject;
 			_mazePath = (Instantiate(Resources.Load(mazeName + "_path")) as GameObject).GetComponent<MazePath>();
 		}
@@ -160,7 +160,7 @@ namespace MiniGames.Maze
 			_telvavel.transform.parent = null;
 			_telvavel.SetActive(false);
 
-			_сameraTransform.gameObject.SetActive(true);
+			_cameraTransform.gameObject.SetActive(true);
 
 			_lightGo.SetActive(true);
 
@@ -404,7 +404,7 @@ namespace MiniGames.Maze
 					var dir = (path[i + 1].position - path[i].position).normalized;
 					// Arrows face away from the direction of travel (+180). The last cell keeps
 					// the previous cell's angle.
-					angle = Mathf.Atan2(dir.x, dir.z) * 180 / 3.1415927f + 180;
+					angle = Mathf.Atan2(dir.x, dir.z) * 180 / Mathf.PI + 180;
 				}
 				path[i].localEulerAngles = new Vector3(0, angle, 0);
 				path[i].GetComponentInChildren<Renderer>().enabled = true;
@@ -515,14 +515,14 @@ namespace MiniGames.Maze
 				_cameraRotationAndMove.Kill(false);
 			}
 
-			_сameraTransform.position = new Vector3(_startPosition.x, 0.75f, _startPosition.z - 2f);
-			_сameraTransform.rotation = Quaternion.identity;
+			_cameraTransform.position = new Vector3(_startPosition.x, 0.75f, _startPosition.z - 2f);
+			_cameraTransform.rotation = Quaternion.identity;
 			transform.localScale = Vector3.one * 0.5f;
 
 			var duration = 2f;
 			_cameraRotationAndMove = DOTween.Sequence();
-			_cameraRotationAndMove.Join(_сameraTransform.DORotate(new Vector3(75, 0, 0), duration).SetEase(Ease.InOutSine));
-			_cameraRotationAndMove.Join(_сameraTransform.transform.DOMove(_mazePath.cameraPosition, duration).SetEase(Ease.InOutSine));
+			_cameraRotationAndMove.Join(_cameraTransform.DORotate(new Vector3(75, 0, 0), duration).SetEase(Ease.InOutSine));
+			_cameraRotationAndMove.Join(_cameraTransform.transform.DOMove(_mazePath.cameraPosition, duration).SetEase(Ease.InOutSine));
 			_cameraRotationAndMove.Join(transform.DOScale(Vector3.one * 2f, duration).SetEase(Ease.InOutSine));
 			_cameraRotationAndMove.OnComplete(StartCameraAnimationComplete);
 			_cameraRotationAndMove.Play();
@@ -547,8 +547,8 @@ namespace MiniGames.Maze
 			var duration = 1.5f;
 			var cameraRotationAndMove = DOTween.Sequence();
 			cameraRotationAndMove.Join(transform.DOScale(Vector3.one, duration).SetEase(Ease.Linear));
-			cameraRotationAndMove.Join(_сameraTransform.DORotate(new Vector3(0, 0, 0), duration, RotateMode.FastBeyond360).SetEase(Ease.Linear));
-			cameraRotationAndMove.Join(_сameraTransform.DOMove(new Vector3(transform.position.x, 1.5f, transform.position.z - 2.3f), duration).SetEase(Ease.Linear));
+			cameraRotationAndMove.Join(_cameraTransform.DORotate(new Vector3(0, 0, 0), duration, RotateMode.FastBeyond360).SetEase(Ease.Linear));
+			cameraRotationAndMove.Join(_cameraTransform.DOMove(new Vector3(transform.position.x, 1.5f, transform.position.z - 2.3f), duration).SetEase(Ease.Linear));
 			cameraRotationAndMove.Play();
 
 			_fadeInOutTween.PlayForward();
@@ -568,7 +568,7 @@ namespace MiniGames.Maze
 			// Kills tweens on the character's transform, including any path flight or push-back,
 			// before the final scene takes it over.
 			DOTween.Kill(transform, false);
-			_сameraTransform.gameObject.SetActive(false);
+			_cameraTransform.gameObject.SetActive(false);
 			_lightGo.gameObject.SetActive(false);
 			_mazeFinalScene.gameObject.SetActive(true);
 			_mazeFinalScene.Init(_fadeInOutTween.duration, transform, _telvavel.transform);

@@ -115,8 +115,8 @@ namespace MiniGames.Memory
             for (int index = 0; index < numCards; index++)
             {
                 var randomIndex = UnityEngine.Random.Range(index, cards.Count);
-                randomCards.Add((GameObject) Instantiate(cards[randomIndex]));
-                randomCards.Add((GameObject) Instantiate(cards[randomIndex]));
+                randomCards.Add(Instantiate(cards[randomIndex]));
+                randomCards.Add(Instantiate(cards[randomIndex]));
                 var tempCard = cards[randomIndex];
                 cards[randomIndex] = cards[index];
                 cards[index] = tempCard;
@@ -216,10 +216,9 @@ namespace MiniGames.Memory
         {
             return Observable.Start(() =>
             {
-                var cards = Enumerable.Except(_cardsOnDesk, _openedCards)
+                return Enumerable.Except(_cardsOnDesk, _openedCards)
                                 .GroupBy(x => x.name)
                                 .Random();
-                return cards;
             }, Scheduler.MainThread)
                 .Select(x => Observable.Concat(
                     SelectCard(x.First().transform),
