@@ -35,8 +35,7 @@ namespace NormeNo
                 // cache is cleared.
                 if (PictureCache.GetPathByFilename(bannerInfo.Filename) != null)
                     continue;
-                var pictureUrl = bannerInfo.Pic;
-                var wwwPic = new WWW(pictureUrl);
+                var wwwPic = new WWW(bannerInfo.Pic);
                 yield return wwwPic;
                 // A failed download is only logged; the banner stays unshowable until a later call
                 // retries it.

@@ -117,7 +117,7 @@ namespace NormeNo
             GameObject bannerInstance;
             if (_bannerPrefab != null)
             {
-                bannerInstance = (GameObject)Instantiate(_bannerPrefab);
+                bannerInstance = Instantiate(_bannerPrefab);
             }
             else
             {
