@@ -59,8 +59,7 @@ namespace IxroLix
                 sb.Append(hash[i].ToString("X2"));
             }
             // Lowercase hex, 32 characters for the 16-byte MD5.
-            string signature = sb.ToString().ToLower();
-            return signature;
+            return sb.ToString().ToLower();
         }
     }
 }

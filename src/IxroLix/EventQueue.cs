@@ -128,8 +128,7 @@ namespace IxroLix
                 {"Content-Length", jsonString.Length.ToString()}
             };
             var encoding = new UTF8Encoding();
-            var www = new WWW(URL, encoding.GetBytes(jsonString), headers);
-            return www;
+            return new WWW(URL, encoding.GetBytes(jsonString), headers);
         }
 
         private IEnumerable<string> GetFiles()
@@ -148,8 +147,7 @@ namespace IxroLix
 
         private static string GetEventsDir()
         {
-            string eventsDir = Application.persistentDataPath + "/events";
-            return eventsDir;
+            return Application.persistentDataPath + "/events";
         }
 
         private IEnumerator SendLocallyStoredEvents()
