@@ -21,16 +21,15 @@ public class AndroidFreeAdStrategy : IAdStrategy
 
     private IObservable<Unit> ShowAppodealVideo()
     {
-        return Observable.Create<Unit>(observable =>
+        return Observable.Create<Unit>(observer =>
         {
             // Completes when the banner-closed event fires, or at once if the video could not be
             // shown.
-            Action onBannerClosed = () => observable.OnCompleted();
+            Action onBannerClosed = () => observer.OnCompleted();
             _appodealWrapper.BannerClosed += onBannerClosed;
-            var result = _appodealWrapper.ShowVideo();
-            if (!result)
+            if (!_appodealWrapper.ShowVideo())
             {
-                observable.OnCompleted();
+                observer.OnCompleted();
             }
 
             return Disposable.Create(() => { _appodealWrapper.BannerClosed -= onBannerClosed; });

@@ -31,7 +31,7 @@ public class NguiAd : MonoBehaviour, NormeNo.IBannerView, NormeNo.IParentalContr
             .Subscribe(_ => { Skip(); })
             .AddTo(_subscriptions);
 
-        base.gameObject.UpdateAsObservable()
+        gameObject.UpdateAsObservable()
             .Where(x => Input.GetKeyDown(KeyCode.Escape))
             .FirstOrDefault()
             .DelaySubscription(TimeSpan.FromSeconds(1))
