@@ -132,8 +132,7 @@ public class GVStatistics : InitableBehaviour
     {
         System.TimeSpan t = System.DateTime.Now.ToUniversalTime() -
                             new System.DateTime(1970, 1, 1);
-        long secondsSinceEpoch = (long) t.TotalSeconds;
-        return secondsSinceEpoch;
+        return (long) t.TotalSeconds;
     }
 
     /// <summary>
@@ -147,8 +146,7 @@ public class GVStatistics : InitableBehaviour
 
     public void OpenCreativeLocationBackSelectEvent()
 	{
-        long unixTime = UnixTimestamp();
-        creativeSessionId = unixTime.ToString();
+        creativeSessionId = UnixTimestamp().ToString();
         IxroLixMain.AddEvent("OPEN_CREATIVE_LOCATION_BACK_SELECT", 
             new Dictionary<string, object> { { "creativeSessionId", creativeSessionId } });
 	}
