@@ -116,7 +116,7 @@ public class NotificationManager : InitableBehaviour
         AndroidJavaClass obj = new AndroidJavaClass(fullClassName);
         // Delay is passed in milliseconds, and the color is packed as 0xRRGGBB.
         if (null != obj)
-            obj.CallStatic("SetNotification", id, delay * 1000, title, message, message, sound ? 1 : 0, vibrate ? 1 : 0, lights ? 1 : 0, "app_icon", "notify_icon_small", (int)bgColor.r * 65536 + (int)bgColor.g * 256 + (int)bgColor.b);
+            obj.CallStatic("SetNotification", id, delay * 1000, title, message, message, sound ? 1 : 0, vibrate ? 1 : 0, lights ? 1 : 0, "app_icon", "notify_icon_small", bgColor.r * 65536 + bgColor.g * 256 + bgColor.b);
         obj.Dispose();
     }
 
