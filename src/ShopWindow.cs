@@ -67,11 +67,10 @@ public class ShopWindow : MonoBehaviour
         for( int i = 0; i < str.Length; ++i )
         {
             char letter = str[i];
-            if ((int)letter > 0x7F)
+            if (letter > 0x7F)
             {
-                int c = (int)letter;
-                var xx = c.ToString("x4");
-                if (xx == "20bd") // рубли
+                var hexCode = ((int)letter).ToString("x4");
+                if (hexCode == "20bd") // рубли
                 {
                     res += "руб.";
                     continue;
