@@ -149,7 +149,7 @@ public class WindowManager : MonoBehaviour {
 
         go.SetActive(false);
 
-        if ((bool)Window(go)) {
+        if (Window(go)) {
             FireClosed(Window(go));
         }
         if (go == activeWindow) {
