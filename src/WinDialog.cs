@@ -126,9 +126,9 @@ public class WinDialog : MonoBehaviour, IWinDialog
 		}
 		// Example: a mini-game index of 2 and level 15 give sticker 2*3+1 = 7. Each block of ten
 		// levels maps to one sticker.
-		int max = cdata.numMiniGame[cdata.activeMiniGame] * 3 + cdata.nActiveLevel / 10;
+		int numSticker = cdata.numMiniGame[cdata.activeMiniGame] * 3 + cdata.nActiveLevel / 10;
 		// Check already show window
-		if (cdata.IsStickerWon (max))
+		if (cdata.IsStickerWon (numSticker))
 			return false;
 		
 		bool bWinSticker = true;
@@ -142,10 +142,10 @@ public class WinDialog : MonoBehaviour, IWinDialog
 		// if won sticker
 		if(bWinSticker) {
 			// Saved in CoreData
-			cdata.WinSticker(max);
+			cdata.WinSticker(numSticker);
 			GameObject stickerWin = WindowManager.OpenWindow(WindowManager.eWindow.WIN_STICKER,false);
 			WinStickerWindow win = stickerWin.GetComponent<WinStickerWindow>();
-			win.Init (max);
+			win.Init (numSticker);
 			return true;
 		}
 		return false;
