@@ -72,9 +72,9 @@ public class CreativeLocation : MonoBehaviour
     private IEnumerator Load()
     {
         // A photo location maps to photo slot numLocation - 7, so location 9 reads photo 2.
-        if (numLocation >= 7)
+        if (numLocation >= CoreData.NUM_CREATIVE_LOCATION_BACKGROUNDS)
         {
-            int numPhoto = numLocation - 7;
+            int numPhoto = numLocation - CoreData.NUM_CREATIVE_LOCATION_BACKGROUNDS;
             saveData = coreData.GetPhotoLocationData(numPhoto);
             // The photo loads asynchronously, so the background may appear after Load returns. Its
             // aspect ratio is taken from the loaded texture.
@@ -94,7 +94,7 @@ public class CreativeLocation : MonoBehaviour
         // write.
         if (saveData == null)
         {
-            saveData = new CoreData.LocationData() { numLocation = numLocation >= 7 ? numLocation - 7 : numLocation };
+            saveData = new CoreData.LocationData() { numLocation = numLocation >= CoreData.NUM_CREATIVE_LOCATION_BACKGROUNDS ? numLocation - CoreData.NUM_CREATIVE_LOCATION_BACKGROUNDS : numLocation };
         }
     }
 
@@ -225,12 +225,12 @@ public class CreativeLocation : MonoBehaviour
 		    saveData.depth.Add(stickers[i].sprite.depth);
 		}
 
-        if (numLocation >= 7)
+        if (numLocation >= CoreData.NUM_CREATIVE_LOCATION_BACKGROUNDS)
         {
             // Any existing entry for this location is replaced rather than duplicated.
             foreach (CoreData.LocationData location in coreData.creativeLocationsData.photoLocations)
             {
-                if (location.numLocation == numLocation - 7)
+                if (location.numLocation == numLocation - CoreData.NUM_CREATIVE_LOCATION_BACKGROUNDS)
                 {
                     coreData.creativeLocationsData.photoLocations.Remove(location);
                     break;
