@@ -104,7 +104,7 @@ public class CreativeLocation : MonoBehaviour
         float ratio = aspectRatio;
         if (aspectRatio < 0)
         {
-            ratio = (float) texture.width / (float) texture.height;
+            ratio = (float) texture.width / texture.height;
         }
         
         // An image narrower than the screen is fitted by width, otherwise by height. For example,
@@ -129,23 +129,23 @@ public class CreativeLocation : MonoBehaviour
 		// stickersData entry: Count + 10 in total.
 		for (int i = -10; i < stickersData.Count; i++)
         {
-            StickerDragDropItem _act = Instantiate(scrollSticker);
-			_act.transform.parent = parentSticker;
-            _act.transform.localScale = Vector3.one;
+            StickerDragDropItem sticker = Instantiate(scrollSticker);
+			sticker.transform.parent = parentSticker;
+            sticker.transform.localScale = Vector3.one;
 
-            _act.Init(i, i < 0 ? null : stickersData[i]);
-            scrollStickers.Add (_act);
+            sticker.Init(i, i < 0 ? null : stickersData[i]);
+            scrollStickers.Add (sticker);
 
             // Only the first saved entry with this index is restored onto the surface.
             for (int j = 0; j < saveData.numStickers.Count; j++)
 			{
 				if (saveData.numStickers [j] == i)
 				{
-					_act.PlaceOnSurface (new Vector2 (saveData.posX [j], saveData.posY [j]), saveData.depth[j]);
+					sticker.PlaceOnSurface (new Vector2 (saveData.posX [j], saveData.posY [j]), saveData.depth[j]);
 					break;
 				}
 			}
-            NGUITools.MarkParentAsChanged(_act.gameObject);
+            NGUITools.MarkParentAsChanged(sticker.gameObject);
 		}
 		// The template is hidden only after all copies have been made from it.
 		scrollSticker.gameObject.SetActive (false);
@@ -171,20 +171,20 @@ public class CreativeLocation : MonoBehaviour
         bool isFirst = true;
 		for (int i = 0; i < scrollStickers.Count; i++)
         {
-            StickerDragDropItem _act = scrollStickers[i];
-            if (!_act.isClone)
+            StickerDragDropItem sticker = scrollStickers[i];
+            if (!sticker.isClone)
             {
-                _act.transform.localPosition = new Vector3(newPosX + _act.sprite.localSize.x / 2f, scrollSticker.transform.localPosition.y, 0f);
-                if (!_act.isOpen)
+                sticker.transform.localPosition = new Vector3(newPosX + sticker.sprite.localSize.x / 2f, scrollSticker.transform.localPosition.y, 0f);
+                if (!sticker.isOpen)
                 {
                     showBuyAllStickersButton = true;
                 }
-                newPosX += _act.sprite.localSize.x + stickerOffsetX;
-                botBorder += _act.sprite.localSize.x + stickerOffsetX;
+                newPosX += sticker.sprite.localSize.x + stickerOffsetX;
+                botBorder += sticker.sprite.localSize.x + stickerOffsetX;
                 // The first sticker's centre x is added once more to the content width.
                 if (isFirst)
                 {
-                    botBorder += _act.transform.localPosition.x;
+                    botBorder += sticker.transform.localPosition.x;
                     isFirst = false;
                 }
             }
@@ -281,13 +281,13 @@ public class CreativeLocation : MonoBehaviour
 		Camera.main.targetTexture = rt;
 		Camera.main.Render ();
 		RenderTexture.active = rt;
-		Texture2D span = new Texture2D(Screen.width, Screen.height);
-		span.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
-        span.Apply();
+		Texture2D screenshot = new Texture2D(Screen.width, Screen.height);
+		screenshot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+        screenshot.Apply();
 
         List<int> list = stickers.Select(s => s.numSticker).ToList();
 
-        screenshotDialog.Show(ref span, list);
+        screenshotDialog.Show(ref screenshot, list);
 
         RenderTexture.active = null;
 		Camera.main.targetTexture = null;
@@ -326,9 +326,9 @@ public class CreativeLocation : MonoBehaviour
     {
         if (coreData.IsPurchased(StoreManager.ePurchase.STICKERS))
         {
-            foreach (StickerDragDropItem _act in scrollStickers)
+            foreach (StickerDragDropItem sticker in scrollStickers)
             {
-                _act.Unlock();
+                sticker.Unlock();
             }
         }
 
