@@ -27,9 +27,9 @@ public class StickerFastening : MonoBehaviour
 
     void Update()
     {
-        // -57.29578 converts radians to degrees; with no parent offset Atan2(-h, 0) is -90°,
+        // -Mathf.Rad2Deg converts radians to degrees; with no parent offset Atan2(-h, 0) is -90°,
         // giving 90 + 270 = 360, i.e. upright.
-        float angle = -57.29578f * Mathf.Atan2(-size.y, parentStartPosition.x - mParentTransform.localPosition.x ) + 270;
+        float angle = -Mathf.Rad2Deg * Mathf.Atan2(-size.y, parentStartPosition.x - mParentTransform.localPosition.x ) + 270;
         
         // Subtracting the parent's displacement cancels the parent's movement in local space.
         mTransform.localPosition = parentStartPosition + startPosition - mParentTransform.localPosition;
