@@ -151,7 +151,7 @@ public class PhotoManagerWebCamera : MonoBehaviour, IPhotoManager
             float flip = _webCameraImage.videoVerticallyMirrored ? -1f : 1f;
             _webCameraTexture.transform.localScale = new Vector3(1f, flip, 0f);
 
-            float aspect = (float)_webCameraImage.width/(float)_webCameraImage.height;
+            float aspect = (float)_webCameraImage.width/_webCameraImage.height;
             if (aspect < Camera.main.aspect)
             {
                 _webCameraTexture.keepAspectRatio = UIWidget.AspectRatioSource.BasedOnWidth;
@@ -204,7 +204,7 @@ public class PhotoManagerWebCamera : MonoBehaviour, IPhotoManager
         {
             return Observable.Throw<Texture2D>(new FileNotFoundException("Can't find file at " + path));
         }
-        return Observable.Create<Texture2D>(observable =>
+        return Observable.Create<Texture2D>(observer =>
         {
             if (File.Exists(path))
             {
@@ -212,11 +212,11 @@ public class PhotoManagerWebCamera : MonoBehaviour, IPhotoManager
                 Texture2D tex = new Texture2D(2, 2);
                 byte[] imageBytes = File.ReadAllBytes(path);
                 tex.LoadImage(imageBytes);
-                observable.OnNext(tex);
+                observer.OnNext(tex);
             }
             else
             {
-                observable.OnError(new FileNotFoundException("Can't find file at " + path));
+                observer.OnError(new FileNotFoundException("Can't find file at " + path));
             }
 
             // Emits one texture and never completes.

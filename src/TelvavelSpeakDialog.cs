@@ -177,10 +177,10 @@ public class TelvavelSpeakDialog : MonoBehaviour, IDialogCallbacks
     {
         // Hide is run on subscribe and the stream then emits nothing until the object is disabled;
         // it emits once then and ends.
-        return Observable.Create<Unit>(observable =>
+        return Observable.Create<Unit>(observer =>
         {
             Hide();
-            observable.OnCompleted();
+            observer.OnCompleted();
             return Disposable.Empty;
         })
         .Concat(gameObject.OnDisableAsObservable().First());
