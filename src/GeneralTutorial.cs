@@ -47,8 +47,8 @@ public abstract class GeneralTutorial : MonoBehaviour, ITutorial
     private void Awake()
     {
         // Needs a MiniGameUI in the scene; the dialog may be inactive, hence includeInactive.
-        var mn = FindObjectOfType<MiniGameUI>();
-        _tutorialDialog = mn.GetComponentInChildren<TutorialDialog>(true);
+        var miniGameUI = FindObjectOfType<MiniGameUI>();
+        _tutorialDialog = miniGameUI.GetComponentInChildren<TutorialDialog>(true);
         OnAwake();
     }
 
