@@ -157,7 +157,7 @@ public class MainMenu : MonoBehaviour
 
     public void OpenOptions()
     {
-        GameObject optionsWindow = WindowManager.OpenWindow(WindowManager.eWindow.OPTIONS, false);
+        WindowManager.OpenWindow(WindowManager.eWindow.OPTIONS, false);
         GVStatistics.Instance.OpenSettingsEvent();
     }
 
