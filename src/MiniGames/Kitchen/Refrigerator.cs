@@ -117,8 +117,8 @@ namespace MiniGames.Kitchen
 			// fridge, or, when every one is shown, a quest item not shown nor eaten yet.
 			if(_items.Any(x => x.Item.IsQuest))
 			{
-                var newItem = _allItems.Except(_items.Select(x => x.Item)).Where(x => !x.IsQuest).Random()
-                    ?? _allItems.Except(_items.Select(x => x.Item)).Except(_lastKilledItem).Random();
+                var notShown = _allItems.Except(_items.Select(x => x.Item));
+                var newItem = notShown.Where(x => !x.IsQuest).Random() ?? notShown.Except(_lastKilledItem).Random();
 				AddDraggable(newItem);
 			}
 			else
